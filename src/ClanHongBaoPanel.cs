@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public class ClanHongBaoPanel : PopupView
+{
+	void Awake()
+	{
+		base.Awake ();
+		NGUITools.AddMissingComponent<ClanHongBaoList> (this.gameObject);
+    }
+}

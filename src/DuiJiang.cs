@@ -1,0 +1,19 @@
+using UnityEngine;
+using System.Runtime.Remoting.Metadata.W3cXsd2001;
+
+/// <summary>
+/// Tips dialog; an empty or null tips value keeps the label text set in the scene.
+/// </summary>
+public class DuiJiang : View
+{
+	public string tips = string.Empty;
+
+	void Start() {
+		if (!string.IsNullOrEmpty(tips))
+			Find<UILabel>("back/Label").text = tips;
+	}
+
+	public void ClosePanel() {
+		Close();
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behavior.
+/// </summary>
+public class GuideInputNickname : MonoBehaviour
+{
+    public GuideInputNickname()
+    {
+
+    }
+
+}
