@@ -131,7 +131,7 @@ public class ActionQueueManager : MonoBehaviour
 
         // The queue is not woken during a fight or battle; actions wait there until it is enabled
         // again.
-        if (app.CurrentCtrlId != ControllerId.Fight && app.CurrentCtrlId != ControllerId.Battle)
+        if (app.CurrentCtrlId != ControllerId.Fight)
             enabled = true;
     }
 

@@ -3,9 +3,7 @@ using System.Collections;
 using UnityEngine;
 using SimpleJson;
 using System.Collections.Generic;
-using StepData;
 using Object = UnityEngine.Object;
-using play;
 
 public class BagController : Controller
 {

@@ -1172,7 +1172,7 @@ public class BattleArmy : BattleObject
                 curHp = maxHp;
 
 
-            invokeHpChangeDelegate(recovery, -recovery, 1);
+            invokeHpChangeDelegate(recovery, -recovery, 1, null, false, false);
 
             m_armyState |= ArmyState.Army_State_Recover;
         }

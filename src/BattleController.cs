@@ -1038,7 +1038,7 @@ public partial class BattleController : MonoBehaviour {
                 BattleArmy tArmy = (BattleArmy)target;
                 attackerArmy.Attack(tArmy.pos);
                 // An idle own army that is attacked and has no target turns on its attacker.
-                if (tArmy.side == BattleObject.ObjectSide.Object_Side_Self && tArmy.armyState == BattleArmy.ArmyState.Army_State_Wait) {
+                if (tArmy.side == BattleObject.ObjectSide.Object_Side_Self && tArmy.armyState == BattleArmy.ArmyState.Army_State_StandBy) {
                     if (tArmy.targetObject == null) {
                         tArmy.SetTargetObject(attackerArmy);
                     }

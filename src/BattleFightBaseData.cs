@@ -38,5 +38,5 @@ public class BattleFightBaseData
     public int mapId = -1;        //战斗地图
     public BattleFightSetting setting;
     public JsonObject failGuide;
-    public ActionData.ActionType failGuideType = ActionData.ActionType.ACT_CITY;
+    public ActionData.ActionType failGuideType = ActionData.ActionType.BuildCity;
 }

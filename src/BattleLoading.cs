@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using ValleZa;
 using SimpleJson;
 using System.Collections.Generic;
 

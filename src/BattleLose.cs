@@ -4,7 +4,7 @@ public class BattleLose : View {
   UIButton btnOk;
   UIButton btnTeam;
 
-  public ActionData.ActionType loseGuideType = ActionData.ActionType.None;
+  public ActionData.ActionType loseGuideType = ActionData.ActionType.Unknow;
   public bool needGuide = false;
 
   public UISprite icon;

@@ -350,7 +350,8 @@ public class BattleObject : MonoBehaviour
     public enum ObjectType
     {
         Object_Army,
-        Object_Building
+        Object_Building,
+        Object_Type_Army = Object_Army,
     };
     //
     // 反击阵营

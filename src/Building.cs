@@ -291,7 +291,7 @@ public class Building {
 	/// <param name="data">{kind, level, rest_time}</param>
 	public void build(SimpleJson.JsonObject data)
 	{
-		if(type != BuildTypes.SPACE)
+		if(this.type != BuildTypes.SPACE)
 		{
 			 throw new System.Exception("非空地不能建造.");
 		}

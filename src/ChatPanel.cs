@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJson;
-using Welvavio.Net;
-using app;
 
 
 public class ChatPanel : PopupView
@@ -422,7 +420,7 @@ public class ChatPanel : PopupView
 				PopupView.CloseAll();
 
 				BagPanel.tab_on_start = BagPanel.TabId.HongBao;
-				Util.CreateView<BagPanel>().Show (View.AnimatorType.Fade, atEnd: null, beginTime: .2f, initTime: .2f);
+				Util.CreateView<BagPanel>().Show (View.AnimatorType.Fade, duration: .2f, delay: .2f);
 			} else {
 				MessageBox.confirm ("[78523a]加入军团后才能发红包哦,现在去加吗？[-]", ok => {
 					if(!ok){

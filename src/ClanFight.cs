@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJson;
-using Defines;
+using static Defines;
 
 /// <summary>
 /// Guild war panel: loads war state, switches between sign-up and in-war views, and opens rules,

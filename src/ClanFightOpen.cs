@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using SimpleJson;
-using AssemblyCSharp;
 
 /// <summary>
 /// Fight-in-progress screen. It needs model set before Start, because without it no listeners or
@@ -324,16 +323,16 @@ public class ClanFightOpen : PopupView
 
                 break;
             case "search1":
-                AssemblyCSharp.fightInfo f1 = Util.CreateView<AssemblyCSharp.fightInfo>(string.Empty);
+                fightInfo f1 = Util.CreateView<fightInfo>(string.Empty);
                 f1.tpid = model.clanInfo.id1;
 
                 break;
             case "search2":
-                AssemblyCSharp.fightInfo f2 = Util.CreateView<AssemblyCSharp.fightInfo>(string.Empty);
+                fightInfo f2 = Util.CreateView<fightInfo>(string.Empty);
                 f2.tpid = model.clanInfo.id2;
                 break;
             case "search3":
-                AssemblyCSharp.fightInfo f3 = Util.CreateView<AssemblyCSharp.fightInfo>(string.Empty);
+                fightInfo f3 = Util.CreateView<fightInfo>(string.Empty);
                 f3.tpid = model.clanInfo.id3;
 
                 break;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJson;
-using AssemblyCSharp;
 
 /// <summary>
 /// Clan war hub. It shows a sign-up view before the fight opens and a fight view with tabs after.

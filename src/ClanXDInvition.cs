@@ -1,6 +1,5 @@
 using SimpleJson;
 using UnityEngine;
-using UnityEngine.Assertions;
 
     /// <summary>
     /// Popup with no behaviour of its own beyond PopupView.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 
 /// <summary>
 /// Tips dialog; an empty or null tips value keeps the label text set in the scene.

@@ -118,7 +118,7 @@ public class EquipmentList : ListView<EquipmentModel,EquipmentListItem> {
         List<string> ids = new List<string>();
         int growAdd =0;
         recycle_items.ForEach(it => {
-            ids.Add(it.model.id.GetString());
+            ids.Add(it.model.id.ToString());
             // Grow of 16 or more is treated as purple and needs an extra confirm before breakdown.
             if(it.model.grow>=16){
                 growAdd++;

@@ -70,12 +70,6 @@ public class FightController : Controller
 		battle_main.battleType = type;
 		switch(type)
 		{
-		case Defines.BattleType.Battle_Type_Normal:
-		case Defines.BattleType.Battle_Type_Special:
-		case Defines.BattleType.Battle_Type_Mission:
-		case Defines.BattleType.Battle_Type_Attack_City:
-		case Defines.BattleType.Battle_Type_Fb:
-		case Defines.BattleType.Battle_Type_RedpackRace:
 		// Every non-PvP type, including unlisted ones, takes the PvE path with BattleFightData.
 		default:
 			BattleFightData fight_data = new BattleFightData(data);

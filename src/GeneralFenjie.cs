@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Models;
-using Proto;
 using SimpleJson;
 using UnityEngine;
 

@@ -41,7 +41,7 @@ public class GeneralHead : View {
 		}
 	}
 
-	private ArmyTypes _armyType = ArmyTypes.unknow;
+	private ArmyTypes _armyType = ArmyTypes.Unknow;
 	public ArmyTypes armyType 
 	{ 
 		get { 
@@ -230,7 +230,7 @@ public class GeneralHead : View {
 		// LoadTexture.
 		frameCount = Time.frameCount;
 		mBorder.spriteName = GeneralModel.getBorderSpriteName(grow, rate);
-		if(armyType != ArmyTypes.unknow) {
+		if(armyType != ArmyTypes.Unknow) {
 			mArmyType.spriteName = GeneralModel.getArmySpriteName(armyType);
 			mArmyType.gameObject.SetActive(bArmyType_enabled);
 		} else  {

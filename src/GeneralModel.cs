@@ -229,7 +229,7 @@ public class GeneralModel :  BaseGeneralModel{
 	/// Steps to the next value in Enum.GetValues order, which is sorted by numeric value. SS is
 	/// never advanced, so it maps to itself.
 	/// </summary>
-	public GeneralModel.GeneralRate ChooseNextSprite(GeneralRate rate) {
+	public GeneralRate ChooseNextSprite(GeneralRate rate) {
 		GeneralRate result = rate;
 		Type type = typeof(GeneralRate);
 		Array vals = Enum.GetValues(type);
@@ -1269,9 +1269,9 @@ public class GeneralModel :  BaseGeneralModel{
         { "S", 2 },
     };
     static Dictionary<string, int> anv = new Dictionary<string, int> {
-        { "N", (int)GeneralModel.GeneralRate.N },
-        { "R", (int)GeneralModel.GeneralRate.R },
-        { "S", (int)GeneralModel.GeneralRate.SR },
+        { "N", (int)GeneralRate.N },
+        { "R", (int)GeneralRate.R },
+        { "S", (int)GeneralRate.SR },
     };
     /// <summary>
     /// Throws when the config file could not be loaded. Returns null when typeId is simply not in
@@ -1290,17 +1290,17 @@ public class GeneralModel :  BaseGeneralModel{
         return null;
     }
 
-    public static GeneralModel.GeneralRate getRate(string kind,int evo) {
-        var temp_rate = GeneralModel.GeneralRate.N;
+    public static GeneralRate getRate(string kind,int evo) {
+        var temp_rate = GeneralRate.N;
         switch (kind) {
             case "N":
-                temp_rate = GeneralModel.GeneralRate.N;
+                temp_rate = GeneralRate.N;
                 break;
             case "R":
-                temp_rate = GeneralModel.GeneralRate.R;
+                temp_rate = GeneralRate.R;
                 break;
             case "S":
-                temp_rate = GeneralModel.GeneralRate.SR;
+                temp_rate = GeneralRate.SR;
                 break;
         }
         // This adds the evolution count to the enum value, so it relies on the upgrade ranks

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameEnum;
 
 /// <summary>
 /// Tutorial panel for three fixed starter heroes. The caller reads chooseModel once hasChoose

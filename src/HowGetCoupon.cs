@@ -54,7 +54,7 @@ public class HowGetCoupon : PopupView {
                break;
            case "first_pur":
                {
-                   app.GoTo(ControllerId.Fb, beforeCall: null, afterCall: null);
+                   app.GoTo(ControllerId.Fb);
                    // Set after GoTo so the stage panel knows to open its first-purchase reward
                    // view.
                    FbPanel.OpenFbreward = true;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Collections;
 using SimpleJson;
-using hg.NGUIExt;
 using UnityEngine;
 
 public class ListView<T_MODEL, T_SCRIPT> : View where T_MODEL : Model, new() where T_SCRIPT : ListItem<T_MODEL>

@@ -159,7 +159,7 @@ public class MailItem : View {
 	public static MailItem Create( GameObject parent, MailModel model )
     {
 		// Rows with prizes use the prefab with a claim area, others the text-only one.
-		var childPrefab = global::Resources.Load<GameObject>(
+		var childPrefab = UnityEngine.Resources.Load<GameObject>(
 			(model.prizes.Count > 0 ? "prefab2/common/MailItem" : "prefab2/common/MailItemTextOnly")
         );
         var childGo = NGUITools.AddChild(parent, childPrefab);

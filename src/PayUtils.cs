@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using LanvarioNetwork;
 
 /// <summary>
 /// Pay utils. provides third pay platform transaction functions

@@ -38,4 +38,8 @@ public class PomeloRequest
     public PomeloResponse Response { get { return response; } set { response = value; } }
 
     public System.Action<PomeloResponse> callback { get; private set; }
+
+    // For `yield return req.waitDone(cb)`: cb runs inside the waiting coroutine, before the code after the yield.
+    public Coroutine waitDone(System.Action<PomeloResponse> cb) { return NetworkManager.instance.StartCoroutine(doWaitDone(cb)); }
+    System.Collections.IEnumerator doWaitDone(System.Action<PomeloResponse> cb) { while (!IsDone) yield return null; cb(Response); }
 }

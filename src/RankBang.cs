@@ -2,8 +2,6 @@ using System.ComponentModel;
 using SimpleJson;
 using UnityEngine;
 
-using StepData;
-using play;
 
 /// <summary>
 /// Popup with two tabs sharing one header: the champion list and the special list, each with its

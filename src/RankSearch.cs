@@ -1,7 +1,6 @@
 using SimpleJson;
 using UnityEngine;
 
-using StepData;
 
 public class RankSearch : View
 {

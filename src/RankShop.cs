@@ -2,7 +2,6 @@ using System.ComponentModel;
 using SimpleJson;
 
 using System.Collections.Generic;
-using StepData;
 
 
 /// <summary>

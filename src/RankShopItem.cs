@@ -1,8 +1,6 @@
 using System;
 using SimpleJson;
 using UnityEngine;
-using StepData;
-using play;
 
 /// <summary>
 /// One exchange entry. Remaining uses are tracked in nowCnt, and the header prestige label is

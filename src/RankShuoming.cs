@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using SimpleJson;
 using UnityEngine;
-using StepData;
 
 public class RankShuoming : View
 {

@@ -4,8 +4,6 @@ using SimpleJson;
 using UnityEngine;
 
 using System.Collections.Generic;
-using StepData;
-using play;
 
 /// <summary>
 /// Arena battle log. Rows where you lost a defence and have not yet taken revenge get a fight-back

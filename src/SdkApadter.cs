@@ -280,7 +280,7 @@ public class SdkApadter : MonoBehaviour
 
 		// A login arriving while a controller is active is treated as an account switch, using the
 		// new token.
-		if (app.CurrentCtrlId != ControllerId.NONE)
+		if (app.CurrentCtrlId != ControllerId.None)
 		{
 			app.Logout (true, tokenId);
 		}

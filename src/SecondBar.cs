@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ghost.Utils;
 using UnityEngine;
 
 /// <summary>

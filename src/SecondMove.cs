@@ -1,5 +1,3 @@
-using Ghost.Net;
-using Ghost.Utils;
 using UnityEngine;
 
 /// <summary>

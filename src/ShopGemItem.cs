@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 using SimpleJson;
-using LuaInterface;
 using System.Collections.Generic;
-using ValleZa;
 
 /// <summary>
 /// One shop entry built from a JsonObject whose "get" holds the goods, "cost" the price and "desc"

@@ -92,9 +92,9 @@ public class TeamCompare : PopupView
         this.Find<UILabel>("name", a.transform).text = model.colorName;
         this.Find<UILabel>("power", a.transform).text = model.power.ToString();
         this.Find<UISprite>("type", a.transform).spriteName = model.armySpriteName;
-        double rate = model.rate;
-        // The rate is cut to an integer for the sprite name, for example 2.7 gives
-        // "outbox_head_+2"; a rate under 1 gives 0 and leaves the kind badge as the prefab has it.
+        double rate = (int)model.rate;
+        // The rate's number picks the sprite name, for example R (2) gives "outbox_head_+2";
+        // N (0) leaves the kind badge as the prefab has it.
         int num = (int)rate;
         bool flag = num != 0;
         if (flag)
@@ -115,7 +115,7 @@ public class TeamCompare : PopupView
         this.Find<UILabel>("name", a.transform).text = model.colorName;
         this.Find<UILabel>("power", a.transform).text = model.power.ToString();
         this.Find<UISprite>("type", a.transform).spriteName = model.armySpriteName;
-        double rate = model.rate;
+        double rate = (int)model.rate;
         int num = (int)rate;
         bool flag = num != 0;
         if (flag)

@@ -30,6 +30,7 @@ public class TeamEquuipmentItem : MonoBehaviour
 	GameObject goInnerBorder;
 	GameObject goTexture;
 	GameObject goLight;
+	public GameObject topLight { get { return goLight; } }
 	GameObject goLabel;
 	GameObject goAdd;
 	GameObject goLoading;

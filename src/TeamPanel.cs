@@ -1055,8 +1055,8 @@ public partial class TeamPanel : PopupView {
 		private void UpdateEquipmentInfo(){
 			var equips = CurrentEquipments;
 			if(equips == null){
-				foreach(var item in equipmentItems.Values){
-					item.state = TeamEquuipmentItem.State.Default;
+				foreach(var slot in equipmentItems.Values){
+					slot.state = TeamEquuipmentItem.State.Default;
 				}
 				return;
 			}

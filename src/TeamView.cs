@@ -526,7 +526,7 @@ public class TeamView : View {
 		EquipmentModel fixEquip = null;
 		Dictionary<string, object> kv = null;
 		if (clear || size == 0) {
-			yield return NetworkManager.instance.Request_New("player.equipHandler.freeEquips").waitDone(response => {
+			yield return NetworkManager.instance.Request("player.equipHandler.freeEquips").waitDone(response => {
 				var list = response.getList();
 				fixEquip = null;
 				size = list.Count;

@@ -1,4 +1,3 @@
-using ValleZa;
 
 /// <summary>
 /// Moves a UIProgressBar value in a straight line from "from" to "to" over the tween.

@@ -247,12 +247,12 @@ public class UnlockChecker : MonoBehaviour
 				// show xiaoqian dialog & listen click for teach how to open activities & list
 				GameObject go = NGUITools.AddChild (GameApplication.instance.gameObject, Resources.Load<GameObject> ("prefab2/guide/GuiderPanel"));
 				GuiderPanel guider = go.GetComponent<GuiderPanel> ();
-				guider.Show (AnimatorType.None);
+				guider.Show (View.AnimatorType.None);
 		
 				// show xiaoqian
 				Texture2D texture = Resources.Load<Texture2D> ("UI/guide/guide_generals_02");
 				StoryDialog dialog = StoryDialog.createDialog (null, go);
-				dialog.Show (AnimatorType.None);
+				dialog.Show (View.AnimatorType.None);
 				dialog.mask.gameObject.SetActive (false);
 				dialog.setPic (texture);
 				string unlockName = string.Empty;
@@ -339,19 +339,19 @@ public class UnlockChecker : MonoBehaviour
 
 				GameObject go = NGUITools.AddChild (GameApplication.instance.gameObject, Resources.Load<GameObject> ("prefab2/guide/GuiderPanel"));
 				GuiderPanel guider = go.GetComponent<GuiderPanel> ();
-				guider.Show (AnimatorType.None);
+				guider.Show (View.AnimatorType.None);
 
 				// show xiaoqian
                 Texture2D texture = Resources.Load<Texture2D>("UI/guide/guide_generals_02");
 				StoryDialog dialog = StoryDialog.createDialog (null, go);
-				dialog.Show (AnimatorType.None);
+				dialog.Show (View.AnimatorType.None);
 				dialog.mask.gameObject.SetActive (false);
 				dialog.setPic (texture);
 				dialog.setText ("恭喜主公，决斗功能开启，去看看吧。");
 
 				// listen mask click
 				yield return StartCoroutine (guider.ListenClick ());
-				dialog.Hide (AnimatorType.None);
+				dialog.Hide (View.AnimatorType.None);
 
 				// point to bottom pvp
 				BottomBar bottomBar = UIMain.instance.bottomBar;
@@ -372,7 +372,7 @@ public class UnlockChecker : MonoBehaviour
 						yield return null;
 				}
 
-				dialog.Show (AnimatorType.None);
+				dialog.Show (View.AnimatorType.None);
 				dialog.setText ("在决战里面可以挑战其他玩家，提升排名，还可以抢夺金币和木材。排名高还可以得到更多的奖励哦。");
 
 				yield return StartCoroutine (guider.ListenClick ());
@@ -427,7 +427,7 @@ public class UnlockChecker : MonoBehaviour
 				HongBaoOpener opener = Util.CreateView<HongBaoOpener> ();
 				opener.is_grab = true;
 				opener.model = data.ext as MyHongBaoModel;
-				opener.Show (AnimatorType.None);
+				opener.Show (View.AnimatorType.None);
 
 				// Relies on Unity's destroyed-object null check: the loop ends when the opener is
 				// destroyed.
@@ -460,7 +460,7 @@ public class UnlockChecker : MonoBehaviour
 				unlockGuider.onClosed = delegate(bool isHide) {
 						closed = true;
 				};
-				unlockGuider.Show (AnimatorType.None);
+				unlockGuider.Show (View.AnimatorType.None);
 
 				while (!closed && unlockGuider != null) {
 						yield return null;
@@ -482,12 +482,12 @@ public class UnlockChecker : MonoBehaviour
 
 				GameObject go = NGUITools.AddChild (GameApplication.instance.gameObject, Resources.Load<GameObject> ("prefab2/guide/GuiderPanel"));
 				GuiderPanel guider = go.GetComponent<GuiderPanel> ();
-				guider.Show (AnimatorType.None);
+				guider.Show (View.AnimatorType.None);
 
 				// show xiaoqian
 				Texture2D texture = Resources.Load<Texture2D> ("UI/guide/guide_generals_02");
 				StoryDialog dialog = StoryDialog.createDialog (null, go);
-				dialog.Show (AnimatorType.None);
+				dialog.Show (View.AnimatorType.None);
 				dialog.mask.gameObject.SetActive (false);
 				dialog.setPic (texture);
 				dialog.setText ("恭喜主公，解锁了进阶功能，去看看吧。");
@@ -504,7 +504,7 @@ public class UnlockChecker : MonoBehaviour
 				yield return StartCoroutine (guider.ListenClick (false));
 				guider.HideCursor ();
 
-				dialog.Hide (AnimatorType.None);
+				dialog.Hide (View.AnimatorType.None);
  
 				// show team panel
 				TeamPanel teamPanel = uiMain.ShowTeamPanel ();

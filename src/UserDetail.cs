@@ -44,7 +44,7 @@ public class UserDetail : PopupView
         UpdateContent();
         // The friend button is wired up only for non-friends, so the handler is added at most
         // once.
-        if (model.friend_state == FriendState.NotFriend)
+        if (model.friend_state == PlayerDetailModel.FriendState.NotFriend)
         {
             EventDelegate.Add(btnMakeFriend.onClick, MakeFriend);
             btnMakeFriend.gameObject.SetActive(true);

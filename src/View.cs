@@ -337,6 +337,8 @@ public class View : MonoBehaviour
         OnShow();
     }
 
+    public void Close() { Close(AnimatorType.None); }   // parameterless, so it can be an EventDelegate.Callback
+
     /// <summary>
     /// bDestroyIt=false only deactivates the object so it can be shown again; Hide is the shorthand
     /// for that.

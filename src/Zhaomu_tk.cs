@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using SimpleJson;
-using ProtomessageMsg;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Recruitment popup for general_type "N", "R" or "S". It scrolls a gallery of hero pictures from

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
+using SimpleJson;
 
 /// <summary>
 /// Timed-mission popup with six stages ("qiu1" to "qiu6"); stage states from the server are 0 not

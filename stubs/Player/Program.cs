@@ -1,0 +1,249 @@
+// Stand-in of the Unity player: the start. It builds the scene root that the game's first scene
+// holds ("GameApplication" with its components and a child UI camera), runs the engine stand-in's
+// frames about 30 times a second, prints the screen and takes typed commands on standard input:
+//   screen | click PATH | type PATH TEXT | wait SECONDS | quit
+// Animation clips are missing art: the methods that their clips' events call are sent one second
+// after such a component starts on a placeholder object, as the end of a blank clip.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+	public static class Scene
+	{
+		// component type -> the method that its clip's event calls (named in the code's comments)
+		static readonly Dictionary<string, string> clipEvents = new Dictionary<string, string> {
+			{ "WelcomeLogo", "PlayEnd" },
+			{ "BattleStartPanel", "StartBattle" },
+			{ "WuJiangOneAni", "OnAnimatorFinish" },
+			{ "BuildingCompleteAnimController", "OnFinish" },
+		};
+		static readonly List<KeyValuePair<float, MonoBehaviour>> pendingClips = new List<KeyValuePair<float, MonoBehaviour>>();
+		static bool hooked;
+
+		public static GameObject Build(string gateUrl, string account, string dataDir)
+		{
+			EngineHost.Reset();
+			pendingClips.Clear();
+			if (!hooked)
+			{
+				hooked = true;
+				EngineHost.ComponentStarting += OnComponentStarting;
+			}
+			EngineHost.PersistentDataPath = dataDir;
+			SdkActivity.account = account;
+			GameApplication.GateUrl = gateUrl;
+			Defines.HTTP_GATE_URL_BACKUP = gateUrl;
+
+			GameObject root = new GameObject("GameApplication");
+			root.SetActive(false);
+			root.AddComponent<UIRoot>();
+			root.AddComponent<NetworkManager>();
+			root.AddComponent<SdkApadter>();
+			root.AddComponent<UnlockChecker>().enabled = false;
+			root.AddComponent<UnityMessageReceiver>();
+			GameApplication app = root.AddComponent<GameApplication>();
+			GameObject cam = new GameObject("Camera");
+			cam.transform.parent = root.transform;
+			cam.AddComponent<Camera>();
+			app.uiCamera = cam.AddComponent<UICamera>();
+			app.sdkApadter = root.GetComponent<SdkApadter>();
+			root.SetActive(true);
+			return root;
+		}
+
+		static void OnComponentStarting(MonoBehaviour mb)
+		{
+			if (clipEvents.ContainsKey(mb.GetType().Name) && EngineHost.IsPlaceholder(mb.gameObject))
+				pendingClips.Add(new KeyValuePair<float, MonoBehaviour>(Time.time + 1f, mb));
+		}
+
+		public static void Frame()
+		{
+			foreach (var clip in pendingClips.Where(c => c.Key <= Time.time).ToList())
+			{
+				pendingClips.Remove(clip);
+				if (clip.Value != null)
+					clip.Value.SendMessage(clipEvents[clip.Value.GetType().Name], SendMessageOptions.DontRequireReceiver);
+			}
+			EngineHost.RunFrame();
+		}
+
+		public static void RunFor(float seconds)
+		{
+			int frames = Mathf.CeilToInt(seconds / EngineHost.FrameTime);
+			for (int i = 0; i < frames; i++)
+				Frame();
+		}
+
+		/// Runs frames until the condition holds or the seconds of game time pass; real time is
+		/// given too, for answers from the server.
+		public static bool RunUntil(Func<bool> condition, float seconds)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			float gameEnd = Time.time + seconds;
+			while (!condition())
+			{
+				if (DateTime.Now > end && Time.time > gameEnd)
+					return false;
+				Frame();
+				Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		static string PathOf(Transform t)
+		{
+			return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+		}
+
+		static IEnumerable<GameObject> Active()
+		{
+			return EngineHost.AllObjects().Where(go => go != null && go.activeInHierarchy);
+		}
+
+		// GetComponents never grows a placeholder object, as GetComponent does
+		static T Get<T>(GameObject go) where T : Component
+		{
+			T[] found = go.GetComponents<T>();
+			return found.Length > 0 ? found[0] : null;
+		}
+
+		static bool Clickable(GameObject go)
+		{
+			UIButton button = Get<UIButton>(go);
+			if (button != null)
+				return button.isEnabled;
+			if (Get<UIEventListener>(go) != null || Get<UIToggle>(go) != null || Get<Collider>(go) != null)
+				return true;
+			return go.GetComponents<MonoBehaviour>().Any(mb => mb.GetType().GetMethod("OnClick",
+				System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
+		}
+
+		/// The active widgets as "path: text", with " [click]" on what can be clicked.
+		public static string Screen()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (GameObject go in Active().OrderBy(g => PathOf(g.transform), StringComparer.Ordinal))
+			{
+				List<string> parts = new List<string>();
+				UILabel label = Get<UILabel>(go);
+				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) parts.Add(label.text.Replace("\n", "\\n"));
+				UIInput input = Get<UIInput>(go);
+				if (input != null) parts.Add("input \"" + input.value + "\"");
+				UIToggle toggle = Get<UIToggle>(go);
+				if (toggle != null) parts.Add("toggle " + (toggle.value ? "on" : "off"));
+				UIProgressBar bar = Get<UIProgressBar>(go);
+				if (bar != null) parts.Add("progress " + bar.value.ToString("0.00"));
+				UISprite sprite = Get<UISprite>(go);
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite " + sprite.spriteName);
+				bool click = Clickable(go);
+				if (parts.Count == 0 && !click)
+					continue;
+				sb.Append(PathOf(go.transform)).Append(": ").Append(string.Join(" | ", parts.ToArray()));
+				if (click) sb.Append(" [click]");
+				sb.Append('\n');
+			}
+			return sb.ToString();
+		}
+
+		/// The active object at a full path, or the one whose path ends with "/PATH".
+		public static GameObject Find(string path)
+		{
+			List<GameObject> found = Active().Where(go => {
+				string p = PathOf(go.transform);
+				return p == path || p.EndsWith("/" + path, StringComparison.Ordinal);
+			}).ToList();
+			GameObject exact = found.FirstOrDefault(go => PathOf(go.transform) == path);
+			if (exact != null)
+				return exact;
+			if (found.Count != 1)
+				throw new ArgumentException((found.Count == 0 ? "no active object at " : "more than one object at ") + path);
+			return found[0];
+		}
+
+		public static void Click(string path)
+		{
+			UICamera.Click(Find(path));
+		}
+
+		public static void Type(string path, string text)
+		{
+			UIInput input = Get<UIInput>(Find(path));
+			if (input == null)
+				throw new ArgumentException("no input at " + path);
+			input.value = text;
+		}
+	}
+
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string gate = "http://127.0.0.1:8106/", account = "player", data = "player-data";
+			for (int i = 0; i + 1 < args.Length; i += 2)
+			{
+				switch (args[i])
+				{
+				case "--gate": gate = args[i + 1]; break;
+				case "--account": account = args[i + 1]; break;
+				case "--data": data = args[i + 1]; break;
+				}
+			}
+			System.IO.Directory.CreateDirectory(data);
+			Scene.Build(gate, account, System.IO.Path.GetFullPath(data));
+
+			ConcurrentQueue<string> commands = new ConcurrentQueue<string>();
+			bool inputClosed = false;
+			Thread reader = new Thread(() => {
+				string line;
+				while ((line = Console.ReadLine()) != null)
+					commands.Enqueue(line);
+				inputClosed = true;
+			});
+			reader.IsBackground = true;
+			reader.Start();
+
+			DateTime waitUntil = DateTime.MinValue;
+			while (true)
+			{
+				DateTime frameStart = DateTime.Now;
+				string command;
+				while (frameStart >= waitUntil && commands.TryDequeue(out command))
+				{
+					string[] words = command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+					if (words.Length == 0)
+						continue;
+					try
+					{
+						switch (words[0])
+						{
+						case "screen": Console.Write(Scene.Screen()); break;
+						case "click": Scene.Click(string.Join(" ", words.Skip(1).ToArray())); break;
+						case "type": Scene.Type(words[1], words.Length > 2 ? words[2] : string.Empty); break;
+						case "wait": waitUntil = DateTime.Now.AddSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+						case "quit": return 0;
+						default: Console.WriteLine("commands: screen | click PATH | type PATH TEXT | wait SECONDS | quit"); break;
+						}
+					}
+					catch (Exception e)
+					{
+						Console.WriteLine("error: " + e.Message);
+					}
+					Console.Out.Flush();
+				}
+				if (EngineHost.QuitRequested || (inputClosed && commands.IsEmpty && DateTime.Now >= waitUntil))
+					return 0;
+				Scene.Frame();
+				int rest = (int)(EngineHost.FrameTime * 1000 - (DateTime.Now - frameStart).TotalMilliseconds);
+				if (rest > 0)
+					Thread.Sleep(rest);
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Starts the game: the server stand-in (gate on 127.0.0.1:8106, connector on 127.0.0.1:3010) and the
+# player stand-in together. Arguments go to the player: --account NAME [--data DIR].
+set -e
+cd "$(dirname "$0")/.."
+dotnet build stubs/GameServer/GameServer.csproj -v q -nologo > /dev/null
+dotnet build stubs/Player/Player.csproj -v q -nologo > /dev/null
+dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll --gate-port 8106 --port 3010 < /dev/null &
+server=$!
+trap 'kill $server 2>/dev/null' EXIT
+sleep 1
+dotnet stubs/Player/bin/Debug/net10.0/UnityPlayer.dll --gate http://127.0.0.1:8106/ "$@"
