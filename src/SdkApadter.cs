@@ -278,9 +278,9 @@ public class SdkApadter : MonoBehaviour
 
 		GameApplication app = GameApplication.instance;
 
-		// A login arriving while a controller is active is treated as an account switch, using the
-		// new token.
-		if (app.CurrentCtrlId != ControllerId.None)
+		// A login arriving while a controller other than Welcome is active is treated as an account
+		// switch, using the new token.
+		if (app.CurrentCtrlId != ControllerId.Welcome)
 		{
 			app.Logout (true, tokenId);
 		}

@@ -52,8 +52,17 @@ namespace GameServer
         }
     }
 
-    static class Routes
+    static partial class Routes
     {
+        /// <summary>Each job area adds its routes in its own file as a static field named *Routes of the table's type.</summary>
+        static Routes()
+        {
+            foreach (System.Reflection.FieldInfo f in typeof(Routes).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+                if (f.Name.EndsWith("Routes") && f.FieldType == Table.GetType())
+                    foreach (KeyValuePair<string, Func<Ctx, JsonObject, object>> r in (Dictionary<string, Func<Ctx, JsonObject, object>>)f.GetValue(null))
+                        Table[r.Key] = r.Value;
+        }
+
         public static readonly Dictionary<string, Func<Ctx, JsonObject, object>> Table = new Dictionary<string, Func<Ctx, JsonObject, object>>
         {
             { "connector.entryHandler.entry", Entry },

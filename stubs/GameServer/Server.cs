@@ -73,10 +73,14 @@ namespace GameServer
             }
         }
 
-        /// <summary>Changes an account's state in place under the server's lock (a test's set-up).</summary>
+        /// <summary>Changes an account's state in place under the server's lock, making the account if it is new (a test's set-up).</summary>
         public void Edit(string account, Action<JsonObject> edit)
         {
-            lock (Sync) edit(byName[account].State);
+            lock (Sync)
+            {
+                Account a;
+                edit((byName.TryGetValue(account, out a) ? a : NewAccount(account)).State);
+            }
         }
 
         /// <summary>Sends a push {route, ...body} to the account's connection, if it is connected.</summary>

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using SimpleJson;
 using UnityEngine;
 
 namespace UnityPlayer
@@ -23,6 +24,9 @@ namespace UnityPlayer
 			{ "WuJiangOneAni", "OnAnimatorFinish" },
 			{ "BuildingCompleteAnimController", "OnFinish" },
 		};
+		// prefab path -> child path ("" = root) -> the scripts that the missing prefab carries there and
+		// that the code relies on without asking for them (prefab-scripts.json)
+		static JsonObject prefabScripts;
 		static readonly List<KeyValuePair<float, MonoBehaviour>> pendingClips = new List<KeyValuePair<float, MonoBehaviour>>();
 		static bool hooked;
 
@@ -34,6 +38,9 @@ namespace UnityPlayer
 			{
 				hooked = true;
 				EngineHost.ComponentStarting += OnComponentStarting;
+				prefabScripts = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(System.IO.File.ReadAllText(
+					System.IO.Path.Combine(AppContext.BaseDirectory, "prefab-scripts.json")));
+				EngineHost.PrefabLoaded += AddPrefabScripts;
 			}
 			EngineHost.PersistentDataPath = dataDir;
 			SdkActivity.account = account;
@@ -43,6 +50,7 @@ namespace UnityPlayer
 			GameObject root = new GameObject("GameApplication");
 			root.SetActive(false);
 			root.AddComponent<UIRoot>();
+			root.AddComponent<UIPanel>();
 			root.AddComponent<NetworkManager>();
 			root.AddComponent<SdkApadter>();
 			root.AddComponent<UnlockChecker>().enabled = false;
@@ -53,8 +61,27 @@ namespace UnityPlayer
 			cam.AddComponent<Camera>();
 			app.uiCamera = cam.AddComponent<UICamera>();
 			app.sdkApadter = root.GetComponent<SdkApadter>();
+			// SoundManager finds the scene's SoundHelper, with its music and effect sources
+			GameObject sound = new GameObject("SoundHelper");
+			sound.transform.parent = root.transform;
+			sound.AddComponent<AudioSource>();
+			sound.AddComponent<AudioSource>();
+			sound.AddComponent<SoundHelper>();
 			root.SetActive(true);
 			return root;
+		}
+
+		static void AddPrefabScripts(string path, GameObject prefab)
+		{
+			object children;
+			if (!prefabScripts.TryGetValue(path, out children))
+				return;
+			foreach (KeyValuePair<string, object> child in (JsonObject)children)
+			{
+				GameObject go = child.Key == "" ? prefab : prefab.transform.Find(child.Key).gameObject;
+				foreach (object script in (JsonArray)child.Value)
+					go.AddComponent(typeof(GameApplication).Assembly.GetType((string)script, true));
+			}
 		}
 
 		static void OnComponentStarting(MonoBehaviour mb)
@@ -224,6 +251,7 @@ namespace UnityPlayer
 						switch (words[0])
 						{
 						case "screen": Console.Write(Scene.Screen()); break;
+						case "tree": foreach (var g in EngineHost.AllObjects()) Console.WriteLine(g.activeSelf + " " + g.activeInHierarchy + " " + g.transform.parent?.name + "/" + g.name + " " + string.Join(",", g.GetComponents<Component>().Select(c => c.GetType().Name))); break;
 						case "click": Scene.Click(string.Join(" ", words.Skip(1).ToArray())); break;
 						case "type": Scene.Type(words[1], words.Length > 2 ? words[2] : string.Empty); break;
 						case "wait": waitUntil = DateTime.Now.AddSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;

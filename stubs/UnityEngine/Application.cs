@@ -1,14 +1,11 @@
-// Stand-in of the Unity engine's Application on an Android device: the data paths (persistentDataPath is the folder
-// that the player or the tests set), level loading (the next frame destroys what is not DontDestroyOnLoad, loads a
-// blank placeholder scene and sends OnLevelWasLoaded), Quit (OnApplicationQuit, then EngineHost.QuitRequested) and
-// OpenURL (logged: no browser here).
+// Stand-in of the Unity engine's Application: persistentDataPath (the folder that the player or the tests set),
+// level loading (the next frame destroys what is not DontDestroyOnLoad, loads a blank placeholder scene and sends
+// OnLevelWasLoaded), Quit (OnApplicationQuit, then EngineHost.QuitRequested) and OpenURL (logged: no browser here).
 using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-
     public static class Application
     {
         // the build's scene list: only "battlefield" = 2 is known (GameApplication.OnLevelWasLoaded); the first is the start scene
@@ -16,17 +13,9 @@ namespace UnityEngine
         static int level;
 
         public static string persistentDataPath { get { Directory.CreateDirectory(EngineHost.PersistentDataPath); return EngineHost.PersistentDataPath; } }
-        public static string temporaryCachePath { get { string p = Path.Combine(EngineHost.PersistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
-        public static string dataPath { get { return System.AppContext.BaseDirectory; } }
-        public static string streamingAssetsPath { get { return Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets"); } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static int loadedLevel { get { return level; } }
-        public static string loadedLevelName { get { return levels[level]; } }
         public static bool isLoadingLevel { get { return EngineHost.LoadingLevel; } }
 
         public static void LoadLevel(string name) { EngineHost.LoadLevel(name, null); }

@@ -27,12 +27,8 @@ namespace UnityEngine
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { Write(LogType.Log, Text(message)); }
-        public static void Log(object message, Object context) { Write(LogType.Log, Text(message)); }
         public static void LogWarning(object message) { Write(LogType.Warning, Text(message)); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, Text(message)); }
         public static void LogError(object message) { Write(LogType.Error, Text(message)); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, Text(message)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception.ToString()); }
     }
 }

@@ -18,6 +18,9 @@ namespace UnityEngine
         static string persistentDataPath = Path.Combine(AppContext.BaseDirectory, "PersistentData");
         public static string PersistentDataPath { get { return persistentDataPath; } set { persistentDataPath = value; PlayerPrefs.Unload(); } }
         public static event Action<MonoBehaviour> ComponentStarting;
+        // raised when a blank placeholder prefab is made for a Resources path (the start binds its scripts here)
+        public static event Action<string, GameObject> PrefabLoaded;
+        internal static void OnPrefabLoaded(string path, GameObject prefab) { if (PrefabLoaded != null) PrefabLoaded(path, prefab); }
         public static bool QuitRequested { get; internal set; }
 
         static readonly List<GameObject> objects = new List<GameObject>();
@@ -52,10 +55,6 @@ namespace UnityEngine
             PlayerPrefs.Unload();
         }
 
-        public static void ApplicationPause(bool paused)
-        {
-            foreach (MonoBehaviour mb in LiveBehaviours()) Call(mb, "OnApplicationPause", paused);
-        }
         internal static void ApplicationQuit()
         {
             QuitRequested = true;
@@ -112,7 +111,7 @@ namespace UnityEngine
                     mb.m_Started = true;
                     if (ComponentStarting != null) Guard(() => ComponentStarting(mb));
                     IEnumerator routine = Call(mb, "Start") as IEnumerator;
-                    if (routine != null && !mb.m_Destroyed) StartCoroutine(mb, routine, null);
+                    if (routine != null && !mb.m_Destroyed) StartCoroutine(mb, routine);
                 }
             }
         }
@@ -372,7 +371,7 @@ namespace UnityEngine
             {
                 MonoBehaviour mb = c as MonoBehaviour;
                 if ((object)mb == null) continue;
-                StopCoroutines(mb, null);
+                StopCoroutines(mb);
                 if (mb.m_EnableCalled) { mb.m_EnableCalled = false; Call(mb, "OnDisable"); }
             }
             foreach (Transform t in go.m_Transform.m_Children.ToArray())
@@ -439,7 +438,7 @@ namespace UnityEngine
             MonoBehaviour mb = c as MonoBehaviour;
             if ((object)mb != null)
             {
-                StopCoroutines(mb, null);
+                StopCoroutines(mb);
                 foreach (InvokeEntry e in invokes) if (ReferenceEquals(e.mb, mb)) e.done = true;
                 if (mb.m_Awoken) Call(mb, "OnDestroy");
             }
@@ -456,7 +455,6 @@ namespace UnityEngine
         {
             foreach (InvokeEntry e in invokes) if (ReferenceEquals(e.mb, mb) && (name == null || e.name == name)) e.done = true;
         }
-        internal static bool IsInvoking(MonoBehaviour mb, string name) { return invokes.Any(e => !e.done && ReferenceEquals(e.mb, mb) && (name == null || e.name == name)); }
 
         static void RunInvokes()
         {
@@ -470,7 +468,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines ----
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("StartCoroutine: routine is null"); return null; }
             if (mb.m_Destroyed || !mb.m_GameObject.m_InScene || !mb.m_GameObject.activeInHierarchy)
@@ -478,15 +476,15 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine(mb, routine, methodName);
+            Coroutine co = new Coroutine(mb, routine);
             coroutines.Add(co);
             Step(co);
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb, Func<Coroutine, bool> which)
+        static void StopCoroutines(MonoBehaviour mb)
         {
-            foreach (Coroutine co in coroutines) if (ReferenceEquals(co.m_Owner, mb) && (which == null || which(co))) co.m_Done = true;
+            foreach (Coroutine co in coroutines) if (ReferenceEquals(co.m_Owner, mb)) co.m_Done = true;
         }
 
         static void Step(Coroutine co)

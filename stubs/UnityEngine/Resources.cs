@@ -55,6 +55,7 @@ namespace UnityEngine
             asset = type == typeof(GameObject) ? EngineHost.NewPlaceholder(name) : (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             cache[key] = asset;
+            if (type == typeof(GameObject)) EngineHost.OnPrefabLoaded(path, (GameObject)asset);
             return asset;
         }
 
@@ -77,12 +78,10 @@ namespace UnityEngine
             return null;
         }
 
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static ResourceRequest LoadAsync(string path, Type type)
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
         {
             ResourceRequest req = new ResourceRequest();
-            req.m_Asset = Load(path, type == typeof(Object) ? null : type);
+            req.m_Asset = Load(path, typeof(T));
             EngineHost.NextFrame(() => req.m_Done = true);
             return req;
         }

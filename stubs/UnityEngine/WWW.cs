@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's WWW and WWWForm: a real HTTP GET (or POST when there is post data) with
+// Stand-in of the Unity engine's WWW and WWWForm: a real HTTP GET (or a POST of a form's fields) with
 // System.Net.Http on a background task, or a file read for file:// URLs. A coroutine that yields a WWW waits until it
 // is done; error is null on success ("404 Not Found" style text otherwise).
 using System;
@@ -25,8 +25,7 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
             Task.Run(() => Fetch(url, postData, headers));
@@ -70,7 +69,7 @@ namespace UnityEngine
         public string error { get { return done ? err : null; } }
         public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
-        public Texture2D texture
+        public Texture2D textureNonReadable
         {
             get
             {
@@ -79,7 +78,6 @@ namespace UnityEngine
                 return t;
             }
         }
-        public Texture2D textureNonReadable { get { return texture; } }
 
         public void Dispose() { cancel.Cancel(); }
     }
@@ -87,43 +85,10 @@ namespace UnityEngine
     public class WWWForm
     {
         readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        readonly List<Tuple<string, byte[], string, string>> files = new List<Tuple<string, byte[], string, string>>();
-        readonly string boundary = "----UnityWWWForm" + Guid.NewGuid().ToString("N");
 
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-        {
-            files.Add(Tuple.Create(fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-        }
 
-        public Dictionary<string, string> headers
-        {
-            get
-            {
-                return new Dictionary<string, string> { { "Content-Type", files.Count == 0 ? "application/x-www-form-urlencoded" : "multipart/form-data; boundary=\"" + boundary + "\"" } };
-            }
-        }
-
-        public byte[] data
-        {
-            get
-            {
-                if (files.Count == 0)
-                    return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-                var ms = new MemoryStream();
-                Action<string> put = s => { byte[] b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); };
-                foreach (var f in fields)
-                    put("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\nContent-Type: text/plain; charset=\"utf-8\"\r\n\r\n" + f.Value + "\r\n");
-                foreach (var f in files)
-                {
-                    put("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Item1 + "\"; filename=\"" + f.Item3 + "\"\r\nContent-Type: " + f.Item4 + "\r\n\r\n");
-                    ms.Write(f.Item2, 0, f.Item2.Length);
-                    put("\r\n");
-                }
-                put("--" + boundary + "--\r\n");
-                return ms.ToArray();
-            }
-        }
+        public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
+        public byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); } }
     }
 }
