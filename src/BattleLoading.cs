@@ -34,9 +34,8 @@ public class BattleLoading : View
     {
         base.Awake();
         instance = this;
-        // Init runs in Awake while type still has its default of Normal; getInstance sets type
-        // only after AddChild has woken the object, so non-Normal widgets are never looked up.
-        Init();
+        // Init waits for Start (or setText): getInstance sets type only after AddChild has woken
+        // the object, so an Init here would look up the Normal widgets on a guide loading screen.
     }
 
     void Start()

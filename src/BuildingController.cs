@@ -518,6 +518,11 @@ public class BuildingController : MonoBehaviour
 		homeCotroller.ShowBuildingCompleteEffect(gameObject.transform.position);
     }
 
+	// a tap on the building (its collider) goes to the map's handler
+	void OnClick(){
+		homeCotroller.OnBulidingTap(gameObject);
+	}
+
 	public void SelectedBuilding(){
 		ScaleBy ();
         isSelected = true;

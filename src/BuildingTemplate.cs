@@ -37,6 +37,9 @@ public class BuildingTemplate {
 		if(cfg.ContainsKey("gold")) {
 			gold = Convert.ToInt32(cfg["gold"]);
 		}
+		if(cfg.ContainsKey("wood")) {
+			wood = Convert.ToInt32(cfg["wood"]);
+		}
 		if(cfg.ContainsKey("gem")) {
 			gem = Convert.ToInt32(cfg["gem"]);
 		}

@@ -95,6 +95,8 @@ public class ChatPanel : PopupView
 
 		UIButton sendBtn = Util.Find<UIButton>(cacheTran,"Container/Inputer/Container/sendBtn");
 		EventDelegate.Add(sendBtn.onClick, new EventDelegate.Callback(this.sendBtnHandler));
+		EventDelegate.Add(Util.Find<UIInput>(cacheTran,"Container/Inputer/Container/inputer").onChange, OnInputChange);
+		EventDelegate.Add(Util.Find<UIInput>(cacheTran,"Container/Inputer/Container/inputer2").onChange, OnInputChange);
 			
 		// Popup entries follow the tab order: World, then Clan when in a clan, then Private last,
 		// which AddUIPrivateItem relies on.
@@ -165,6 +167,7 @@ public class ChatPanel : PopupView
 				data.Add("tid",tid);
 			} else {
 				OpenChatSearch();
+				return;
 			}
 		}
 

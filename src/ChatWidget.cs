@@ -64,6 +64,8 @@ public class ChatWidget : MonoBehaviour
         Transform tran = transform;
 
         chat_item_prefab = tran_content.FindChild("LabelPrefab").gameObject;
+        if (icon != null)
+            UIEventListener.Get(icon).onClick = (go) => OpenChat();
 
         UpdateIconDisplay();
 

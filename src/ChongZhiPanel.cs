@@ -31,6 +31,8 @@ public class ChongZhiPanel : PopupView
             Find<UILabel>("Container/btn/Label").text = btnlabel;
         }
 
+        EventDelegate.Add(Find<UIButton>("Container/btn").onClick, SendToWeibo);
+        EventDelegate.Add(Find<UIButton>("Container/btnClose").onClick, ClosePanel);
         Transform tran = transform;
         var tran_grid = tran.FindChild ("Container/ContentPanel/Grid");
         goGrid = tran_grid.gameObject;

@@ -16,7 +16,10 @@ public class CityUIPanel : View
 {
     public static CityUIPanel instance;
 
+    // set by the city's code (not parts of the prefab)
+    [NonSerialized]
     public CityController cityController;
+    [NonSerialized]
     public BuildingController currentBuildController;
 
     private Player player;

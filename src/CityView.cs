@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// </summary>
 public class CityView : PopupView {
 
+    [System.NonSerialized]
     public CityUIPanel cityUI;
 
     /// <summary>

@@ -64,7 +64,8 @@ public class ClanInviteItem : ListItem<ClanInvitationModel>
 				
 				UpdateContent();
 				
-				EventDelegate.Add(btnAgree.onClick, OnApplyClick);
+				EventDelegate.Add(btnAgree.onClick, Agree);
+				EventDelegate.Add(btnReject.onClick, Reject);
 		}
 	
 		void OnApplyClick()

@@ -60,7 +60,9 @@ public class ClanInviteReceive : ListView<ClanInvitationModel,ClanInviteItem>
 				// the whole ClanPanel is destroyed, so a ClanPanel must be above this list.
 				item.SetButton(ClanInviteItem.BtnState.None);
 				HideLoading();
-				Util.CreateView<MyClan>(string.Empty);
+				// The clan change may have made ClanPanel open it already.
+				if (MyClan.instance == null)
+					Util.CreateView<MyClan>(string.Empty);
 				Close(AnimatorType.None,null,true,0.2f);
 				Destroy(transform.GetComponentInParent<ClanPanel>().gameObject);
 		}

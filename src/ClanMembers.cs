@@ -28,6 +28,8 @@ public class ClanMembers : PopupView
 
 
         EventDelegate.Add(transform.FindChild("Container/btnClose").GetComponent<UIButton>().onClick, ClosePanel);
+        EventDelegate.Add(transform.FindChild("Container/exitClan").GetComponent<UIButton>().onClick, DissClan);
+        EventDelegate.Add(transform.FindChild("Container/exitBtn").GetComponent<UIButton>().onClick, ShowExitPanel);
 
     }
 

@@ -108,7 +108,8 @@ public class ClanPanel : PopupView
         {
             Close();
 
-            if (myclan == null)
+            // The invitation list may have opened the clan view already.
+            if (myclan == null && MyClan.instance == null)
             {
                 myclan = Util.CreateView<MyClan>(string.Empty);
             }

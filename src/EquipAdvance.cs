@@ -75,6 +75,10 @@ public class EquipAdvance : View
         pic = Find<UITexture>("Container/Container/pic");
         loading = Find("Container/Container/pic/loading").gameObject;
         loading.SetActive(false);
+        EventDelegate.Add(Btn.onClick, BtnHechengClick);
+        EventDelegate.Add(AllBtn.onClick, BtnIsAll);
+        EventDelegate.Add(Find<UIButton>("Container/bottom/BreeBtn").onClick, BreeOpen);
+        EventDelegate.Add(Find<UIButton>("Container/btnClose").onClick, ClosePanel);
     }
     private void Receive()
     {

@@ -110,6 +110,11 @@ public class MyClan : Clan
         ShowMyClan();
         
         EventDelegate.Add(btnShop.onClick, OnShopBtnClick);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "btns/rankBtn").onClick, ShowClanRanking);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/members").onClick, ShowMembers);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/admin/ApproveBtn").onClick, CreatApplyList);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/admin/inviteBtn").onClick, OpenInvite);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/admin/exitBtn").onClick, DissClan);
 
         // The markers are drawn once from current counts, then kept current by the event that
         // OnDestroy unsubscribes.

@@ -112,7 +112,7 @@ public class ShopBuyTanKuang : View {
     //购买
     private void BuyObj(GameObject s)
     {
-        // Disabled at once to block double purchases. It is re-enabled when the VIP check fails or
+        // Disabled at once to block double purchases. It is re-enabled when a check fails or
         // when the server replies.
         s.GetComponent<UIButton>().isEnabled = false;
         if (buyModel.isvip&&Player.instance().vip < buyModel.vipLevel)
@@ -125,6 +125,7 @@ public class ShopBuyTanKuang : View {
         // Both gem kinds count toward the total, e.g. cost 50 x 3 needs 150 combined.
         if (Player.instance().gem + Player.instance().gem_blue < buyModel.cost * index)
         {
+            s.GetComponent<UIButton>().isEnabled = true;
             MessageBox.GemTips(buyModel.cost * index);
             return;
         }

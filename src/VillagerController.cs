@@ -108,6 +108,7 @@ public class VillagerController : MonoBehaviour
 	private float mRate = 1f;
 	
 	
+	[System.NonSerialized]
 	public VillagerManager manager;
 	
 	void Awake() {

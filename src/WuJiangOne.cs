@@ -17,6 +17,8 @@ public class WuJiangOne : PopupView {
 	void Start() {
 		mStarted = true;
 		base.Start ();
+		// the recruit's card sits on GeneralEnlist, as EnlistPlayer finds it
+		detail = Find<EnlistGeneralDetail>("GeneralEnlist", null);
 		// The reveal animation is frozen until the picture has loaded and the buttons are set up
 		// in doPlay.
 		animator.speed = 0;

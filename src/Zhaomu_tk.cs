@@ -89,6 +89,7 @@ public class Zhaomu_tk : PopupView
 		UIEventListener.Get (NormalBtn.gameObject).onClick = BtnOnClick;
 		UIEventListener.Get (oneBtn.gameObject).onClick = BtnOnClick;
 		UIEventListener.Get (TenBtn.gameObject).onClick = BtnOnClick;
+		UIEventListener.Get (SearchBtn.gameObject).onClick = (go) => OpenSearchPanel ();
         hasGetLabel = Find<UILabel>("Container/box/myMoney/moneyicon/value");
 		hasGetSprite = Find<UISprite> ("Container/box/myMoney/moneyicon");
 

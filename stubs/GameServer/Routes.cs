@@ -95,7 +95,8 @@ namespace GameServer
         static string S(JsonObject o, string k) { return Server.Str(o, k); }
 
         /// <summary>State keys that are the server's own; the other keys are the player's data as entry.md names them.</summary>
-        static readonly HashSet<string> Private = new HashSet<string> { "generals", "team", "war", "lastWid", "initGen", "mission", "foodAt", "items" };
+        static readonly HashSet<string> Private = new HashSet<string> { "generals", "team", "war", "lastWid", "battle", "initGen", "mission", "foodAt", "items",
+            "shopBought", "purGem", "orders", "dayPur", "weibo", "mshop", "sign", "dayMoney", "equips", "enlist", "meal", "vipDay", "mcard", "tmission", "purMoney" };
 
         /// <summary>A new account: its first generals (seed gids; those with a pos are the team, in order) become general records.</summary>
         public static void InitAccount(Ctx c)
@@ -315,6 +316,7 @@ namespace GameServer
         {
             JsonObject r = (JsonObject)Server.Copy(g);
             foreach (JsonObject t in c.List("team")) if (N(t, "id") == N(g, "id")) r["pos"] = N(t, "pos");
+            GeneralExtra(c, g, r);
             return r;
         }
 
@@ -327,11 +329,11 @@ namespace GameServer
             return c.List("generals").Cast<JsonObject>().FirstOrDefault(g => N(g, "id") == id);
         }
 
-        /// <summary>Power: the team's attack + hp + known.</summary>
+        /// <summary>Power: the team's attack + hp + known (at their level and rank) and their equipment's.</summary>
         static void UpdatePower(Ctx c)
         {
             long power = 0;
-            foreach (JsonObject t in c.List("team")) { JsonObject g = FindGeneral(c, N(t, "id")); power += N(g, "attack") + N(g, "hp") + N(g, "known"); }
+            foreach (JsonObject t in c.List("team")) { JsonObject g = GeneralJson(c, FindGeneral(c, N(t, "id"))), add = (JsonObject)g["equipAdd"]; power += N(g, "attack") + N(g, "hp") + N(g, "known") + N(add, "atk") + N(add, "hp") + N(add, "bra"); }
             c["power"] = power;
         }
 
@@ -401,11 +403,14 @@ namespace GameServer
 
         // ---- war ----
 
-        /// <summary>player.warHandler.start {fbid}: opens a war on that stage; answers its id (wid).</summary>
+        /// <summary>player.warHandler.start {fbid}: a dungeon stage answers its battle (Routes.Battle.cs); the guide's
+        /// scripted battles open a war and get its id (wid).</summary>
         static object WarStart(Ctx c, JsonObject body)
         {
             long fbid = N(body, "fbid");
             if (fbid <= 0) throw new Refused("关卡不存在");
+            JsonObject chapter, stage = FindStage(c, fbid, out chapter);
+            if (stage != null) return FbStart(c, stage);
             c["lastWid"] += 1;
             c.State["war"] = new JsonObject { { "wid", c["lastWid"] }, { "fbid", fbid }, { "start", c.Now } };
             return new JsonObject { { "wid", c["lastWid"] }, { "fbid", fbid } };

@@ -29,6 +29,8 @@ namespace GameServer
     {
         internal readonly object Sync = new object();
         internal readonly JsonObject Seed;
+        /// <summary>State that several accounts share (clans, chat, friendships), by area; under Sync like the accounts.</summary>
+        internal readonly JsonObject Shared = new JsonObject();
         readonly Dictionary<string, Account> byName = new Dictionary<string, Account>();
         readonly Dictionary<string, Account> byToken = new Dictionary<string, Account>();
         readonly Random random = new Random();
@@ -83,6 +85,18 @@ namespace GameServer
             }
         }
 
+        /// <summary>A copy of the state several accounts share (Shared: clans, chats, friendships), as JSON reads back.</summary>
+        public JsonObject SharedState()
+        {
+            lock (Sync) return (JsonObject)SimpleJson.SimpleJson.DeserializeObject(SimpleJson.SimpleJson.SerializeObject(Shared));
+        }
+
+        /// <summary>Changes the shared state in place under the server's lock (a test's set-up).</summary>
+        public void EditShared(Action<JsonObject> edit)
+        {
+            lock (Sync) edit(Shared);
+        }
+
         /// <summary>Sends a push {route, ...body} to the account's connection, if it is connected.</summary>
         public void Push(string account, string route, JsonObject body)
         {
@@ -108,6 +122,19 @@ namespace GameServer
                 a.Session = null;
             }
             s.Kick();
+        }
+
+        /// <summary>Drops the account's connection as a network failure does: closed without a word.</summary>
+        public void Drop(string account)
+        {
+            Session s;
+            lock (Sync)
+            {
+                Account a;
+                if (!byName.TryGetValue(account, out a) || a.Session == null) return;
+                s = a.Session;
+            }
+            s.Close();
         }
 
         // ---- gate ----

@@ -68,6 +68,8 @@ public abstract class UIRect : MonoBehaviour
 		{
 			Transform p = transform.parent;
 			if (p == null) return null;
+			// a placeholder's parent object stands for the widget the missing prefab had there
+			if (UnityEngine.EngineHost.IsPlaceholder(p.gameObject) && p.parent != null) return NGUITools.GetExisting<UIRect>(p.gameObject) ?? p.GetComponent<UIWidget>();
 			for (Transform t = p; t != null; t = t.parent)
 			{
 				UIRect r = NGUITools.GetExisting<UIRect>(t.gameObject);

@@ -23,6 +23,7 @@ namespace UnityPlayer
 			{ "BattleStartPanel", "StartBattle" },
 			{ "WuJiangOneAni", "OnAnimatorFinish" },
 			{ "BuildingCompleteAnimController", "OnFinish" },
+			{ "BattleMainCamera", "onCameraResetDone" },
 		};
 		// prefab path -> child path ("" = root) -> the scripts that the missing prefab carries there and
 		// that the code relies on without asking for them (prefab-scripts.json)
@@ -54,13 +55,17 @@ namespace UnityPlayer
 			root.AddComponent<NetworkManager>();
 			root.AddComponent<SdkApadter>();
 			root.AddComponent<UnlockChecker>().enabled = false;
-			root.AddComponent<UnityMessageReceiver>();
+			root.AddComponent<NetworkResourceLoader>();
 			GameApplication app = root.AddComponent<GameApplication>();
 			GameObject cam = new GameObject("Camera");
 			cam.transform.parent = root.transform;
 			cam.AddComponent<Camera>();
 			app.uiCamera = cam.AddComponent<UICamera>();
 			app.sdkApadter = root.GetComponent<SdkApadter>();
+			// the SDK's messages go to their own object: SdkApadter has methods of the same names
+			GameObject receiver = new GameObject("UnityMessageReceiver");
+			receiver.transform.parent = root.transform;
+			receiver.AddComponent<UnityMessageReceiver>();
 			// SoundManager finds the scene's SoundHelper, with its music and effect sources
 			GameObject sound = new GameObject("SoundHelper");
 			sound.transform.parent = root.transform;
@@ -80,7 +85,28 @@ namespace UnityPlayer
 			{
 				GameObject go = child.Key == "" ? prefab : prefab.transform.Find(child.Key).gameObject;
 				foreach (object script in (JsonArray)child.Value)
-					go.AddComponent(typeof(GameApplication).Assembly.GetType((string)script, true));
+				{
+					// a script is its type name, or {"script": name, "fields": {...}} with the values its inspector held
+					JsonObject spec = script as JsonObject;
+					string name = spec == null ? (string)script : (string)spec["script"];
+					// "inactive": the object is saved inactive in the prefab (a tab page shown later)
+					if (name == "inactive") { go.SetActive(false); continue; }
+					// the game's scripts, or NGUI's (a button the code finds with GetComponentsInChildren)
+					Component c = go.AddComponent(typeof(GameApplication).Assembly.GetType(name) ?? typeof(UIButton).Assembly.GetType(name, true));
+					if (spec != null) SetFields(c, (JsonObject)spec["fields"]);
+				}
+			}
+		}
+
+		// inspector values: an object fills the field's own value, [x, y] is a Vector2, a number or string is converted
+		static void SetFields(object target, JsonObject fields)
+		{
+			foreach (KeyValuePair<string, object> kv in fields)
+			{
+				System.Reflection.FieldInfo f = target.GetType().GetField(kv.Key);
+				if (kv.Value is JsonObject) SetFields(f.GetValue(target), (JsonObject)kv.Value);
+				else if (kv.Value is JsonArray) f.SetValue(target, new Vector2(Convert.ToSingle(((JsonArray)kv.Value)[0]), Convert.ToSingle(((JsonArray)kv.Value)[1])));
+				else f.SetValue(target, Convert.ChangeType(kv.Value, f.FieldType));
 			}
 		}
 
@@ -169,6 +195,8 @@ namespace UnityPlayer
 				if (bar != null) parts.Add("progress " + bar.value.ToString("0.00"));
 				UISprite sprite = Get<UISprite>(go);
 				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite " + sprite.spriteName);
+				UI2DSprite sprite2D = Get<UI2DSprite>(go);
+				if (sprite2D != null && sprite2D.enabled && sprite2D.sprite2D != null) parts.Add("sprite " + sprite2D.sprite2D.name);
 				bool click = Clickable(go);
 				if (parts.Count == 0 && !click)
 					continue;
@@ -182,6 +210,16 @@ namespace UnityPlayer
 		/// The active object at a full path, or the one whose path ends with "/PATH".
 		public static GameObject Find(string path)
 		{
+			// PATH#n: the n-th (from 1) of several objects at PATH, in the screen's order
+			int hash = path.LastIndexOf('#'), nth;
+			if (hash > 0 && int.TryParse(path.Substring(hash + 1), out nth))
+			{
+				string at = path.Substring(0, hash);
+				List<GameObject> all = Active().Where(go => { string p = PathOf(go.transform); return p == at || p.EndsWith("/" + at, StringComparison.Ordinal); })
+					.OrderBy(g => PathOf(g.transform), StringComparer.Ordinal).ToList();
+				if (nth < 1 || nth > all.Count) throw new ArgumentException("no active object at " + path);
+				return all[nth - 1];
+			}
 			List<GameObject> found = Active().Where(go => {
 				string p = PathOf(go.transform);
 				return p == path || p.EndsWith("/" + path, StringComparison.Ordinal);
@@ -251,7 +289,6 @@ namespace UnityPlayer
 						switch (words[0])
 						{
 						case "screen": Console.Write(Scene.Screen()); break;
-						case "tree": foreach (var g in EngineHost.AllObjects()) Console.WriteLine(g.activeSelf + " " + g.activeInHierarchy + " " + g.transform.parent?.name + "/" + g.name + " " + string.Join(",", g.GetComponents<Component>().Select(c => c.GetType().Name))); break;
 						case "click": Scene.Click(string.Join(" ", words.Skip(1).ToArray())); break;
 						case "type": Scene.Type(words[1], words.Length > 2 ? words[2] : string.Empty); break;
 						case "wait": waitUntil = DateTime.Now.AddSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;

@@ -8,8 +8,9 @@ namespace UnityEngine
 {
     public static class Application
     {
-        // the build's scene list: only "battlefield" = 2 is known (GameApplication.OnLevelWasLoaded); the first is the start scene
-        static readonly List<string> levels = new List<string> { "main", "plain", "battlefield" };
+        // the build's scene list: the first is the start scene; "plain" = 2 is the scene that ends a battle
+        // (BattleMain loads it, GameApplication.OnLevelWasLoaded leaves the fight on level 2)
+        static readonly List<string> levels = new List<string> { "main", "battlefield", "plain" };
         static int level;
 
         public static string persistentDataPath { get { Directory.CreateDirectory(EngineHost.PersistentDataPath); return EngineHost.PersistentDataPath; } }

@@ -225,7 +225,7 @@ namespace UnityEngine
             return comp;
         }
 
-        // as Unity's serializer: serialized arrays and lists start empty, strings ""
+        // as Unity's serializer: serialized arrays and lists start empty, strings "", [Serializable] classes new
         static void InitSerialized(Component c)
         {
             for (Type t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -236,6 +236,7 @@ namespace UnityEngine
                     if (ft == typeof(string)) f.SetValue(c, "");
                     else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(ft));
                 }
         }
 
@@ -297,13 +298,48 @@ namespace UnityEngine
                         bool isGo = ft == typeof(GameObject);
                         if (!isGo && !(ft == typeof(Transform) || CanGrow(ft))) continue;
                         if (!isGo && filling.Any(s => ft.IsAssignableFrom(s) || s.IsAssignableFrom(ft))) continue;
-                        if ((f.GetValue(c) as Object) != null || c.m_Destroyed) continue;
+                        if ((f.GetValue(c) as Object) != null || c.m_Destroyed || SetByCode(type, f)) continue;
                         Transform child = c.m_GameObject.m_Transform.Find(f.Name);
                         if ((object)child == null) continue;
                         f.SetValue(c, isGo ? (object)child.m_GameObject : child.m_GameObject.GetComponent(ft));
                     }
             }
             finally { filling.Remove(type); }
+        }
+
+        // a field that the code stores into in a method (constructors aside) -- in the component's own class, or, for a
+        // field holding a View, in any class (a panel handing itself to its detail view) -- is the code's to set (a
+        // runtime object), not a reference that the prefab holds
+        static readonly Dictionary<object, HashSet<int>> storedFields = new Dictionary<object, HashSet<int>>();
+        static bool SetByCode(Type type, FieldInfo f)
+        {
+            bool view = false;
+            for (Type t = f.FieldType.BaseType; t != null; t = t.BaseType) view |= t.Name == "View";
+            return (view && Stored(type.Assembly).Contains(f.MetadataToken)) || Stored(type).Contains(f.MetadataToken);
+        }
+
+        // the fields that the methods of a class (with its bases and nested classes), or of a whole assembly, store into
+        static HashSet<int> Stored(object scope)
+        {
+            HashSet<int> stored;
+            if (storedFields.TryGetValue(scope, out stored)) return stored;
+            storedFields[scope] = stored = new HashSet<int>();
+            List<Type> types = new List<Type>();
+            if (scope is Assembly) types.AddRange(((Assembly)scope).GetTypes());
+            else
+            {
+                for (Type t = (Type)scope; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) types.Add(t);
+                for (int i = 0; i < types.Count; i++) types.AddRange(types[i].GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic));
+            }
+            foreach (Type nt in types)
+                foreach (MethodInfo m in nt.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    byte[] il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
+                    if (il == null) continue;
+                    for (int i = 0; i + 4 < il.Length; i++)  // stfld <field token>
+                        if (il[i] == 0x7D && il[i + 4] == 0x04) stored.Add(BitConverter.ToInt32(il, i + 1));
+                }
+            return stored;
         }
 
         internal static GameObject FindGameObject(string name)

@@ -88,6 +88,10 @@ namespace UnityEngine
 
         public static T[] LoadAll<T>(string path) where T : Object
         {
+            // a sprite sheet is missing with its art, but not its slicing: the names of its sprites, one a line, in <path>.txt
+            TextAsset slices = typeof(T) == typeof(Sprite) ? LoadText(path) : null;
+            if (slices != null)
+                return slices.text.Split('\n').Select(n => n.Trim()).Where(n => n.Length > 0).Select(n => Load<T>(path + "/" + n)).ToArray();
             T asset = Load<T>(path);
             return asset != null ? new[] { asset } : new T[0];
         }

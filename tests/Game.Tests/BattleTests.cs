@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJson;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class BattleTests
+    {
+        static GameSession Veteran(string name, Action<JsonObject> setUp = null)
+        {
+            return new GameSession(name, st => { st["guideStep"] = 1000; if (setUp != null) setUp(st); });
+        }
+
+        /// A player's tap: the object shows, a moment passes (its view starts), then the click.
+        static void Tap(GameSession s, string path)
+        {
+            s.Until(() => s.Shows(path), path);
+            Scene.RunFor(0.3f);
+            s.Click(path);
+        }
+
+        static void ToCity(GameSession s)
+        {
+            s.Login();
+            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+        }
+
+        /// Taps through the story that plays, line by line; answers the lines shown.
+        static List<string> WatchStory(GameSession s)
+        {
+            List<string> lines = new List<string>();
+            s.Until(() => s.Shows("FbStoryPlayer(Clone)/mask"), "the story");
+            while (s.Shows("FbStoryPlayer(Clone)/mask"))
+            {
+                string line = s.Shows("TitleBg/DialogContent") ? s.Text("TitleBg/DialogContent") : "";
+                if (line != "" && (lines.Count == 0 || lines[lines.Count - 1] != line))
+                {
+                    lines.Add(line);
+                    s.Click("FbStoryPlayer(Clone)/mask");
+                }
+                Scene.RunFor(0.1f);
+            }
+            return lines;
+        }
+
+        /// From the city to the dungeon screen (bottom bar), through the chapter's intro story.
+        static void ToFb(GameSession s)
+        {
+            ToCity(s);
+            s.Click("BottomBar/buttons/2");
+            WatchStory(s);
+            s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
+        }
+
+        /// Runs the battle (auto-attack as the armies fight on their own) until its result screen.
+        static void FightToEnd(GameSession s, string result)
+        {
+            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fight, "the fight", 10);
+            s.Until(() => s.Shows(result), result, 60);
+        }
+
+        [Fact]
+        public void BrowseChaptersAndWatchTheIntroStory()
+        {
+            using (GameSession s = Veteran("fbbrowse", st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 2 } } } }))
+            {
+                ToCity(s);
+                s.Click("BottomBar/buttons/2");
+                // the newest chapter opens, and its intro story plays once
+                Assert.Equal(new List<string> { "董卓暴虐，诸侯共讨之！" }, WatchStory(s));
+                s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name"), "the stage list");
+                Assert.Equal("第二章 讨伐董卓", s.Text("Panel/title/text"));
+                Assert.Equal("201.虎牢关", s.Text("fbMissionNode(Clone)/name"));
+                Assert.Equal(1, ((JsonObject)((JsonObject)s.State["battle"])["story"])["21"] is long ? 1 : 0);
+                // the previous chapter: two stages, 5 of 6 stars, its ending story not yet seen
+                Tap(s, "buttonsContainer/btnPrev");
+                Assert.Equal(new List<string> { "黄巾已平，天下却未安。" }, WatchStory(s));
+                s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱", "chapter one");
+                Assert.Equal("5 / 6", s.Text("title/box/Label"));
+                Assert.Equal(2, Scene.Find("Container/Scroll View/Grid").transform.childCount);
+            }
+        }
+
+        [Fact]
+        public void FightAStageToAWin()
+        {
+            using (GameSession s = Veteran("fbfight"))
+            {
+                ToFb(s);
+                Assert.Equal("101.涿郡初战", s.Text("fbMissionNode(Clone)/name"));
+                Tap(s, "Grid/fbMissionNode(Clone)");
+                Assert.Equal("全歼敌军", s.Text("FbDetail/star3/Label"));
+                Tap(s, "FbDetail/btnFight");
+                FightToEnd(s, "Transcript_PVE/winBox/btn");
+                Assert.Equal("100", s.Text("Transcript_PVE/winBox/gold/value"));
+                Assert.Equal("icon_fight_star_01", Scene.Find("Transcript_PVE/winBox/starBox/star3").GetComponent<UISprite>().spriteName);
+                JsonObject st = s.State;
+                Assert.Equal(95L, st["food"]);
+                Assert.Equal(5100L, st["gold"]);
+                Assert.Equal(3L, ((JsonObject)((JsonObject)st["battle"])["fb"])["101"]);
+                Tap(s, "Transcript_PVE/winBox/btn");
+                // back on the dungeon screen, the next stage is open
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fb, "the dungeon screen");
+                s.Until(() => s.Shows("Container/Scroll View/Grid") && Scene.Find("Container/Scroll View/Grid").transform.childCount == 2, "two stages");
+            }
+        }
+
+        static Action<JsonObject> ChapterOneDone = st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 3 } } },
+            { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } };
+
+        [Fact]
+        public void LoseAStageAndContinueForFiftyGems()
+        {
+            using (GameSession s = Veteran("fblose", ChapterOneDone))
+            {
+                ToCity(s);
+                s.Click("BottomBar/buttons/2");
+                s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
+                Assert.Equal("201.虎牢关", s.Text("fbMissionNode(Clone)/name"));
+                Tap(s, "Grid/fbMissionNode(Clone)");
+                Assert.Equal("吕布", s.Text("FbDetail/armyName"));
+                Tap(s, "FbDetail/btnFight");
+                // 吕布 beats the team: the continue box offers 50 of the 200 gems
+                FightToEnd(s, "isContinueBattle/LeaveBattleBtn_1");
+                Assert.Equal("200", s.Text("isContinueBattle/bgLy/bg1/value1"));
+                Tap(s, "isContinueBattle/LeaveBattleBtn_1");
+                s.Until(() => s.State["gem"].Equals(150L), "the gems paid");
+                s.Until(() => BattleController.GetInstance().battleState == BattleController.BattleState.Battle_InBattle
+                    && BattleController.GetInstance().myArmys.All(a => a.curHp > 0), "the revived team");
+                // lost again: this time leave; the loss goes to the server and nothing is won
+                FightToEnd(s, "isContinueBattle/LeaveBattleBtn_2");
+                Tap(s, "isContinueBattle/LeaveBattleBtn_2");
+                Tap(s, "LeaveBattle/LeaveBattleBtn_1");
+                s.Until(() => !s.State.ContainsKey("war"), "the battle's end");
+                Assert.Equal(0L, ((JsonObject)((JsonObject)s.State["battle"])["fb"]).ContainsKey("201") ? 1L : 0L);
+                Assert.Equal(100L - 8, s.State["food"]);
+            }
+        }
+
+        /// The active label showing exactly this text (a row's name, an alert).
+        static UILabel Label(string text)
+        {
+            return UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text == text);
+        }
+
+        /// Taps the row (the label's parent) that shows this text.
+        static void TapRow(GameSession s, string text)
+        {
+            s.Until(() => Label(text) != null, text);
+            Scene.RunFor(0.3f);
+            UICamera.Click(Label(text).transform.parent.gameObject);
+        }
+
+        [Fact]
+        public void SweepAThreeStarStage()
+        {
+            using (GameSession s = Veteran("fbsweep", st => { ChapterOneDone(st); st["vip"] = 3; ((JsonObject)((JsonObject)st["battle"])["fb"])["102"] = 2L; }))
+            {
+                ToCity(s);
+                s.Click("BottomBar/buttons/2");
+                s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
+                Tap(s, "buttonsContainer/btnPrev");
+                s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱" && FbPanel.instance.isInfoReady, "chapter one");
+                // 102 has two stars: no sweep
+                TapRow(s, "102.广宗之战");
+                Tap(s, "FbDetail/btnQuickAttack");
+                s.Until(() => Label("需要三星通过本关，才可进行扫荡！") != null, "the refusal");
+                Assert.Equal(100L, s.State["food"]);
+                Scene.RunFor(3);
+                Tap(s, "FbDetail/btnBack");
+                TapRow(s, "101.涿郡初战");
+                Tap(s, "FbDetail/btnQuickAttack");
+                s.Until(() => s.Shows("sweep/winBox/gold/value"), "the sweep's result");
+                Assert.Equal("100", s.Text("sweep/winBox/gold/value"));
+                Assert.Equal("20", s.Text("sweep/winBox/exp/value"));
+                JsonObject st2 = s.State;
+                Assert.Equal(95L, st2["food"]);
+                Assert.Equal(5000L + 100 + 100, st2["gold"]);
+            }
+        }
+
+        [Fact]
+        public void ClaimTheChapterStarChest()
+        {
+            using (GameSession s = Veteran("fbchest", ChapterOneDone))
+            {
+                ToCity(s);
+                s.Click("BottomBar/buttons/2");
+                s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
+                Tap(s, "buttonsContainer/btnPrev");
+                s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱" && FbPanel.instance.isInfoReady, "chapter one");
+                Assert.Equal("6 / 6", s.Text("title/box/Label"));
+                Tap(s, "Panel/title/box");
+                Tap(s, "fbRewardPanel(Clone)/Container/btnPrize");
+                s.Until(() => s.Shows("fbRewardPanel(Clone)/Container/getDown"), "the claimed stamp");
+                s.Until(() => !s.Shows("fbRewardPanel(Clone)/Container/getDown"), "the chest closing", 5);
+                Assert.True(s.Shows("title/box/boxSpriteEmpty"));
+                JsonObject st = s.State;
+                Assert.Equal(220L, st["gem"]);
+                Assert.Equal(6000L, st["gold"]);
+            }
+        }
+
+        static void TapStage(long id)
+        {
+            Scene.RunFor(0.3f);
+            UICamera.Click(UnityEngine.Object.FindObjectsOfType<wzMissionItem>().First(w => Convert.ToInt64(w.info["id"]) == id).gameObject);
+        }
+
+        [Fact]
+        public void FightAnActivityStage()
+        {
+            using (GameSession s = Veteran("wzfight", st => st["unlock"] = new JsonArray { "Acitvity_Normal", "Activity_Resource" }))
+            {
+                ToCity(s);
+                s.Click("BottomBar/buttons/3");
+                Assert.Equal("击败黄巾军，夺回大量金币", s.Text("ActivityItem(Clone)/bg/Label"));
+                Tap(s, "FirstPanel/Scroll View/grid/ActivityItem(Clone)");
+                s.Until(() => UnityEngine.Object.FindObjectsOfType<wzMissionItem>().Length == 2, "the event's stages");
+                // 150 food is more than the granary holds
+                TapStage(1002);
+                s.Until(() => Label("粮草总量不足，请先升级农田！") != null, "the refusal");
+                Scene.RunFor(3);
+                TapStage(1001);
+                Tap(s, "FbDetail/btnFight");
+                FightToEnd(s, "Transcript_Activity/winBox/contentBox/resource/Label");
+                Assert.Contains("1000", s.Text("Transcript_Activity/winBox/contentBox/resource/Label"));
+                s.Until(() => s.State["gold"].Equals(6000L), "the gold won");
+                Assert.Equal(90L, s.State["food"]);
+            }
+        }
+
+        [Fact]
+        public void OpenTheArenaShowsItsPrizesAndExchange()
+        {
+            using (GameSession s = Veteran("arena"))
+            {
+                ToCity(s);
+                Tap(s, "SecondBar/buttons/0");
+                s.Until(() => UnityEngine.Object.FindObjectOfType<RankIndex>() != null && Label("元宝") != null, "the arena's prizes");
+                Assert.NotNull(Label("金币"));
+                Assert.Equal(2, Scene.Find("Container/Container/exch/Grid").transform.childCount);
+            }
+        }
+
+        [Fact]
+        public void ArenaScreenAttacksARivalCity()
+        {
+            using (GameSession s = Veteran("arenafight", st => st["unlock"] = new JsonArray { "Fight_PvP" }))
+            {
+                ToCity(s);
+                Tap(s, "BottomBar/buttons/4");
+                Assert.Equal("[0070cf]袁绍[-]", s.Text("Scroll View_juezhan/Grid/1/name_label"));
+                Assert.Equal("[78523a]可抢夺[ab3e3e]金币600+, 木材500+[-]", s.Text("Scroll View_juezhan/Grid/1/getRes/Label"));
+                Tap(s, "Scroll View_juezhan/Grid/1/fight_button");
+                // the PvP battle opens on its VS cards, the rival's side named, for the arena's 2 food
+                Assert.Equal("袁绍", s.Text("BattleStart(Clone)/bottom_txt/Label1"));
+                Assert.Equal("[186f09]廖化[-]", s.Text("BattleStart(Clone)/poker_top/Sprite1/Label"));
+                Assert.Equal(98L, s.State["food"]);
+            }
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using System.Linq;
+using SimpleJson;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ChatTests
+    {
+        static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; }
+
+        static void City(GameSession s)
+        {
+            s.Login();
+            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+        }
+
+        static void OpenChat(GameSession s)
+        {
+            City(s);
+            s.Until(() => s.Shows("Chat/ChatWidget/icon") && Scene.Find("Chat/ChatWidget/icon").GetComponents<UIEventListener>().Length > 0, "the chat icon");
+            s.Click("Chat/ChatWidget/icon");
+            s.Until(() => s.Shows("ChatPanel(Clone)/Container/Inputer/Container/sendBtn"), "the chat panel");
+        }
+
+        static string[] Contents(string panel)
+        {
+            return Object.FindObjectsOfType<ChatOtherItem>().Where(i => i.transform.parent.parent.name == panel)
+                .SelectMany(i => i.GetComponentsInChildren<UILabel>()).Where(l => l.name == "Label" && l.transform.parent.name == "content")
+                .Select(l => l.text).ToArray();
+        }
+
+        static JsonArray Chats(GameSession s)
+        {
+            object v;
+            return s.Server.SharedState().TryGetValue("chats", out v) ? (JsonArray)v : new JsonArray();
+        }
+
+        [Fact]
+        public void ReadsTheWorldChannelAndSaysSomething()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
+                long gy = (long)s.Server.State("gy")["pid"];
+                s.Server.EditShared(sh => sh["chats"] = new JsonArray {
+                    new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", gy }, { "content", "兄长安好" }, { "add_time", 1 } } });
+                OpenChat(s);
+                s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("兄长安好")), "the world message");
+                Scene.Type("ChatPanel(Clone)/Container/Inputer/Container/inputer", "二弟辛苦");
+                s.Click("ChatPanel(Clone)/Container/Inputer/Container/sendBtn");
+                s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("二弟辛苦")), "my message, pushed back");
+                JsonObject mine = (JsonObject)Chats(s)[1];
+                Assert.Equal(3L, (long)mine["type"]);
+                Assert.Equal((long)s.State["pid"], (long)mine["sender"]);
+            }
+        }
+
+        const string Friends = "friends_Panel(Clone)/Container/mainPanel/";
+
+        static void Friend(GameSession s, long id, string from, string to, int state)
+        {
+            long a = (long)s.Server.State(from)["pid"], b = (long)s.Server.State(to)["pid"];
+            s.Server.EditShared(sh =>
+            {
+                if (!sh.ContainsKey("friends")) sh["friends"] = new JsonArray();
+                ((JsonArray)sh["friends"]).Add(new JsonObject { { "id", id }, { "a", a }, { "b", b }, { "state", state } });
+            });
+        }
+
+        static JsonObject Friendship(GameSession s, long id)
+        {
+            object v;
+            return s.Server.SharedState().TryGetValue("friends", out v) ? ((JsonArray)v).Cast<JsonObject>().FirstOrDefault(f => (long)f["id"] == id) : null;
+        }
+
+        static string[] Names()
+        {
+            return Object.FindObjectsOfType<UILabel>().Where(l => l.name == "username" && l.gameObject.activeInHierarchy).Select(l => l.text).ToArray();
+        }
+
+        [Fact]
+        public void FriendsListAcceptsARequestAndCancelsOne()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                foreach (var p in new[] { new[] { "gy", "关羽" }, new[] { "zf", "张飞" }, new[] { "mc", "马超" } })
+                    s.Server.Edit(p[0], st => { st["guideStep"] = 1000; st["name"] = p[1]; });
+                Friend(s, 1, "lb", "mc", 1);
+                Friend(s, 2, "gy", "lb", 0);
+                Friend(s, 3, "lb", "zf", 0);
+                City(s);
+                // Nothing in the code calls PopupTest (the menu button lived in a missing prefab).
+                GameApplication.instance.PopupTest();
+                s.Click("Container/content/btn5");
+                s.Until(() => Names().SequenceEqual(new[] { "马超" }), "my friends");
+                Assert.Equal("1", s.Text(Friends + "uiPanel/bgSprite/btn3/countSprite/Label"));
+                s.Click(Friends + "uiPanel/bgSprite/btn3");
+                s.Until(() => Names().SequenceEqual(new[] { "关羽" }), "the request to me");
+                s.Click("bgSprite/btn_1");
+                s.Until(() => Names().Length == 0, "the row to go");
+                Assert.Equal(1L, (long)Friendship(s, 2)["state"]);
+                s.Click(Friends + "uiPanel/bgSprite/btn2");
+                s.Until(() => Names().SequenceEqual(new[] { "张飞" }), "my request");
+                s.Click("bgSprite/btn_3");
+                s.Until(() => Names().Length == 0, "the request to go");
+                Assert.Null(Friendship(s, 3));
+            }
+        }
+
+        [Fact]
+        public void SaysSomethingOnTheClanChannel()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
+                long lb = (long)s.Server.State("lb")["pid"], gy = (long)s.Server.State("gy")["pid"];
+                s.Server.EditShared(sh => sh["clans"] = new JsonArray { new JsonObject { { "id", 50 }, { "name", "桃园" }, { "desc", "" }, { "leader", lb },
+                    { "vices", new JsonArray() }, { "members", new JsonArray { lb, gy } }, { "asks", new JsonArray() }, { "invites", new JsonArray() }, { "add_time", 0 } } });
+                s.Server.Edit("lb", st => { st["clan_id"] = 50; st["ClanAdmin"] = 1; });
+                s.Server.Edit("gy", st => st["clan_id"] = 50);
+                OpenChat(s);
+                s.Until(() => s.Shows("ChatPanel(Clone)/Container/AllContentPanel/Container/empty"), "the world channel");
+                s.Click("ChatPanel(Clone)/Container/tabButtons/btnClan");
+                s.Until(() => s.Shows("ChatPanel(Clone)/Container/ClanContentPanel/Container/empty") && !s.Shows("ChatPanel(Clone)/Container/AllContentPanel/Grid"), "the clan channel");
+                Scene.Type("ChatPanel(Clone)/Container/Inputer/Container/inputer2", "今夜议事");
+                s.Click("ChatPanel(Clone)/Container/Inputer/Container/sendBtn");
+                s.Until(() => Contents("ClanContentPanel").Any(t => t.EndsWith("今夜议事")), "the clan message, pushed back");
+                JsonObject said = (JsonObject)Chats(s)[0];
+                Assert.Equal(1L, (long)said["type"]);
+                Assert.Equal(50L, (long)said["clan_id"]);
+            }
+        }
+    }
+}

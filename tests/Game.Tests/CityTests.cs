@@ -1,0 +1,296 @@
+using System;
+using System.Linq;
+using SimpleJson;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// The city: its entry popups, tapping buildings and plots, building, collecting, upgrading and the main mission.
+    public class CityTests
+    {
+        static readonly long Now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+        /// An account past the guide, in the city with the entry popups closed.
+        static GameSession City(string account, Action<JsonObject> setUp = null)
+        {
+            GameSession s = new GameSession(account, st => { st["guideStep"] = 1000; st["name"] = "曹操"; if (setUp != null) setUp(st); });
+            s.Login();
+            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+            s.Click("BroadPanel(Clone)/Container/btnClose");
+            s.Click("AdPopupPanel(Clone)/Container/btnClose");
+            s.Until(() => Object.FindObjectsOfType<BuildingController>().Length == ((JsonArray)s.State["builds"]).Count, "the buildings on the map");
+            return s;
+        }
+
+        /// The building with that id on the map, or null.
+        static BuildingController Tapped(int id)
+        {
+            return Object.FindObjectsOfType<BuildingController>().FirstOrDefault(b => b.dataSource != null && b.dataSource.id == id);
+        }
+
+        static void Tap(GameSession s, int id)
+        {
+            s.Until(() => Tapped(id) != null && Tapped(id).hasInit, "building " + id);
+            UICamera.Click(Tapped(id).gameObject);
+        }
+
+        /// Clicks a button once its view has wired it (in its Start, a frame after it shows).
+        static void Press(GameSession s, string path)
+        {
+            s.Until(() => s.Shows(path) && UnityPlayer.Scene.Find(path).GetComponents<UIButton>().Any(b => b.onClick.Count > 0), path + " wired");
+            s.Click(path);
+        }
+
+        static JsonObject Build(GameSession s, int id)
+        {
+            return ((JsonArray)s.State["builds"]).Cast<JsonObject>().First(b => Convert.ToInt32(b["id"]) == id);
+        }
+
+        static void BuildAt(JsonObject st, int id, int kind, int level, int state, long end, long since = 0)
+        {
+            JsonObject b = ((JsonArray)st["builds"]).Cast<JsonObject>().First(x => Convert.ToInt32(x["id"]) == id);
+            b["kind"] = kind; b["level"] = level; b["state"] = state; b["since"] = since > 0 ? since : Now;
+            if (state != 0) b["end"] = end;
+        }
+
+        [Fact]
+        public void EnteringTheCityShowsTheHomeNoticeThenTheAd()
+        {
+            using (GameSession s = new GameSession("notice", st => st["guideStep"] = 1000))
+            {
+                s.Login();
+                s.Until(() => s.Text("BroadPanel(Clone)/Container/back/view/item/titleleft/name") == "公告", "the notice's title");
+                Assert.StartsWith("欢迎主公", s.Text("BroadPanel(Clone)/Container/back/view/item/titleleft/note"));
+                Assert.False(s.Shows("AdPopupPanel(Clone)"));
+                s.Click("BroadPanel(Clone)/Container/btnClose");
+                s.Until(() => s.Shows("AdPopupPanel(Clone)/back/View/Grid/adpopItem(Clone)"), "the ad popup");
+            }
+        }
+
+        [Fact]
+        public void BuildingAShopOnAnEmptyPlotTakesItsCost()
+        {
+            using (GameSession s = City("builder"))
+            {
+                Tap(s, 3);
+                Assert.Equal("商店", s.Text("BuildPanel/Container/Panel View/Panel_list/grid/item_jianzu(Clone)/name_label#1"));
+                Assert.Equal("300", s.Text("item_jianzu(Clone)/need2_sprite/need2_number#1"));
+                s.Click("BuildPanel/Container/Panel View/Panel_list/grid/item_jianzu(Clone)#1");
+                s.Until(() => (long)Build(s, 3)["kind"] == 17, "the shop under construction");
+                s.Until(() => Tapped(3).dataSource.target == BuildTypes.SHOP && Tapped(3).dataSource.state != Building.State.Normal, "the shop on the map");
+                Assert.Equal(1L, Build(s, 3)["state"]);
+                Assert.Equal(4700L, s.State["gold"]);
+                s.Until(() => s.Text("TopUserInfo/wood") == "4700", "the wood on the top bar");
+            }
+        }
+
+        [Fact]
+        public void TappingAFinishedBuildCollectsIt()
+        {
+            using (GameSession s = City("collector", st => BuildAt(st, 3, 18, 1, 1, Now - 1)))
+            {
+                s.Until(() => Tapped(3).dataSource.state == Building.State.Completed, "the finished build");
+                Tap(s, 3);
+                s.Until(() => (long)Build(s, 3)["state"] == 0, "the build collected");
+                s.Until(() => Tapped(3).dataSource.state == Building.State.Normal, "the sawmill standing");
+            }
+        }
+
+        [Fact]
+        public void BuildingWithTooLittleWoodIsNotSent()
+        {
+            using (GameSession s = City("poor", st => st["wood"] = 100))
+            {
+                Tap(s, 4);
+                s.Click("BuildPanel/Container/Panel View/Panel_list/grid/item_jianzu(Clone)#1");
+                Assert.Contains("木材", s.Text("ChangeToShop(Clone)/Label"));
+                Assert.Equal(0L, Build(s, 4)["kind"]);
+                Assert.Equal(100L, s.State["wood"]);
+            }
+        }
+            [Fact]
+        public void TappingAShopWithGoldMadeHarvestsIt()
+        {
+            using (GameSession s = City("harvester", st => BuildAt(st, 3, 17, 1, 0, 0, Now - 3600)))
+            {
+                s.Until(() => Tapped(3).canBeCrop, "the harvest ready");
+                Tap(s, 3);
+                s.Until(() => (long)s.State["gold"] >= 5600, "the gold harvested");
+                s.Until(() => s.Text("TopUserInfo/gold") == s.State["gold"].ToString(), "the gold on the top bar");
+            }
+        }
+
+        [Fact]
+        public void StoringABuildingFromItsDetailEmptiesItsPlotAndPuttingItBackRebuildsIt()
+        {
+            using (GameSession s = City("mover", st => BuildAt(st, 2, 2, 3, 0, 0)))
+            {
+                Tap(s, 2);
+                s.Click("BuildingMenu/Grid/Item2");
+                s.Until(() => s.Text("BuildingDetail/Container/name_label") == "农田", "the farm's detail");
+                Press(s, "BuildingDetail/Container/RemoveButton");
+                Press(s, "BuildingRemovePanel/need/Button");
+                s.Until(() => (long)Build(s, 2)["kind"] == 0, "the plot emptied");
+                Assert.Equal(3L, ((JsonObject)((JsonArray)s.State["keep_build"])[0])["level"]);
+                s.Until(() => Tapped(2).dataSource.isSpace(), "the empty plot on the map");
+
+                Tap(s, 5);
+                s.Until(() => s.Text("item_jianzu(Clone)/name_label#1").StartsWith("农田"), "the stored farm first in the list");
+                s.Click("BuildPanel/Container/Panel View/Panel_list/grid/item_jianzu(Clone)#1");
+                s.Until(() => (long)Build(s, 5)["kind"] == 2, "the farm put back");
+                Assert.Equal(3L, Build(s, 5)["level"]);
+                Assert.Empty((JsonArray)s.State["keep_build"]);
+                Assert.Equal(5000L, s.State["gold"]);
+            }
+        }
+
+        [Fact]
+        public void TheBottomBarLeadsToTheShopAndBackToTheCity()
+        {
+            using (GameSession s = City("traveller"))
+            {
+                const string Bar = "Container/BottomPanel/BottomBar/buttons/";
+                s.Click(Bar + (int)ControllerId.Shop);
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Shop, "the shop");
+                s.Until(() => s.Shows(Bar + (int)ControllerId.Shop + "/selected") && !s.Shows(Bar + (int)ControllerId.CityHome + "/selected"), "the shop's button marked");
+                s.Click(Bar + (int)ControllerId.CityHome);
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome && Object.FindObjectOfType<HomeController>() != null, "the city again");
+                s.Until(() => s.Shows(Bar + (int)ControllerId.CityHome + "/selected"), "the city's button marked");
+            }
+        }
+
+        [Fact]
+        public void TheProfileFromTheTopBarSavesItsNote()
+        {
+            using (GameSession s = City("writer", st => { st["gold"] = 4321; st["gem_blue"] = 7; }))
+            {
+                s.Click("TopUserInfo/face");
+                s.Until(() => s.Text("PersonalData(Clone)/Container/bg/box1/gold/value") == "4321", "the profile's gold");
+                Assert.Equal("7", s.Text("PersonalData(Clone)/Container/bg/box1/gem1/value"));
+                Assert.Equal("曹操", s.Text("PersonalData(Clone)/Container/bg/baseInfo/nameLabel"));
+                UnityPlayer.Scene.Type("PersonalData(Clone)/Container/bg/shuoming/Input", "兴复汉室");
+                Press(s, "PersonalData(Clone)/Container/title/close");
+                s.Until(() => (string)s.State["note"] == "兴复汉室", "the note saved");
+            }
+        }
+
+        [Fact]
+        public void TappingTheBareMapClosesTheBuildingMenu()
+        {
+            using (GameSession s = City("wanderer"))
+            {
+                Tap(s, 2);
+                Assert.Equal("农田 (Lv.1)", s.Text("BuildingMenu/title"));
+                s.Click("Map Root(Clone)/BackgroundLayer");
+                s.Until(() => !s.Shows("BuildingMenu/title") && !Tapped(2).isSelected, "the menu closed");
+            }
+        }
+
+        [Fact]
+        public void TheBagFromTheMenuButtonUsesAGoldPack()
+        {
+            using (GameSession s = City("opener", st => st["items"] = new JsonObject { { "goldPk", 2 } }))
+            {
+                s.Click("Container/BtnPanel/MenuButton");
+                s.Until(() => s.Text("BagItem(Clone)/ItemName") == "招财符" && s.Text("BagItem(Clone)/NumLabel") == "2", "the pack in the bag");
+                s.Click("BagItem(Clone)/btn");
+                s.Until(() => s.Text("QuantityChoose(Clone)/Container/quantity/Label") == "1", "the quantity");
+                Press(s, "QuantityChoose(Clone)/Container/btnPut");
+                s.Until(() => (long)s.State["gold"] == 6000, "the gold given");
+                Assert.Equal(1L, ((JsonObject)s.State["items"])["goldPk"]);
+                s.Until(() => s.Text("TopUserInfo/gold") == "6000", "the gold on the top bar");
+            }
+        }
+
+        [Fact]
+        public void UpgradingTheMainCityFromItsMenuStartsTheUpgrade()
+        {
+            using (GameSession s = City("upgrader"))
+            {
+                Tap(s, 1);
+                Assert.Equal("主城 (Lv.1)", s.Text("BuildingMenu/title"));
+                Assert.Equal("2000", s.Text("BuildingMenu/Grid/Item3/gold"));
+                s.Click("BuildingMenu/Grid/Item3");
+                Assert.Equal("Lv.2", s.Text("BuildingUpgradePanel/bg/name_label/name_number2"));
+                Press(s, "BuildingUpgradePanel/need/Button");
+                s.Until(() => (long)Build(s, 1)["state"] == 2, "the upgrade on the server");
+                Assert.Equal(3000L, s.State["gold"]);
+                s.Until(() => Tapped(1).dataSource.state != Building.State.Normal, "the upgrade on the map");
+            }
+        }
+
+        [Fact]
+        public void UpgradingAboveTheMainCityIsRefusedWithTheServersReason()
+        {
+            using (GameSession s = City("tooHigh"))
+            {
+                Tap(s, 2);
+                s.Click("BuildingMenu/Grid/Item3");
+                Press(s, "BuildingUpgradePanel/need/Button");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text") && s.Text("MessageBox(Clone)/Text") == "请先升级主城", "the refusal");
+                Assert.Equal(0L, Build(s, 2)["state"]);
+                Assert.Equal(5000L, s.State["gold"]);
+            }
+        }
+
+        [Fact]
+        public void FinishingAnUpgradeWithGemsRaisesTheLevel()
+        {
+            using (GameSession s = City("hasty", st => BuildAt(st, 2, 2, 1, 2, Now + 600)))
+            {
+                Tap(s, 2);
+                s.Click("BuildingMenu/Grid/Item4");
+                Assert.Contains("10[-]元宝", s.Text("ConfirmBox(Clone)/Label"));
+                s.Click("ConfirmBox(Clone)/Button_true");
+                s.Until(() => (long)Build(s, 2)["level"] == 2, "the level raised");
+                Assert.Equal(190L, s.State["gem"]);
+                s.Until(() => Tapped(2).dataSource.level == 2 && Tapped(2).dataSource.state == Building.State.Normal, "the farm at level 2");
+            }
+        }
+
+        [Fact]
+        public void CancellingABuildGivesTheCostBackAndEmptiesThePlot()
+        {
+            using (GameSession s = City("canceller", st => BuildAt(st, 3, 17, 1, 1, Now + 600)))
+            {
+                Tap(s, 3);
+                s.Click("BuildingMenu/Grid/Item1");
+                Press(s, "BuildingCancelConfirm/Button");
+                s.Until(() => (long)Build(s, 3)["kind"] == 0, "the plot emptied");
+                Assert.Equal(5300L, s.State["gold"]);
+                s.Until(() => Tapped(3).dataSource.state == Building.State.Normal && Tapped(3).dataSource.isSpace(), "the empty plot on the map");
+            }
+        }
+
+        [Fact]
+        public void HiringAFarmerFromTheMainCityCostsGems()
+        {
+            using (GameSession s = City("employer", st => st["gem"] = 300))
+            {
+                Tap(s, 1);
+                Assert.Equal("2/5", s.Text("BuildingMenu/Grid/Item5/value"));
+                s.Click("BuildingMenu/Grid/Item5");
+                s.Until(() => s.Text("BuyFarmer/Sprite/Sprite2/Label") == "250", "the price");
+                Press(s, "BuyFarmer/Button");
+                s.Until(() => (long)s.State["farmer"] == 3, "the third farmer");
+                Assert.Equal(50L, s.State["gem"]);
+            }
+        }
+
+        [Fact]
+        public void TheDoneMainMissionIsClaimedFromTheMissionButton()
+        {
+            using (GameSession s = City("achiever", st => BuildAt(st, 3, 17, 1, 0, 0)))
+            {
+                s.Click("cityUIPanel(Clone)/buttons/3BtnMission");
+                s.Until(() => s.Text("MissionPanel(Clone)/Container/title") == "建造商店", "the mission's title");
+                s.Click("MissionPanel(Clone)/Container/btnPrize");
+                s.Until(() => (long)s.State["mission"] == 1, "the next mission");
+                Assert.Equal(5500L, s.State["gold"]);
+                s.Until(() => Player.instance().mainMission.name == "建造伐木场", "the next mission on the client");
+            }
+        }
+    }
+}
