@@ -74,7 +74,7 @@ namespace Game.Tests
                 s.Until(() => s.Shows(List + "name") && s.Text(List + "name") == "桃园", "the search result");
                 Assert.Equal("关羽", s.Text(List + "row1/value"));
                 s.Click(List + "btnApply");
-                s.Until(() => s.Shows(List + "spApply"), "the applied stamp");
+                s.Until(() => s.Shows(List + "spApply") && ((JsonArray)Clan(s, 50)["asks"]).Count > 0, "the applied stamp and the ask");
                 JsonArray asks = (JsonArray)Clan(s, 50)["asks"];
                 Assert.Equal(Pid(s, "lb"), (long)((JsonObject)asks[0])["pid"]);
                 Assert.Equal(1L, (long)((JsonObject)s.Server.State("gy")["unread"])["clan_ask"]);
