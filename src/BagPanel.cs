@@ -49,6 +49,7 @@ public class BagPanel : PopupView {
 		// The button names "prop" and "hongbao" double as tab ids, so ChangeTab(string) matches
 		// them against the button's GameObject name.
 		ChangeTab(tab_on_start);
+		tab_on_start = TabId.Prop;
 
 		
 

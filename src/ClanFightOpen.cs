@@ -314,7 +314,7 @@ public class ClanFightOpen : PopupView
                 }
                 else if (model.blueCost == 0)
                 {
-                    Find<UILabel>("tips2/Label", postKuang.transform).text = string.Format("消费 [fff600]{1}元宝[-] 再抽一次!", model.gemCost);
+                    Find<UILabel>("tips2/Label", postKuang.transform).text = string.Format("消费 [fff600]{0}元宝[-] 再抽一次!", model.gemCost);
                 }
                 else
                 {
@@ -450,7 +450,7 @@ public class ClanFightOpen : PopupView
         //一排文字 value
         if (model.blueCost == 0)
         {
-            Find<UILabel>("tips2/Label", postKuang.transform).text = string.Format("消费 [fff600]{1}元宝[-] 再抽一次!", model.gemCost);
+            Find<UILabel>("tips2/Label", postKuang.transform).text = string.Format("消费 [fff600]{0}元宝[-] 再抽一次!", model.gemCost);
         }
         else
         {

@@ -48,6 +48,7 @@ public class EquipmentBuy :PopupView
         tweenHeight = tran_container.GetComponent<TweenHeight>();
         texBorder = Util.Find<UITexture>(tran_info, "border");
         buyBtn = Util.Find<UIButton>(tran_container, "buyBtn");
+        EventDelegate.Add(buyBtn.onClick, BuyEquip);
         needNum = tran_container.Find("needNum").gameObject;
         goSuit = tran_container.FindChild("suit").gameObject;
 

@@ -8,6 +8,7 @@ public class EquipmentDetail : PopupView {
 	public EquipmentModel equipment;
 	public int EquipId;
 	public TeamView teamPanel;
+	public TeamPanel teamPopup;
 	EquipmentSuitModel suitModel;
 
     UIButton btnChange;
@@ -150,11 +151,14 @@ public class EquipmentDetail : PopupView {
     }
     void Change(){
         Close(AnimatorType.None);
-		EquipmentSetupPanel.Open(equipment.kind,teamPanel,equipment);
+		EquipmentSetupPanel.Open(equipment.kind,teamPanel,equipment).teamPopup = teamPopup;
     }
     void TakeOff(){
 		if(teamPanel!=null){
 			teamPanel.TakeOffEquipment(equipment);
+			Close(AnimatorType.None);
+		}else if(teamPopup!=null){
+			teamPopup.TakeOffEquipment(equipment);
 			Close(AnimatorType.None);
 		}
     }
@@ -253,9 +257,9 @@ public class EquipmentDetail : PopupView {
     /// Change and take-off need a team panel; strengthen needs an owned item with a positive id.
     /// </summary>
     void UpdateBtns() {
-        btnChange.gameObject.SetActive(teamPanel != null);
+        btnChange.gameObject.SetActive(teamPanel != null || teamPopup != null);
         btnStrengthen.gameObject.SetActive(equipment.id > 0);
-        btnTakeOff.gameObject.SetActive(teamPanel != null);
+        btnTakeOff.gameObject.SetActive(teamPanel != null || teamPopup != null);
         gridBtns.Reposition();
     }
 

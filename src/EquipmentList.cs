@@ -29,6 +29,9 @@ public class EquipmentList : ListView<EquipmentModel,EquipmentListItem> {
         lbChooseCount = Util.Find<UILabel>(tran_barRecyle, "Choose_number/sell_label/choose_number");
 
         EventDelegate.Add(btnToggle.onClick, ToggleMode);
+        EventDelegate.Add(Util.Find<UIButton>(tran_barRecyle, "btnRecycle").onClick, RecycleItem);
+        UIEventListener.Get(tran_barRecyle.FindChild("btnGreen").gameObject).onClick += ChooseAll;
+        UIEventListener.Get(tran_barRecyle.FindChild("btnBlue").gameObject).onClick += ChooseAll;
 
     }
 

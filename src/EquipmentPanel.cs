@@ -19,8 +19,7 @@ public class EquipmentPanel : PopupView
 	}
 
 	/// <summary>
-	/// Static, so the last selected tab outlives the panel; any value other than None still opens
-	/// on the equipment tab.
+	/// Static, so the last selected tab outlives the panel; the panel opens on that tab.
 	/// </summary>
 	public static TabId tab_on_show = TabId.Equip;
 
@@ -54,7 +53,7 @@ public class EquipmentPanel : PopupView
 			transform.FindChild("Container/title/Tabs/btn2/light").gameObject.SetActive(true);
 		}
 		if (tab_on_show != TabId.None) {
-			tab.SelectTab("btn1");
+			tab.SelectTab(tab_on_show == TabId.Piece ? "btn2" : "btn1");
 		}
 
 	}
@@ -381,6 +380,7 @@ public class EquipmentSetupList : ListView<EquipmentModel, EquipmentSetupItem>
 public class EquipmentSetupPanel : PopupView
 {
 	public TeamView teamPanel;
+	public TeamPanel teamPopup;
 
 	public EquipmentModel.Kind kind;
 	public EquipmentModel equipment;
@@ -402,6 +402,11 @@ public class EquipmentSetupPanel : PopupView
 		if (teamPanel != null)
 		{
 			teamPanel.SetupEquipment(model);
+			Close(AnimatorType.None);
+		}
+		else if (teamPopup != null)
+		{
+			teamPopup.SetupEquipment(model);
 			Close(AnimatorType.None);
 		}
 	}

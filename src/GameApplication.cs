@@ -460,7 +460,8 @@ public class GameApplication : MonoBehaviour {
 		while (!currCtrl.inited) {
 			yield return null;
 		}
-		FbPanel.instance.ShowLastestChapter();
+		// 任务指定的章节 (ext.cid; chapters are listed from cid 1), else the latest.
+		FbPanel.instance.ShowChapter(data != null && data.ContainsKey("cid") ? System.Convert.ToInt32(data["cid"]) - 1 : -1);
 	}
 
 	void UpdateBottomBar() {

@@ -120,6 +120,22 @@ public class HongBaoPublisher : PopupView
         }
         else
         {
+            base.StartCoroutine(this.doPutToClan());
+        }
+    }
+    private IEnumerator doPutToClan()
+    {
+        PomeloRequest req = NetworkManager.instance.Request("player.redHandler.putToClan", new JsonObject { { "pur_id", this.model.pur_id }, { "cnt", 10 } }, null);
+        while (!req.IsDone)
+        {
+            yield return null;
+        }
+        if (!req.Response.IsOk)
+        {
+            MessageBox.alert(req.Response.getErr(), 1f, null);
+        }
+        else
+        {
             HongbMPrize hbPrize = Util.CreateView<HongbMPrize>(string.Empty);
             hbPrize.prize = this.model.sendPrize;
             hbPrize.type = 2;

@@ -42,6 +42,7 @@ public class TeamEquuipmentItem : MonoBehaviour
 	UILabel lbName;
 
 	TeamPanel teamPanel;
+	TeamView teamView;
 
 	int mEquipVersion;
 
@@ -99,6 +100,7 @@ public class TeamEquuipmentItem : MonoBehaviour
 		lbName = Util.Find<UILabel>(t, "name");
 
 		teamPanel = NGUITools.FindInParents<TeamPanel>(container);
+		teamView = NGUITools.FindInParents<TeamView>(container);
 	}
 	void LateUpdate()
 	{
@@ -123,6 +125,10 @@ public class TeamEquuipmentItem : MonoBehaviour
 				if (teamPanel != null)
 				{
 					teamPanel.RefreshGeneralInfo();
+				}
+				else if (teamView != null)
+				{
+					teamView.RefreshGeneralInfo();
 				}
 			}
 			if (equipment_updated)

@@ -461,6 +461,7 @@ public partial class TeamPanel : PopupView {
 		private void ShowEquipmentDetail(EquipmentModel equip){
 			var view = Util.CreateView<EquipmentDetail>(string.Empty);
 			view.equipment = equip;
+			view.teamPopup = this;
 			view.Show(View.AnimatorType.Fade);
 		}
 
@@ -468,6 +469,7 @@ public partial class TeamPanel : PopupView {
 			var view = Util.CreateView<EquipmentSetupPanel>(string.Empty);
 			view.kind = kind;
 			view.equipment = ignoreEquipment;
+			view.teamPopup = this;
 			view.Show(View.AnimatorType.Fade);
 		}
 
@@ -711,6 +713,13 @@ public partial class TeamPanel : PopupView {
 		public void ShowUpGenerals(int index = -1) {
 			up_index = index > -1 ? index : -1;
 			this.Hide();
+			ChangeGeneral cg = ChangeGeneral.Open(this.arrTeam, up_index > -1 ? up_index : mCurrentMemberIndex);
+			cg.onClosed += (isHide) => {
+				if(cg != null && cg.list != null && cg.list.GeneralSelected != null) {
+					Show();
+					UpGeneral(cg.list.GeneralSelected);
+				}
+			};
 		}
 
 		int up_index = -1;

@@ -747,7 +747,7 @@ public class TeamView : View {
 	/// </summary>
 	public void ShowUpGenerals(int index = -1) {
 		up_index = index > -1 ? index : -1;
-		ChangeGeneral cg = ChangeGeneral.Open(this.arrTeam, up_index);
+		ChangeGeneral cg = ChangeGeneral.Open(this.arrTeam, up_index > -1 ? up_index : mCurrentMemberIndex);
 		cg.onClosed += (isHide) => {
 			if(cg != null && cg.list != null && cg.list.GeneralSelected != null) {
 				UpGeneral(cg.list.GeneralSelected);

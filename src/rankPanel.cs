@@ -487,9 +487,11 @@ public class rankPanel : View
 				vo.facesprite = jsonItem ["gpic"]!= null ? jsonItem ["gpic"].ToString():string.Empty;
 				vo.grow = Convert.ToInt32 (jsonItem ["grow"]);
 				vo.rate = GeneralModel.getRate (jsonItem ["kind"].ToString (), Convert.ToInt32 (jsonItem ["evo"]));
-				JsonObject data = (JsonObject)jsonItem ["data"];
-				vo.wood = Convert.ToInt32(data["get_stock"]);
-				vo.gold = Convert.ToInt32(data["get_gold"]);
+				// "data" is the list of {key, cnt} taken, the form RankZhanji reads from the same route.
+				foreach (JsonObject got in (List<object>)jsonItem ["data"]) {
+					if (got ["key"].ToString () == "stock") vo.wood = Convert.ToInt32 (got ["cnt"]);
+					if (got ["key"].ToString () == "gold") vo.gold = Convert.ToInt32 (got ["cnt"]);
+				}
 				this.pk.Add(i++, vo);
 			}catch(Exception e){
 				Util.LogException(e);

@@ -143,7 +143,7 @@ namespace GameServer
                 appear.Add(a);
             }
             for (int i = 0; i < 9; i++) general.Add(new JsonObject { { "x", (i % 3 - 1) * 1.5 }, { "z", -5 - i / 3 } });
-            foreach (JsonObject t in c.List("team")) team.Add(GeneralJson(c, FindGeneral(c, N(t, "id"))));
+            foreach (JsonObject t in c.List("team")) team.Add(Fighter(GeneralJson(c, FindGeneral(c, N(t, "id")))));
             foreach (JsonObject d in (List<object>)stage["drop"])
             {
                 JsonObject b = (JsonObject)Server.Copy(d);
@@ -155,6 +155,13 @@ namespace GameServer
                 { "win_star", Server.Copy(stage["win_star"]) }, { "team", team }, { "drop_bak", drops }, { "drop_per", N(stage, "drop_per") },
                 { "node", new JsonArray { new JsonObject { { "appear", appear }, { "win", 3 }, { "condition", S(stage, "win") },
                     { "general", general }, { "camera", new JsonObject { { "x", 0 }, { "y", 12 }, { "z", -14 } } } } } } };
+        }
+
+        /// <summary>A general as the battle moves it: real_spd, the field's pace, from the listed speed (50 = 1).</summary>
+        static JsonObject Fighter(JsonObject g)
+        {
+            g["real_spd"] = N(g, "speed", 50) / 50.0;
+            return g;
         }
 
         static long NewWar(Ctx c, string kind, long id, long extra = 0)
@@ -210,6 +217,7 @@ namespace GameServer
             if (stage == null || N(body, "win") != 1) return null;
             if (S(war, "kind") == "wz") return WzLoot(c, ch, stage, Csv(body, "kill"));
             string id = N(stage, "id").ToString();
+            if (Star(c, N(stage, "id")) == 0) UnlockAt(c, Chapters(c).SelectMany(Stages).ToList().IndexOf(stage) + 1);
             long star = Math.Min(3, Math.Max(1, N(body, "star")));
             if (star >= Star(c, N(stage, "id")))
             {
@@ -221,6 +229,17 @@ namespace GameServer
             foreach (long i in Csv(body, "drop").Distinct())
                 if (i >= 0 && i < drop.Count) AddPrize(c, (JsonObject)drop[(int)i]);
             return new JsonObject { { "gold", loot[0] }, { "exp", loot[1] } };
+        }
+
+        /// <summary>The features that the n-th stage (1-based) opens when first cleared (Defines.LockClickedTips);
+        /// the changed "unlock" list goes out as the onUnlock push.</summary>
+        static readonly Dictionary<int, string> StageUnlocks = new Dictionary<int, string> {
+            { 7, "GeneralMerge" }, { 15, "Acitvity_Normal" }, { 29, "Fight_PvP" }, { 35, "Activity_Resource" }, { 47, "Activity_Exp" }, { 61, "Activity_Merge_Material" } };
+
+        static void UnlockAt(Ctx c, int n)
+        {
+            string type;
+            if (StageUnlocks.TryGetValue(n, out type) && !c.List("unlock").Any(u => Convert.ToString(u) == type)) c.List("unlock").Add(type);
         }
 
         /// <summary>player.warHandler.continue: revives a lost battle for 50 gems.</summary>
@@ -326,7 +345,8 @@ namespace GameServer
         }
 
         // ---- the arena (arena2): the seed's rival cities on a 20-slot map; a won attack takes the
-        // city's gold, wood and prestige (fp), and the city turns mine; each attack is logged ----
+        // city's gold, wood and prestige (fp) and the lottery's drawn card (cards, drop), and the city
+        // turns mine; each attack is logged ----
 
         static JsonObject Arena(Ctx c) { return c.Seed("arena"); }
 
@@ -352,7 +372,7 @@ namespace GameServer
             int i = 0;
             foreach (object gid in (List<object>)r["gens"])
             {
-                JsonObject g = GeneralDef(c, Convert.ToInt64(gid));
+                JsonObject g = Fighter(GeneralDef(c, Convert.ToInt64(gid)));
                 g["id"] = ++i;
                 g["pos"] = i - 1;
                 team.Add(g);
@@ -391,14 +411,16 @@ namespace GameServer
             c["food"] -= N(Arena(c), "food");
             JsonArray team = new JsonArray(), enemy = RivalTeam(c, r);
             int i = 0;
-            foreach (JsonObject t in c.List("team")) { JsonObject g = GeneralJson(c, FindGeneral(c, N(t, "id"))); g["x"] = (i++ % 3 - 1) * 1.5; g["z"] = -5; team.Add(g); }
+            foreach (JsonObject t in c.List("team")) { JsonObject g = Fighter(GeneralJson(c, FindGeneral(c, N(t, "id")))); g["x"] = (i++ % 3 - 1) * 1.5; g["z"] = -5; team.Add(g); }
             i = 0;
             foreach (JsonObject g in enemy) { g["x"] = (i++ % 3 - 1) * 1.5; g["z"] = 3; }
             JsonObject me = new JsonObject { { "name", S(c.State, "name") }, { "level", c["level"] }, { "war_cnt", ArenaLog(c).Count }, { "war_win", 0 } };
             JsonObject ta = new JsonObject { { "name", S(r, "name") }, { "level", N(r, "level") }, { "war_cnt", 0 }, { "war_win", 0 } };
             long wid = NewWar(c, "arena", N(r, "pid"), N(body, "id"));
+            JsonArray cards = new JsonArray();
+            foreach (JsonObject d in (List<object>)Arena(c)["cards"]) { JsonObject b = (JsonObject)Server.Copy(d); b["type"] = S(d, "key"); cards.Add(b); }
             return new JsonObject { { "wid", wid }, { "time", 180 }, { "map", 1 }, { "team", team }, { "enemy", enemy }, { "enemyPropertyAdd", 1 },
-                { "tname", S(r, "name") }, { "camera", new JsonObject { { "x", 0 }, { "y", 12 }, { "z", -14 } } },
+                { "tname", S(r, "name") }, { "drop", cards }, { "camera", new JsonObject { { "x", 0 }, { "y", 12 }, { "z", -14 } } },
                 { "cfg", new JsonObject { { "gold", N(r, "gold") }, { "stock", N(r, "stock") }, { "fp", N(r, "fp") }, { "ocnt", Progress(c, "arena").Count },
                     { "myIdx", 0 }, { "tpIdx", N(r, "idx") }, { "myInfo", me }, { "taInfo", ta } } } };
         }
@@ -415,6 +437,7 @@ namespace GameServer
                 Progress(c, "arena")[N(r, "pid").ToString()] = 1;
                 got.Add(new JsonObject { { "key", "gold" }, { "cnt", N(r, "gold") } });
                 got.Add(new JsonObject { { "key", "stock" }, { "cnt", N(r, "stock") } });
+                AddPrize(c, ((List<object>)Arena(c)["cards"]).Cast<JsonObject>().First(d => d.ContainsKey("drop")));
             }
             List<object> log = ArenaLog(c);
             JsonObject lead = GeneralDef(c, Convert.ToInt64(((List<object>)r["gens"])[0]));

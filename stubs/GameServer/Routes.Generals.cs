@@ -4,7 +4,9 @@
 // its stats grow with level and rank. An equipment record {id, eid, level, gen (wearer id, 0 = bag)}
 // takes its base from this file's equipment table (EquipDefs). Pieces are bag items
 // (items {"genSp<gid>": n, "eqSp<eid>": n}); pills, stones and recruit tokens are bag items too.
-// State keys used: generals, team, equips, items, enlist {nAt, rAt, sAt, nDay, nUsed, sCount}.
+// Also the gem purchases of shopHandler.gemBuy (GemProducts: max_gen) and the equipment shop's goods
+// (EqShopGoods, which the shop's routes send eqShop to).
+// State keys used: generals, team, equips, items, enlist {nAt, rAt, sAt, nDay, nUsed, sCount}, maxGen.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +41,9 @@ namespace GameServer
             { "player.equipHandler.resolve", EquipResolve },
             { "player.equipHandler.listSp", EquipListSp },
             { "player.equipHandler.mergeSp", EquipMergeSp },
+            { "player.shopHandler.gemBuyInfo", GemBuyInfo },
+            { "player.shopHandler.gemBuy", GemBuy },
+            { "player.equipHandler.buySp", EquipBuySp },
         };
 
         // ---- rules ----
@@ -284,6 +289,37 @@ namespace GameServer
                 list.Add(r);
             }
             return list;
+        }
+
+        /// <summary>What a gem purchase (shopHandler.gemBuy) buys: product_id -> {cost (gems), cnt (added), max (cap)}.</summary>
+        static readonly JsonObject GemProducts = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(@"{
+ ""max_gen"": { ""cost"": 100, ""cnt"": 5, ""max"": 100 }
+}");
+
+        static JsonObject GemProduct(JsonObject body)
+        {
+            object p;
+            if (!GemProducts.TryGetValue(S(body, "product_id"), out p)) throw new Refused("商品不存在");
+            return (JsonObject)p;
+        }
+
+        /// <summary>player.shopHandler.gemBuyInfo {product_id}: its price and what it adds {cost, cnt}.</summary>
+        static object GemBuyInfo(Ctx c, JsonObject body)
+        {
+            JsonObject p = GemProduct(body);
+            return new JsonObject { { "cost", N(p, "cost") }, { "cnt", N(p, "cnt") } };
+        }
+
+        /// <summary>player.shopHandler.gemBuy {product_id:"max_gen"}: cnt more roster slots for its gems, up to
+        /// its cap. Answers {extend_num, max_gen}.</summary>
+        static object GemBuy(Ctx c, JsonObject body)
+        {
+            JsonObject p = GemProduct(body);
+            if (c["maxGen"] >= N(p, "max")) throw new Refused("武将上限已达到最大");
+            c.Pay(0, 0, N(p, "cost"));
+            long add = Math.Min(N(p, "cnt"), N(p, "max") - c["maxGen"]);
+            c["maxGen"] += add;
+            return new JsonObject { { "extend_num", add }, { "max_gen", c["maxGen"] } };
         }
 
         // ---- recruiting ----
@@ -551,9 +587,58 @@ namespace GameServer
             {
                 JsonObject r = EquipJson(c, new JsonObject { { "id", 0 }, { "eid", long.Parse(p.Key.Substring(4)) }, { "level", 1 }, { "gen", 0 } });
                 r["item_id"] = p.Key; r["cnt"] = p.Value; r["mline"] = SpNeeded;
+                r["per_sp"] = SpPrice(r);
                 list.Add(r);
             }
             return list;
+        }
+
+        /// <summary>A piece's price: 2 a quality point, in gift money, then gems (key2).</summary>
+        static JsonObject SpPrice(JsonObject eq) { return new JsonObject { { "key", "gem_blue" }, { "cnt", 2 * N(eq, "grow") }, { "key2", "gem" } }; }
+
+        /// <summary>player.equipHandler.buySp {item_id, cnt}: buys pieces at their price. Answers {cnt (pieces now)}.</summary>
+        static object EquipBuySp(Ctx c, JsonObject body)
+        {
+            string key = S(body, "item_id");
+            long cnt = N(body, "cnt");
+            if (!key.StartsWith("eqSp")) throw new Refused("碎片不存在");
+            if (cnt < 1) throw new Refused("购买数量错误");
+            PayCost(c, SpPrice(EquipDef(long.Parse(key.Substring(4)))), cnt);
+            AddItem(c, key, cnt);
+            return new JsonObject { { "cnt", Item(c, key) } };
+        }
+
+        /// <summary>The equipment shop's goods: id -> {eid, cost}; each good is one item of the equipment table.</summary>
+        static readonly JsonObject EqShopGoods = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(@"{
+ ""eq1"": { ""eid"": 1,  ""cost"": { ""key"": ""gem"", ""cnt"": 20 } },
+ ""eq2"": { ""eid"": 2,  ""cost"": { ""key"": ""gem"", ""cnt"": 20 } },
+ ""eq11"": { ""eid"": 11, ""cost"": { ""key"": ""gem"", ""cnt"": 120, ""key2"": ""gem_blue"" } },
+ ""eq12"": { ""eid"": 12, ""cost"": { ""key"": ""gem"", ""cnt"": 120, ""key2"": ""gem_blue"" } }
+}");
+
+        /// <summary>player.shopHandler.shop {type:"eqShop"} (sent on by the shop's route): the goods as the gem shop's rows,
+        /// get = the table item at level 1.</summary>
+        static object EqShop(Ctx c)
+        {
+            JsonArray list = new JsonArray();
+            foreach (var kv in EqShopGoods)
+            {
+                JsonObject g = (JsonObject)kv.Value;
+                JsonObject get = EquipJson(c, new JsonObject { { "id", 0 }, { "eid", N(g, "eid") }, { "level", 1 }, { "gen", 0 } });
+                get["key"] = "equip"; get["cnt"] = 1;
+                list.Add(new JsonObject { { "id", kv.Key }, { "name", S(get, "name") }, { "desc", "品质" + N(get, "grow") + "的装备" },
+                    { "type", "eqShop" }, { "left", -1 }, { "cost", Server.Copy(g["cost"]) }, { "get", get } });
+            }
+            return list;
+        }
+
+        /// <summary>player.shopHandler.shopBuy {type:"eqShop", id} (sent on by the shop's route): one item for its price, into the bag.</summary>
+        static object EqShopBuy(Ctx c, JsonObject body)
+        {
+            object g;
+            if (!EqShopGoods.TryGetValue(S(body, "id"), out g)) throw new Refused("商品不存在");
+            PayCost(c, (JsonObject)((JsonObject)g)["cost"], 1);
+            return EquipJson(c, NewEquip(c, N((JsonObject)g, "eid")));
         }
 
         static JsonObject NewEquip(Ctx c, long eid)

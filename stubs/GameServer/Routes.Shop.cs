@@ -1,11 +1,15 @@
 // Stand-in of the game server's shop, recharge/VIP, secret shop and daily prize handlers
 // (player.shopHandler.*, player.playerHandler.vipNote/postWeibo/dayPrizeList/fetchDayPrize/
-// dayMoneyPrize/fetchDayMoneyPrize). The goods, products, VIP levels and prize tables are this
+// dayMoneyPrize/fetchDayMoneyPrize) and the activity hub's (growth fund, level rewards, spending rewards,
+// limited recruit, lottery, gift codes; player.msgHandler.fetchPrize also takes mail attachments). The goods, products, VIP levels and prize tables are this
 // file's own data (Catalog). Money only comes in through the billing notice (Billing.Notify),
 // which stands for the payment platform telling the server that an order was paid.
 // State keys used: shopBought {id: count bought today}, shopDay, purGem (gems bought so far,
 // VIP exp), orders [{order_id, product_id, paid}], dayPur (yuan paid today), dayPurDay,
-// weibo [types rewarded], mshop {at, list}, sign {days, last}, dayMoney {day, got:[idx]}, items.
+// weibo [types rewarded], mshop {at, list}, sign {days, last}, dayMoney {day, got:[idx]}, items,
+// growBought, prizeGot [level/fund prize ids taken], mails [{id, title, content, add_time, prize, state}],
+// gemUsed (gems spent, counted by the server on every action), usedGot [idx], tenlist {cnt, score}, lotteryNum {day, number},
+// giftCodes [codes redeemed].
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +48,17 @@ namespace GameServer
             { "player.playerHandler.timeMission", TimeMission },
             { "player.playerHandler.timeMissionPrize", TimeMissionPrize },
             { "player.playerHandler.sumPurPrizeList", SumPurPrizeList },
+            { "player.msgHandler.growPrize", GrowPrize },
+            { "player.shopHandler.buyGrow", BuyGrow },
+            { "player.msgHandler.levelPrize", LevelPrize },
+            { "player.msgHandler.fetchPrize", FetchPrize },
+            { "player.playerHandler.sumUsedMoneyPrize", SumUsedMoneyPrize },
+            { "player.playerHandler.doUsedMoneyPrize", DoUsedMoneyPrize },
+            { "player.generalHandler.timeIndex", TimeIndex },
+            { "player.generalHandler.timeEnlist", TimeEnlist },
+            { "player.msgHandler.lottery", Lottery },
+            { "player.msgHandler.lotteryNum", LotteryNum },
+            { "player.playerHandler.doGift", DoGift },
         };
 
         static JsonObject catalog;
@@ -209,6 +224,7 @@ namespace GameServer
         {
             string type = S(body, "type");
             if (type != "gemShop" && type != "eqShop") throw new Refused("商店不存在");
+            if (type == "eqShop" && !body.ContainsKey("gkey")) return EqShop(c);  // Routes.Generals.cs
             List<object> goods = type == "gemShop" ? Cat("gemShop") : new List<object>();
             if (body.ContainsKey("gkey"))
             {
@@ -224,6 +240,7 @@ namespace GameServer
         /// <summary>player.shopHandler.shopBuy {type, id, cnt}: cnt of good id for its price times cnt, within its VIP level and daily limit.</summary>
         static object ShopBuy(Ctx c, JsonObject body)
         {
+            if (S(body, "type") == "eqShop") return EqShopBuy(c, body);  // Routes.Generals.cs
             if (S(body, "type") != "gemShop") throw new Refused("商店不存在");
             JsonObject g = Cat("gemShop").Cast<JsonObject>().FirstOrDefault(x => S(x, "id") == S(body, "id"));
             if (g == null) throw new Refused("商品不存在");
@@ -685,6 +702,214 @@ namespace GameServer
                 list.Add(new JsonObject { { "left", Math.Max(0, N(t, "money") - c["purMoney"]) }, { "state", c["purMoney"] >= N(t, "money") ? 1 : 0 },
                     { "pic", "4000_2" }, { "prize", Server.Copy(t["prize"]) } });
             return new JsonObject { { "note", "累计充值" + c["purMoney"] + "元，达到档位即自动发放奖励" }, { "list", list } };
+        }
+    }
+
+    static partial class Routes
+    {
+        // ---- growth fund, level rewards, spending rewards, limited recruit, lottery ----
+
+        const string Catalog2Text = @"{
+ ""grow"": { ""buyGem"": 1000, ""need_vip"": 2, ""levels"": [
+   { ""level"": 5, ""prize"": [{ ""key"": ""gem"", ""cnt"": 500 }] }, { ""level"": 10, ""prize"": [{ ""key"": ""gem"", ""cnt"": 800 }] },
+   { ""level"": 15, ""prize"": [{ ""key"": ""gem"", ""cnt"": 1088 }] }, { ""level"": 20, ""prize"": [{ ""key"": ""gem"", ""cnt"": 2500 }] } ] },
+ ""levelPrize"": [
+   { ""level"": 2, ""prize"": [{ ""key"": ""gold"", ""cnt"": 5000 }, { ""key"": ""genExpPk"", ""cnt"": 2 }] },
+   { ""level"": 3, ""prize"": [{ ""key"": ""gem"", ""cnt"": 30 }] },
+   { ""level"": 5, ""prize"": [{ ""key"": ""stock"", ""cnt"": 10000 }, { ""key"": ""wuhunR"", ""cnt"": 5 }] },
+   { ""level"": 8, ""prize"": [{ ""key"": ""gem"", ""cnt"": 80 }, { ""key"": ""wuhunS"", ""cnt"": 5 }] } ],
+ ""usedMoney"": [
+   { ""money"": 100, ""prize"": [{ ""key"": ""gold"", ""cnt"": 20000 }] },
+   { ""money"": 500, ""prize"": [{ ""key"": ""wuhunS"", ""cnt"": 10 }, { ""key"": ""eqStoneR"", ""cnt"": 5 }] },
+   { ""money"": 2000, ""prize"": [{ ""key"": ""gem"", ""cnt"": 300 }] } ],
+ ""timeEnlist"": { ""gid"": 1022, ""cost"": 288, ""sure"": 10, ""score"": 10, ""prize_pic"": ""png/9995_1.png"",
+   ""note"": ""活动期间招募可获得积分，积分排名前三可获得吕布"", ""prize_note"": ""积分第一名：吕布 x1"" },
+ ""giftCodes"": [
+   { ""code"": ""TAOYUAN"", ""name"": ""桃园结义礼包"", ""prize"": [{ ""key"": ""gem"", ""cnt"": 100 }, { ""key"": ""gold"", ""cnt"": 10000 }] },
+   { ""code"": ""WUHUN8"", ""name"": ""武魂礼包"", ""prize"": [{ ""key"": ""wuhunS"", ""cnt"": 8 }] } ],
+ ""lottery"": { ""open_time"": 21, ""prize"": [
+   { ""name"": ""一等奖"", ""num"": 1, ""prize"": [{ ""key"": ""gem"", ""cnt"": 1000 }] },
+   { ""name"": ""二等奖"", ""num"": 10, ""prize"": [{ ""key"": ""gem"", ""cnt"": 200 }] },
+   { ""name"": ""参与奖"", ""num"": 0, ""prize"": [{ ""key"": ""gold"", ""cnt"": 5000 }] } ] }
+}";
+
+        static JsonObject catalog2;
+
+        /// <summary>The activities' own data: growth fund, level rewards, spending tiers, the limited recruit, the lottery.</summary>
+        static JsonObject Catalog2
+        {
+            get
+            {
+                if (catalog2 == null) catalog2 = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(Catalog2Text);
+                return catalog2;
+            }
+        }
+
+        /// <summary>Prize ids of player.msgHandler.fetchPrize: 1000+level a level reward, 2000+level a growth fund step, below 1000 a mail.</summary>
+        const long LevelPrizeId = 1000, GrowPrizeId = 2000;
+
+        static bool PrizeGot(Ctx c, long id) { return c.List("prizeGot").Any(x => Convert.ToInt64(x) == id); }
+
+        /// <summary>0 claimable, -1 not yet (level not reached, or fund not bought), 1 taken.</summary>
+        static long PrizeState(Ctx c, long id, long level, bool open)
+        {
+            return PrizeGot(c, id) ? 1 : open && c["level"] >= level ? 0 : -1;
+        }
+
+        /// <summary>player.msgHandler.growPrize: {buyGem, need_vip, state 0 not bought/1 bought, list:[{id, level, state, prize}]}.</summary>
+        static object GrowPrize(Ctx c, JsonObject body)
+        {
+            JsonObject g = (JsonObject)Catalog2["grow"];
+            bool bought = c["growBought"] > 0;
+            JsonArray list = new JsonArray();
+            foreach (JsonObject l in (List<object>)g["levels"])
+                list.Add(new JsonObject { { "id", GrowPrizeId + N(l, "level") }, { "level", N(l, "level") },
+                    { "state", PrizeState(c, GrowPrizeId + N(l, "level"), N(l, "level"), bought) }, { "prize", Server.Copy(l["prize"]) } });
+            return new JsonObject { { "buyGem", N(g, "buyGem") }, { "need_vip", N(g, "need_vip") }, { "state", bought ? 1 : 0 }, { "list", list } };
+        }
+
+        /// <summary>player.shopHandler.buyGrow: the growth fund for its gems (VIP need_vip and up), once.</summary>
+        static object BuyGrow(Ctx c, JsonObject body)
+        {
+            JsonObject g = (JsonObject)Catalog2["grow"];
+            if (c["growBought"] > 0) throw new Refused("已购买成长计划");
+            if (c["vip"] < N(g, "need_vip")) throw new Refused("VIP等级不足");
+            c.Pay(0, 0, N(g, "buyGem"));
+            c["growBought"] = 1;
+            return null;
+        }
+
+        /// <summary>player.msgHandler.levelPrize: {total, list:[{level, state, id, prize}]}.</summary>
+        static object LevelPrize(Ctx c, JsonObject body)
+        {
+            JsonArray list = new JsonArray();
+            foreach (JsonObject l in Catalog2["levelPrize"] as List<object>)
+                list.Add(new JsonObject { { "level", N(l, "level") }, { "state", PrizeState(c, LevelPrizeId + N(l, "level"), N(l, "level"), true) },
+                    { "id", LevelPrizeId + N(l, "level") }, { "prize", Server.Copy(l["prize"]) } });
+            return new JsonObject { { "total", list.Count }, { "list", list } };
+        }
+
+        /// <summary>player.msgHandler.fetchPrize {id}: a level reward, a growth fund step or a mail's attachment, by id space; answers the prize.</summary>
+        static object FetchPrize(Ctx c, JsonObject body)
+        {
+            long id = N(body, "id");
+            if (id < LevelPrizeId)
+            {
+                JsonObject mail = c.List("mails").Cast<JsonObject>().FirstOrDefault(m => N(m, "id") == id);
+                if (mail == null || !(mail.ContainsKey("prize") && mail["prize"] is List<object>)) throw new Refused("邮件没有附件");
+                if (N(mail, "state") != 0) throw new Refused("附件已领取");
+                mail["state"] = 1;
+                GivePrizes(c, (List<object>)mail["prize"]);
+                return Server.Copy(mail["prize"]);
+            }
+            bool grow = id >= GrowPrizeId;
+            JsonObject row = (grow ? (List<object>)((JsonObject)Catalog2["grow"])["levels"] : (List<object>)Catalog2["levelPrize"])
+                .Cast<JsonObject>().FirstOrDefault(l => N(l, "level") == id - (grow ? GrowPrizeId : LevelPrizeId));
+            if (row == null) throw new Refused("奖励不存在");
+            if (PrizeGot(c, id)) throw new Refused("奖励已领取");
+            if (grow && c["growBought"] == 0) throw new Refused("请先购买成长计划");
+            if (c["level"] < N(row, "level")) throw new Refused("等级不足");
+            c.List("prizeGot").Add(id);
+            GivePrizes(c, (List<object>)row["prize"]);
+            return Server.Copy(row["prize"]);
+        }
+
+        /// <summary>player.playerHandler.sumUsedMoneyPrize: {myUsed (gems spent), note, pic, list:[{money, state 0 not yet/1 claimable/2 taken, idx, prize}]}.</summary>
+        static object SumUsedMoneyPrize(Ctx c, JsonObject body)
+        {
+            JsonArray list = new JsonArray();
+            List<object> tiers = (List<object>)Catalog2["usedMoney"];
+            for (int i = 0; i < tiers.Count; i++)
+            {
+                JsonObject t = (JsonObject)tiers[i];
+                long state = c.List("usedGot").Any(x => Convert.ToInt64(x) == i + 1) ? 2 : c["gemUsed"] >= N(t, "money") ? 1 : 0;
+                list.Add(new JsonObject { { "money", N(t, "money") }, { "state", state }, { "idx", i + 1 }, { "prize", Server.Copy(t["prize"]) } });
+            }
+            return new JsonObject { { "myUsed", c["gemUsed"] }, { "note", "活动期间累计消费元宝即可领取" }, { "pic", "4000_2" }, { "list", list } };
+        }
+
+        /// <summary>player.playerHandler.doUsedMoneyPrize {idx}: the prize of a spending tier reached, once.</summary>
+        static object DoUsedMoneyPrize(Ctx c, JsonObject body)
+        {
+            long idx = N(body, "idx");
+            List<object> tiers = (List<object>)Catalog2["usedMoney"];
+            if (idx < 1 || idx > tiers.Count) throw new Refused("奖励不存在");
+            JsonObject t = (JsonObject)tiers[(int)idx - 1];
+            if (c.List("usedGot").Any(x => Convert.ToInt64(x) == idx)) throw new Refused("奖励已领取");
+            if (c["gemUsed"] < N(t, "money")) throw new Refused("累计消费不足");
+            c.List("usedGot").Add(idx);
+            GivePrizes(c, (List<object>)t["prize"]);
+            return Server.Copy(t["prize"]);
+        }
+
+        static JsonObject TimeEnlistState(Ctx c)
+        {
+            object v;
+            if (!c.State.TryGetValue("tenlist", out v) || !(v is JsonObject)) c.State["tenlist"] = v = new JsonObject { { "cnt", 0 }, { "score", 0 } };
+            return (JsonObject)v;
+        }
+
+        /// <summary>player.generalHandler.timeIndex: the featured general (its stats and top power), the activity texts,
+        /// recruits left to the sure purple, my rank and score among all accounts, my gems, the cost, the top three.</summary>
+        static object TimeIndex(Ctx c, JsonObject body)
+        {
+            JsonObject cfg = (JsonObject)Catalog2["timeEnlist"], te = TimeEnlistState(c);
+            JsonObject g = ((List<object>)Story(c, null)).Cast<JsonObject>().First(x => N(x, "gid") == N(cfg, "gid"));
+            var ranked = c.Server.Accounts.Select(a => new { a.Name, Nick = Server.Str(a.State, "name"), Score = Server.Num(a.State.ContainsKey("tenlist") ? (JsonObject)a.State["tenlist"] : new JsonObject(), "score") })
+                .Where(x => x.Score > 0).OrderByDescending(x => x.Score).ToList();
+            int mine = ranked.FindIndex(x => x.Name == c.Account.Name);
+            JsonArray rank = new JsonArray();
+            foreach (var r in ranked.Take(3)) rank.Add(new JsonObject { { "name", r.Nick }, { "score", r.Score } });
+            long day = 86400;
+            return new JsonObject { { "wuli", N(g, "wuli") }, { "zhili", N(g, "zhili") }, { "tipo", N(g, "tipo") }, { "max_power", N(g, "max_power") },
+                { "name", S(g, "name") }, { "country", N(g, "country") }, { "pic", S(g, "pic") }, { "prize_pic", S(cfg, "prize_pic") },
+                { "note", S(cfg, "note") }, { "left_time", day - c.Now % day }, { "prize_note", S(cfg, "prize_note") },
+                { "left_cnt", N(cfg, "sure") - 1 - N(te, "cnt") % N(cfg, "sure") }, { "my_rank", mine + 1 }, { "score", N(te, "score") },
+                { "gem", c["gem"] }, { "cost", N(cfg, "cost") }, { "rank", rank } };
+        }
+
+        /// <summary>player.generalHandler.timeEnlist: one recruit for the cost: every sure-th is the featured general, the others
+        /// from the R pool; adds score. Roster full answers code 2150.</summary>
+        static object TimeEnlist(Ctx c, JsonObject body)
+        {
+            JsonObject cfg = (JsonObject)Catalog2["timeEnlist"], te = TimeEnlistState(c);
+            RosterRoom(c, 1);
+            c.Pay(0, 0, N(cfg, "cost"));
+            te["cnt"] = N(te, "cnt") + 1;
+            te["score"] = N(te, "score") + N(cfg, "score");
+            long gid;
+            if (N(te, "cnt") % N(cfg, "sure") == 0) gid = N(cfg, "gid");
+            else { List<long> pool = Pool(c, "R"); gid = pool[c.Server.Next(pool.Count)]; }
+            JsonObject g = NewGeneral(c, c.List("generals"), gid);
+            c.List("generals").Add(g);
+            return GeneralJson(c, g);
+        }
+
+        /// <summary>player.playerHandler.doGift {code}: a gift code's pack, once per account: {name, prize}.</summary>
+        static object DoGift(Ctx c, JsonObject body)
+        {
+            string code = (S(body, "code") ?? "").Trim().ToUpperInvariant();
+            JsonObject g = ((List<object>)Catalog2["giftCodes"]).Cast<JsonObject>().FirstOrDefault(x => S(x, "code") == code);
+            if (g == null) throw new Refused("兑换码无效");
+            if (c.List("giftCodes").Any(x => x.ToString() == code)) throw new Refused("该兑换码已使用");
+            c.List("giftCodes").Add(code);
+            GivePrizes(c, (List<object>)g["prize"]);
+            return new JsonObject { { "name", S(g, "name") }, { "prize", Server.Copy(g["prize"]) } };
+        }
+
+        /// <summary>player.msgHandler.lottery: {open_time (hour of the draw), prize:[{name, prize, num (winners, 0 = everyone)}]}.</summary>
+        static object Lottery(Ctx c, JsonObject body)
+        {
+            return Server.Copy(Catalog2["lottery"]);
+        }
+
+        /// <summary>player.msgHandler.lotteryNum: today's ticket number; the first ask of a day draws it, later asks answer the same.</summary>
+        static object LotteryNum(Ctx c, JsonObject body)
+        {
+            object v;
+            if (!c.State.TryGetValue("lotteryNum", out v) || !(v is JsonObject) || N((JsonObject)v, "day") != Today(c))
+                c.State["lotteryNum"] = v = new JsonObject { { "day", Today(c) }, { "number", 100000 + c.Server.Next(900000) } };
+            return new JsonObject { { "number", N((JsonObject)v, "number") } };
         }
     }
 }

@@ -96,7 +96,8 @@ namespace GameServer
 
         /// <summary>State keys that are the server's own; the other keys are the player's data as entry.md names them.</summary>
         static readonly HashSet<string> Private = new HashSet<string> { "generals", "team", "war", "lastWid", "battle", "initGen", "mission", "foodAt", "items",
-            "shopBought", "purGem", "orders", "dayPur", "weibo", "mshop", "sign", "dayMoney", "equips", "enlist", "meal", "vipDay", "mcard", "tmission", "purMoney" };
+            "shopBought", "purGem", "orders", "dayPur", "weibo", "mshop", "sign", "dayMoney", "equips", "enlist", "meal", "vipDay", "mcard", "tmission", "purMoney",
+            "growBought", "prizeGot", "mails", "gemUsed", "usedGot", "tenlist", "lotteryNum", "giftCodes" };
 
         /// <summary>A new account: its first generals (seed gids; those with a pos are the team, in order) become general records.</summary>
         public static void InitAccount(Ctx c)

@@ -248,6 +248,7 @@ namespace GameServer
                     JsonObject res = new JsonObject();
                     res["code"] = 200;
                     res["data"] = handler(ctx, body ?? new JsonObject());
+                    if (Num(before, "gem") > ctx["gem"]) ctx["gemUsed"] += Num(before, "gem") - ctx["gem"];   // gems spent (spending rewards)
                     if (route != "connector.entryHandler.entry")
                         foreach (JsonObject push in Routes.Changes(before, Routes.Fields(ctx)))
                         {

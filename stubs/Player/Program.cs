@@ -2,8 +2,9 @@
 // holds ("GameApplication" with its components and a child UI camera), runs the engine stand-in's
 // frames about 30 times a second, prints the screen and takes typed commands on standard input:
 //   screen | click PATH | type PATH TEXT | wait SECONDS | quit
-// Animation clips are missing art: the methods that their clips' events call are sent one second
-// after such a component starts on a placeholder object, as the end of a blank clip.
+// Animation clips are missing art: the methods that their clips' events call are sent at the
+// events' times into a blank clip that plays when such a component starts on a placeholder object
+// (or when its Animator's bool turns true).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,24 +18,32 @@ namespace UnityPlayer
 {
 	public static class Scene
 	{
-		// component type -> the method that its clip's event calls (named in the code's comments)
-		static readonly Dictionary<string, string> clipEvents = new Dictionary<string, string> {
-			{ "WelcomeLogo", "PlayEnd" },
-			{ "BattleStartPanel", "StartBattle" },
-			{ "WuJiangOneAni", "OnAnimatorFinish" },
-			{ "BuildingCompleteAnimController", "OnFinish" },
-			{ "BattleMainCamera", "onCameraResetDone" },
+		// component type -> its clip's events (named in the code's comments): seconds into the clip, the
+		// method, its argument or null. The clip starts with the component; a "Type/param" clip starts
+		// when the component's Animator bool param turns true. Clip time stands still at Animator speed 0.
+		static readonly Dictionary<string, (float at, string method, object arg)[]> clipEvents = new Dictionary<string, (float, string, object)[]> {
+			{ "WelcomeLogo", new[] { (1f, "PlayEnd", (object)null) } },
+			{ "BattleStartPanel", new[] { (0.5f, "SetPause", (object)1), (1f, "StartBattle", null) } },
+			{ "WuJiangOneAni", new[] { (1f, "OnAnimatorFinish", (object)null) } },
+			{ "BuildingCompleteAnimController", new[] { (1f, "OnFinish", (object)null) } },
+			{ "BattleMainCamera", new[] { (1f, "onCameraResetDone", (object)null) } },
+			{ "GeneralAdvance/play", new[] { (1f, "OpenTankuang", (object)null) } },
 		};
 		// prefab path -> child path ("" = root) -> the scripts that the missing prefab carries there and
 		// that the code relies on without asking for them (prefab-scripts.json)
 		static JsonObject prefabScripts;
-		static readonly List<KeyValuePair<float, MonoBehaviour>> pendingClips = new List<KeyValuePair<float, MonoBehaviour>>();
+		// clips playing: the component, its events, the clip's time, the next event
+		class Clip { public MonoBehaviour mb; public (float at, string method, object arg)[] events; public float time; public int next; }
+		static readonly List<Clip> pendingClips = new List<Clip>();
+		// components whose clip starts on an Animator bool: the component, the param, whether it was true
+		static readonly List<(MonoBehaviour mb, string param, bool[] was)> watchedAnimators = new List<(MonoBehaviour, string, bool[])>();
 		static bool hooked;
 
 		public static GameObject Build(string gateUrl, string account, string dataDir)
 		{
 			EngineHost.Reset();
 			pendingClips.Clear();
+			watchedAnimators.Clear();
 			if (!hooked)
 			{
 				hooked = true;
@@ -112,17 +121,37 @@ namespace UnityPlayer
 
 		static void OnComponentStarting(MonoBehaviour mb)
 		{
-			if (clipEvents.ContainsKey(mb.GetType().Name) && EngineHost.IsPlaceholder(mb.gameObject))
-				pendingClips.Add(new KeyValuePair<float, MonoBehaviour>(Time.time + 1f, mb));
+			if (!EngineHost.IsPlaceholder(mb.gameObject))
+				return;
+			string type = mb.GetType().Name;
+			if (clipEvents.ContainsKey(type))
+				pendingClips.Add(new Clip { mb = mb, events = clipEvents[type] });
+			foreach (string key in clipEvents.Keys.Where(k => k.StartsWith(type + "/")))
+				watchedAnimators.Add((mb, key.Substring(type.Length + 1), new bool[1]));
 		}
 
 		public static void Frame()
 		{
-			foreach (var clip in pendingClips.Where(c => c.Key <= Time.time).ToList())
+			watchedAnimators.RemoveAll(w => w.mb == null);
+			foreach (var w in watchedAnimators)
 			{
-				pendingClips.Remove(clip);
-				if (clip.Value != null)
-					clip.Value.SendMessage(clipEvents[clip.Value.GetType().Name], SendMessageOptions.DontRequireReceiver);
+				Animator animator = w.mb.GetComponents<Animator>().FirstOrDefault();
+				bool on = animator != null && animator.GetBool(w.param);
+				if (on && !w.was[0])
+					pendingClips.Add(new Clip { mb = w.mb, events = clipEvents[w.mb.GetType().Name + "/" + w.param] });
+				w.was[0] = on;
+			}
+			foreach (Clip clip in pendingClips.ToList())
+			{
+				if (clip.mb == null) { pendingClips.Remove(clip); continue; }
+				Animator animator = clip.mb.GetComponents<Animator>().FirstOrDefault();
+				clip.time += Time.deltaTime * (animator != null ? animator.speed : 1f);
+				while (clip.mb != null && clip.next < clip.events.Length && clip.events[clip.next].at <= clip.time)
+				{
+					var e = clip.events[clip.next++];
+					clip.mb.SendMessage(e.method, e.arg, SendMessageOptions.DontRequireReceiver);
+				}
+				if (clip.next >= clip.events.Length) pendingClips.Remove(clip);
 			}
 			EngineHost.RunFrame();
 		}

@@ -87,6 +87,7 @@ namespace UnityEngine
         public void SetInteger(string name, int v) { Set(name, v); }
         public void SetFloat(string name, float v) { Set(name, v); }
         public void SetBool(string name, bool v) { Set(name, v); }
+        public bool GetBool(string name) { int i = parameters.FindIndex(p => p.Key == name); return i >= 0 && parameters[i].Value is bool && (bool)parameters[i].Value; }
         public int GetInteger(string name) { int i = parameters.FindIndex(p => p.Key == name); return i >= 0 && parameters[i].Value is int ? (int)parameters[i].Value : 0; }
 
         public void Play(string state) { stateStart = Time.time; }

@@ -132,5 +132,31 @@ namespace Game.Tests
                 Assert.Equal(50L, (long)said["clan_id"]);
             }
         }
+
+        [Fact]
+        public void ClicksAWorldSpeakersHeadAndTalksToHimPrivately()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
+                long gy = (long)s.Server.State("gy")["pid"];
+                s.Server.EditShared(sh => sh["chats"] = new JsonArray {
+                    new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", gy }, { "content", "兄长安好" }, { "add_time", 1 } } });
+                OpenChat(s);
+                s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("兄长安好")), "the world message");
+                GameObject head = Object.FindObjectsOfType<GeneralHead>().First(h => h.GetComponentInParent<ChatOtherItem>() != null).gameObject;
+                UICamera.Click(head);
+                s.Until(() => s.Shows("UserDetailChat(Clone)/btnAdd") && Scene.Find("UserDetailChat(Clone)/btnAdd").activeInHierarchy
+                    && s.Text("UserDetailChat(Clone)/contentSprite/content/nickname") == "关羽", "his details");
+                s.Click("UserDetailChat(Clone)/btnAdd");
+                s.Until(() => s.Text("ChatPanel(Clone)/Container/Inputer/Container/channel2/Label") == "关羽", "the private channel to him");
+                Scene.Type("ChatPanel(Clone)/Container/Inputer/Container/inputer", "二弟辛苦");
+                s.Click("ChatPanel(Clone)/Container/Inputer/Container/sendBtn");
+                s.Until(() => Chats(s).Count == 2, "the private message");
+                JsonObject said = (JsonObject)Chats(s)[1];
+                Assert.Equal(2L, (long)said["type"]);
+                Assert.Equal(gy, (long)said["tid"]);
+            }
+        }
     }
 }

@@ -292,5 +292,156 @@ namespace Game.Tests
                 s.Until(() => Player.instance().mainMission.name == "建造伐木场", "the next mission on the client");
             }
         }
+
+        [Fact]
+        public void UpgradingAtOnceForGemsRaisesTheLevelAndTakesTheCost()
+        {
+            using (GameSession s = City("instant"))
+            {
+                Tap(s, 1);
+                s.Click("BuildingMenu/Grid/Item3");
+                Press(s, "BuildingUpgradePanel/need/fastBtn");
+                s.Until(() => s.Text("tankuang_FastUpgrade(Clone)/Sprite/Sprite2/Label") == "10", "the gem price");
+                Assert.Equal("200", s.Text("tankuang_FastUpgrade(Clone)/Sprite/Sprite1/Label"));
+                Press(s, "tankuang_FastUpgrade(Clone)/Button");
+                s.Until(() => (long)Build(s, 1)["level"] == 2, "the level raised");
+                Assert.Equal(190L, s.State["gem"]);
+                Assert.Equal(3000L, s.State["gold"]);
+                s.Until(() => Tapped(1).dataSource.level == 2 && s.Text("TopUserInfo/gem") == "190", "the main city at level 2");
+            }
+        }
+
+        static UIInput Input(string path) { return UnityPlayer.Scene.Find(path).GetComponent<UIInput>(); }
+
+        [Fact]
+        public void RenamingWithACardUsesOneCard()
+        {
+            using (GameSession s = City("renamer", st => st["items"] = new JsonObject { { "chgName", 2 } }))
+            {
+                s.Click("Container/BtnPanel/MenuButton");
+                s.Until(() => s.Text("BagItem(Clone)/NumLabel") == "2", "the card in the bag");
+                s.Click("BagItem(Clone)/btn");
+                s.Until(() => s.Shows("ChangeName(Clone)/inputer") && Input("ChangeName(Clone)/inputer").value.Length > 0, "the random name");
+                UnityPlayer.Scene.Type("ChangeName(Clone)/inputer", "孙仲谋");
+                Press(s, "ChangeName(Clone)/btnOk");
+                s.Until(() => (string)s.State["name"] == "孙仲谋", "the new name");
+                Assert.Equal(1L, ((JsonObject)s.State["items"])["chgName"]);
+                s.Until(() => s.Text("MessageBox(Clone)/Text") == "角色名修改成功" && s.Text("BagItem(Clone)/NumLabel") == "1", "the card used");
+                s.Until(() => Player.instance().name == "孙仲谋", "the name on the client");
+            }
+        }
+
+        [Fact]
+        public void RenamingToAnotherPlayersNameIsRefused()
+        {
+            using (GameSession s = City("renamer2", st => st["items"] = new JsonObject { { "chgName", 1 } }))
+            {
+                s.Server.Edit("other", st => st["name"] = "刘玄德");
+                s.Click("Container/BtnPanel/MenuButton");
+                s.Click("BagItem(Clone)/btn");
+                s.Until(() => s.Shows("ChangeName(Clone)/inputer") && Input("ChangeName(Clone)/inputer").value.Length > 0, "the random name");
+                UnityPlayer.Scene.Type("ChangeName(Clone)/inputer", "刘玄德");
+                Press(s, "ChangeName(Clone)/btnOk");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text") && s.Text("MessageBox(Clone)/Text") == "该名称已被使用", "the refusal");
+                Assert.Equal("曹操", (string)s.State["name"]);
+                Assert.Equal(1L, ((JsonObject)s.State["items"])["chgName"]);
+            }
+        }
+
+        [Fact]
+        public void UpgradingAtOnceWithTooFewGemsShowsTheNextTopUpReward()
+        {
+            using (GameSession s = City("shortOfGems", st => st["gem"] = 5))
+            {
+                Tap(s, 1);
+                s.Click("BuildingMenu/Grid/Item3");
+                Press(s, "BuildingUpgradePanel/need/fastBtn");
+                s.Until(() => s.Text("tankuang_FastUpgrade(Clone)/Sprite/Sprite1/Label") == "5", "the gems held");
+                Press(s, "tankuang_FastUpgrade(Clone)/Button");
+                s.Until(() => s.Text("GemTips(Clone)/Container/LibaoItem/title/name") == "再充值 6 元,即可获得", "the next top-up reward");
+                Assert.Equal("10", s.Text("GemTips(Clone)/Container/back_title/numBack/cost/num"));
+                Assert.Equal(1L, Build(s, 1)["level"]);
+                Assert.Equal(5L, s.State["gem"]);
+                Press(s, "GemTips(Clone)/Container/back_title/ChongBtn");
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Shop, "the shop");
+            }
+        }
+
+        [Fact]
+        public void AnotherPlayersHeadInTheChatShowsTheirProfile()
+        {
+            using (GameSession s = City("reader"))
+            {
+                s.Server.Edit("zf", st => { st["guideStep"] = 1000; st["name"] = "张飞"; st["level"] = 7; st["note"] = "燕人张翼德"; });
+                long zf = (long)s.Server.State("zf")["pid"];
+                s.Server.EditShared(sh => sh["chats"] = new JsonArray {
+                    new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", zf }, { "content", "俺也一样" }, { "add_time", 1 } } });
+                s.Until(() => s.Shows("Chat/ChatWidget/icon") && UnityPlayer.Scene.Find("Chat/ChatWidget/icon").GetComponents<UIEventListener>().Length > 0, "the chat icon");
+                s.Click("Chat/ChatWidget/icon");
+                s.Until(() => Object.FindObjectsOfType<ChatOtherItem>().Any(i => i.model != null && i.model.pid == zf && i.transform.Find("otherItem/GeneralHead") != null
+                    && i.transform.Find("otherItem/GeneralHead").GetComponents<UIEventListener>().Length > 0), "zf's message");
+                UICamera.Click(Object.FindObjectsOfType<ChatOtherItem>().First(i => i.model != null && i.model.pid == zf).transform.Find("otherItem/GeneralHead").gameObject);
+                s.Until(() => s.Shows("UserDetailChat(Clone)/contentSprite/content/nickname") && s.Text("UserDetailChat(Clone)/contentSprite/content/nickname") == "张飞", "the profile");
+                Assert.Equal("Lv.7", s.Text("UserDetailChat(Clone)/contentSprite/content/level"));
+                Assert.Equal("燕人张翼德", s.Text("UserDetailChat(Clone)/contentSprite/content/desc/Label"));
+            }
+        }
+
+        [Fact]
+        public void TheBagOpenedOnItsRedPacketTabOpensOnItemsTheNextTime()
+        {
+            using (GameSession s = City("bagger", st => st["items"] = new JsonObject { { "goldPk", 1 } }))
+            {
+                // as the chat's "send a red packet" and the guide open it
+                BagPanel.tab_on_start = BagPanel.TabId.HongBao;
+                s.Click("Container/BtnPanel/MenuButton");
+                s.Until(() => s.Shows("BagPanel(Clone)/Container/contents/hongbaoBar") && !s.Shows("BagPanel(Clone)/Container/contents/propBar"), "the red-packet tab");
+                Press(s, "BagPanel(Clone)/Container/btnClose");
+                s.Until(() => !s.Shows("BagPanel(Clone)/Container/contents/hongbaoBar"), "the bag closed");
+                s.Click("Container/BtnPanel/MenuButton");
+                s.Until(() => s.Shows("BagPanel(Clone)/Container/contents/propBar") && s.Text("BagItem(Clone)/ItemName") == "招财符", "the items tab");
+            }
+        }
+
+        [Fact]
+        public void AStageMissionLeadsToItsChapterNotTheLatest()
+        {
+            using (GameSession s = City("goer", st => {
+                st["mission"] = 3;
+                st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 3 } } }, { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
+            {
+                try
+                {
+                    s.Click("cityUIPanel(Clone)/buttons/3BtnMission");
+                    s.Until(() => s.Text("MissionPanel(Clone)/Container/title") == "平定黄巾", "the stage mission");
+                    Press(s, "MissionPanel(Clone)/Container/btn");
+                    s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fb && FbPanel.instance != null && FbPanel.instance.isInfoReady
+                        && s.Shows("Panel/title/text") && s.Text("Panel/title/text") == "第一章 黄巾之乱", "chapter one");
+                    Assert.Equal("101.涿郡初战", s.Text("fbMissionNode(Clone)/name#1"));
+                }
+                finally { FbPanel.ChapterToShow = -1; }
+            }
+        }
+
+        [Fact]
+        public void UpgradingAtOnceWithTooLittleGoldBuysAGoldPackAndUsesIt()
+        {
+            using (GameSession s = City("shortOfGold", st => st["gold"] = 1000))
+            {
+                Tap(s, 1);
+                s.Click("BuildingMenu/Grid/Item3");
+                Press(s, "BuildingUpgradePanel/need/fastBtn");
+                s.Until(() => s.Text("tankuang_FastUpgrade(Clone)/Sprite/Sprite1/Label") == "200", "the gems held");
+                Press(s, "tankuang_FastUpgrade(Clone)/Button");
+                Assert.Equal("[78523a][ab3e3e]金币[-]不足,是否购买[ab3e3e]招财符[-]", s.Text("ChangeToShop(Clone)/Label"));
+                s.Click("ChangeToShop(Clone)/Button_true");
+                s.Until(() => s.Text("ShopBuyTankuang(Clone)/Container/need/type/needNum") == "20", "the pack's price");
+                s.Click("ShopBuyTankuang(Clone)/Container/btnPut");
+                s.Until(() => (long)s.State["gold"] == 2000, "the pack bought and used");
+                Assert.Equal(180L, s.State["gem"]);
+                Assert.Equal(0L, ((JsonObject)s.State["items"])["goldPk"]);
+                Assert.Equal(1L, Build(s, 1)["level"]);
+            }
+        }
     }
 }

@@ -307,5 +307,133 @@ namespace Game.Tests
                 Assert.Contains("item_leiji(Clone)/label: [116787]再充[ab3e3e] 92 [-] 元即送", UnityPlayer.Scene.Screen());
             }
         }
+
+        [Fact]
+        public void BuysTheGrowthFundAndTakesTheStepOfTheLevelReached()
+        {
+            using (GameSession s = Veteran("funder", st => { st["vip"] = 2; st["gem"] = 1200; st["level"] = 5; st["items"] = new JsonObject { { "couponPk", 1 } }; }))
+            {
+                OpenHubFromCoupons(s);
+                s.Click("btns/btn3");
+                s.Until(() => s.Shows("plan_Panel/grid/5/name_label"), "the fund steps");
+                Assert.Equal("5级成长基金", s.Text("plan_Panel/grid/5/name_label"));
+                Assert.Equal("1000", s.Text("plan_Panel/sp2/needNum/num"));
+                s.Click("plan_Panel/sp2/btn2");
+                s.Until(() => !s.Shows("plan_Panel/sp2"), "the fund bought");
+                Assert.Equal(200, Convert.ToInt64(s.State["gem"]));
+                s.Click("plan_Panel/grid/5/getBtn");
+                s.Until(() => Convert.ToInt64(s.State["gem"]) == 700, "the step's gems");
+                Assert.False(UnityPlayer.Scene.Find("plan_Panel/grid/10/getBtn").GetComponent<UIButton>().isEnabled);
+            }
+        }
+
+        [Fact]
+        public void LevelRewardsPayTheReachedLevelsOnce()
+        {
+            using (GameSession s = Veteran("leveller", st => { st["level"] = 3; st["gold"] = 0; st["items"] = new JsonObject { { "couponPk", 1 } }; }))
+            {
+                OpenHubFromCoupons(s);
+                s.Click("btns/btn4");
+                s.Until(() => UnityPlayer.Scene.Screen().Contains("level_Panel/grid/2/PrizeGrid/DropItem(Clone)/num: x5000"), "the level rewards");
+                s.Click("level_Panel/grid/2/btnGet");
+                s.Until(() => Convert.ToInt64(s.State["gold"]) == 5000, "the level 2 reward");
+                Assert.Equal(2, Item(s.State, "genExpPk"));
+                s.Until(() => !s.Shows("level_Panel/grid/2/btnGet"), "the row taken");
+                Assert.False(UnityPlayer.Scene.Find("level_Panel/grid/5/btnGet").GetComponent<UIButton>().isEnabled);
+            }
+        }
+
+        [Fact]
+        public void FetchPrizeServesMailAttachmentsAndRefusesUnboughtFundSteps()
+        {
+            using (GameSession s = Veteran("mailfund", st => { st["gem"] = 0; st["level"] = 10;
+                st["mails"] = new JsonArray { new JsonObject { { "id", 7 }, { "title", "补偿" }, { "state", 0 }, { "prize", new JsonArray { new JsonObject { { "key", "gem" }, { "cnt", 50 } } } } } }; }))
+            {
+                EnterCity(s);
+                PomeloResponse first = null, again = null, fund = null;
+                Player.instance().FetchMailPrize(7, r => { first = r; Player.instance().FetchMailPrize(7, r2 => again = r2); });
+                NetworkManager.request("player.msgHandler.fetchPrize", new JsonObject { { "id", 2005 } }, r => fund = r);
+                s.Until(() => again != null && fund != null, "the answers");
+                Assert.True(first.isOk());
+                Assert.Equal("附件已领取", again.getErr());
+                Assert.Equal("请先购买成长计划", fund.getErr());
+                Assert.Equal(50, Convert.ToInt64(s.State["gem"]));
+            }
+        }
+
+        [Fact]
+        public void SpendingRewardTabPaysTheTierTheGemsSpentReached()
+        {
+            using (GameSession s = Veteran("spender", st => { st["gemUsed"] = 150; st["gold"] = 0; st["items"] = new JsonObject { { "couponPk", 1 } }; }))
+            {
+                OpenHubFromCoupons(s);
+                s.Click("btns/btn7");
+                s.Until(() => UnityPlayer.Scene.Screen().Contains("leijiCost_item(Clone)/tip2: 150 / 500"), "the spending tiers");
+                GameObject tier = Row("leijiCost_item(Clone)", "tip1", "累积消费满100元宝,即可获得以下奖励");
+                Assert.Equal("150 / 100", tier.transform.Find("tip2").GetComponent<UILabel>().text);
+                Assert.False(Row("leijiCost_item(Clone)", "tip1", "累积消费满500元宝,即可获得以下奖励").transform.Find("btnGet").GetComponent<UIButton>().isEnabled);
+                UICamera.Click(tier.transform.Find("btnGet").gameObject);
+                s.Until(() => Convert.ToInt64(s.State["gold"]) == 20000, "the tier's gold");
+                s.Until(() => !tier.transform.Find("btnGet").gameObject.activeSelf, "the tier taken");
+            }
+        }
+
+        [Fact]
+        public void LimitedRecruitTakesTheCostAndCountsTheSpending()
+        {
+            using (GameSession s = Veteran("lucky", st => { st["gem"] = 300; st["items"] = new JsonObject { { "couponPk", 1 } }; }))
+            {
+                OpenHubFromCoupons(s);
+                s.Click("btns/btn8");
+                s.Until(() => s.Shows("LuckTime_Panel/bottom/need/num") && s.Text("LuckTime_Panel/bottom/need/num") == "288", "the featured general");
+                Assert.Equal("吕布", s.Text("LuckTime_Panel/titleBack/tips/country/name"));
+                s.Click("LuckTime_Panel/bottom/BuyBtn");
+                s.Until(() => s.Text("LuckTime_Panel/bottom/Label2").Contains("积分: [fff04c] 10[-]"), "the panel refreshed");
+                Assert.Equal(12, Convert.ToInt64(s.State["gem"]));
+                Assert.Equal(3, ((JsonArray)s.State["generals"]).Count);
+                Assert.Equal(288, Convert.ToInt64(s.State["gemUsed"]));
+                s.Click("LuckTime_Panel/bottom/BuyBtn");
+                Assert.Equal("12", s.Text("GemTips(Clone)/Container/back_title/numBack/my/num"));
+                Assert.Equal(3, ((JsonArray)s.State["generals"]).Count);
+            }
+        }
+
+        [Fact]
+        public void LotteryTabShowsTheTiersAndGivesTodaysNumber()
+        {
+            using (GameSession s = Veteran("gambler", st => st["items"] = new JsonObject { { "couponPk", 1 } }))
+            {
+                OpenHubFromCoupons(s);
+                s.Click("btns/btn9");
+                s.Until(() => UnityPlayer.Scene.Screen().Contains("item_caipiao(Clone)/index: 一等奖"), "the lottery tiers");
+                Assert.Contains("item_caipiao(Clone)/num: 参与有奖", UnityPlayer.Scene.Screen());
+                s.Click("sp9/caipiaoGetBtn");
+                s.Until(() => UnityPlayer.Scene.Screen().Contains("您的兑奖号是"), "the ticket");
+                long number = Convert.ToInt64(((JsonObject)s.State["lotteryNum"])["number"]);
+                Assert.Contains(number.ToString(), UnityPlayer.Scene.Screen());
+            }
+        }
+
+        [Fact]
+        public void GiftTabRedeemsACodeOnceAndTellsAWrongOne()
+        {
+            using (GameSession s = Veteran("coder", st => { st["gem"] = 0; st["items"] = new JsonObject { { "couponPk", 1 } }; }))
+            {
+                OpenHubFromCoupons(s);
+                s.Click("btns/btn6");
+                UnityPlayer.Scene.Type("libao_Panel/duihuan/Sprite/Input", "nosuch");
+                s.Click("libao_Panel/duihuan/Sprite/Button");
+                s.Until(() => s.Shows("duihuan/Sprite/tips") && s.Text("duihuan/Sprite/tips") == "兑换码无效", "the wrong code told");
+                UnityPlayer.Scene.Type("libao_Panel/duihuan/Sprite/Input", "taoyuan");
+                s.Click("libao_Panel/duihuan/Sprite/Button");
+                s.Until(() => s.Shows("GetLiBao(Clone)/Container/name"), "the pack");
+                Assert.Equal("恭喜您获得桃园结义礼包", s.Text("GetLiBao(Clone)/Container/name"));
+                Assert.Equal(100, Convert.ToInt64(s.State["gem"]));
+                s.Click("GetLiBao(Clone)/Container/btnOk");
+                s.Click("libao_Panel/duihuan/Sprite/Button");
+                s.Until(() => s.Shows("duihuan/Sprite/tips") && s.Text("duihuan/Sprite/tips") == "该兑换码已使用", "the used code told");
+                Assert.Equal(100, Convert.ToInt64(s.State["gem"]));
+            }
+        }
     }
 }

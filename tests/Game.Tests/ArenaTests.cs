@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJson;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// The arena's PvP battle, its log, rankings, prestige exchange and rules; the unlock pushes of cleared stages.
+    public class ArenaTests
+    {
+        static GameSession Veteran(string name, Action<JsonObject> setUp = null)
+        {
+            return new GameSession(name, st => { st["guideStep"] = 1000; st["name"] = "刘备"; st["unlock"] = new JsonArray { "Fight_PvP" }; if (setUp != null) setUp(st); });
+        }
+
+        static void Tap(GameSession s, string path)
+        {
+            s.Until(() => s.Shows(path), path);
+            Scene.RunFor(0.3f);
+            s.Click(path);
+        }
+
+        /// An active label shows this text (an alert).
+        static bool Alert(string text)
+        {
+            return Label(text) != null;
+        }
+
+        /// The rows a list shows so far (0 until it shows).
+        static int Rows(GameSession s, string grid)
+        {
+            return s.Shows(grid) ? Scene.Find(grid).transform.childCount : 0;
+        }
+
+        static void ToCity(GameSession s)
+        {
+            s.Login();
+            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+        }
+
+        /// The team's generals at level 400 (forty times their base stats): strong enough to win.
+        static Action<JsonObject> Strong = st => { foreach (JsonObject g in (List<object>)st["generals"]) g["level"] = 400; };
+
+        [Fact]
+        public void AttackARivalCityAndWin()
+        {
+            using (GameSession s = Veteran("pvpwin", Strong))
+            {
+                ToCity(s);
+                Tap(s, "BottomBar/buttons/4");
+                Tap(s, "Scroll View_juezhan/Grid/1/fight_button");
+                // the VS cards pause midway while the battle loads, then give way to the battle
+                s.Until(() => s.Shows("BattleStart(Clone)/bottom_txt/Label1"), "the VS cards");
+                s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1"), "the battle", 10);
+                // the armies attack on their own
+                Tap(s, "FightUIPanel/auto");
+                s.Until(() => s.Shows("Transcript_PVP/winBox/btn"), "the result", 60);
+                Assert.Equal("600", s.Text("Transcript_PVP/winBox/gold/value"));
+                Assert.Equal("500", s.Text("Transcript_PVP/winBox/wood/value"));
+                Assert.Equal("x15", s.Text("Transcript_PVP/winBox/fp/value"));
+                Assert.Equal("1", s.Text("Transcript_PVP/winBox/rank"));
+                s.Until(() => ((JsonObject)s.State["battle"]).ContainsKey("log"), "the battle's end");
+                JsonObject st = s.State;
+                Assert.Equal(5600L, st["gold"]);
+                Assert.Equal(5500L, st["wood"]);
+                Assert.Equal(15L, st["fp"]);
+                Assert.True(((JsonObject)((JsonObject)st["battle"])["arena"]).ContainsKey("20002"));
+                Tap(s, "Transcript_PVP/winBox/btn");
+                // the lottery: the card drawn shows the won one (10 gems), the others the rest
+                Tap(s, "BattleLottery(Clone)/winBox/cards/Grid/card2");
+                s.Until(() => s.Shows("Grid/card2/selected"), "the drawn card");
+                Assert.Equal(210L, s.State["gem"]);
+                // back in the city, the arena's map opens
+                s.Until(() => UnityEngine.Object.FindObjectOfType<RankMap>() != null, "the arena map");
+            }
+        }
+
+        /// Wins the attack on 袁绍's city (the lottery drawn); the arena's map opens after it.
+        static void WinToTheMap(GameSession s)
+        {
+            ToCity(s);
+            Tap(s, "BottomBar/buttons/4");
+            Tap(s, "Scroll View_juezhan/Grid/1/fight_button");
+            s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
+            Tap(s, "FightUIPanel/auto");
+            Tap(s, "Transcript_PVP/winBox/btn");
+            Tap(s, "BattleLottery(Clone)/winBox/cards/Grid/card1");
+            s.Until(() => s.Shows("RankMap(Clone)/btnPanel/Current/lbGet"), "the arena map");
+        }
+
+        [Fact]
+        public void ReadTheBattleLog()
+        {
+            using (GameSession s = Veteran("pvplog", Strong))
+            {
+                WinToTheMap(s);
+                Tap(s, "RankMap(Clone)/btnPanel/Container/btn1");
+                // the won attack, newest first: the rival, the win, what was taken
+                Assert.Equal("[0070cf]袁绍[-][78523a] (1服)[-]", s.Text("RankZhanji(Clone)/Container/back_title/View/Grid/item_zhanji(Clone)/name"));
+                Assert.Equal("[78523a]抢夺[-][ab3e3e]金币600+, 木材500+[-]", s.Text("item_zhanji(Clone)/getRes"));
+                Assert.Equal("wz_win_02", Scene.Find("item_zhanji(Clone)/SpState").GetComponent<UISprite>().spriteName);
+            }
+        }
+
+        [Fact]
+        public void SeeTheRankings()
+        {
+            using (GameSession s = Veteran("pvprank", Strong))
+            {
+                WinToTheMap(s);
+                Tap(s, "RankMap(Clone)/btnPanel/Container/btn4");
+                // by power: me first (1040), then 袁绍 (1000) and 董卓 (960); the top three in red
+                s.Until(() => Rows(s, "RankBang(Clone)/Container/back_title/ScrollView/Grid") == 3, "three rows");
+                Transform grid = Scene.Find("RankBang(Clone)/Container/back_title/ScrollView/Grid").transform;
+                s.Until(() => grid.GetChild(2).Find("name").GetComponent<UILabel>().text != "", "the rows filled");
+                Assert.Equal(new[] { "[ff2727]刘备[-]", "[ff2727]袁绍[-]", "[ff2727]董卓[-]" },
+                    Enumerable.Range(0, 3).Select(i => grid.GetChild(i).Find("name").GetComponent<UILabel>().text).ToArray());
+                Assert.Equal("战斗力: 1040", grid.GetChild(0).Find("level").GetComponent<UILabel>().text);
+                Assert.Equal("1", grid.GetChild(0).Find("cnt").GetComponent<UILabel>().text);
+                Assert.Equal("1", s.Text("RankBang(Clone)/Container/back_title/lbPaim/num"));
+            }
+        }
+
+        [Fact]
+        public void ExchangePrestige()
+        {
+            using (GameSession s = Veteran("pvpshop", Strong))
+            {
+                WinToTheMap(s);
+                Tap(s, "RankMap(Clone)/btnPanel/Container/btn2");
+                // the 15 prestige won buy 1000 gold for 10, twice a day; 20 gems cost 50
+                Assert.Equal("15", s.Text("RankShopPanel(Clone)/Container/mainPanel/bg/bgdi/num"));
+                s.Until(() => Rows(s, "RankShopPanel(Clone)/Container/mainPanel/list_Panel/Grid") == 2, "two rows");
+                Transform grid = Scene.Find("RankShopPanel(Clone)/Container/mainPanel/list_Panel/Grid").transform;
+                s.Until(() => grid.GetChild(1).Find("name").GetComponent<UILabel>().text != "", "the rows filled");
+                Assert.Equal("[78523a]金币[-][78523a]X1000", grid.GetChild(0).Find("name").GetComponent<UILabel>().text);
+                Scene.RunFor(0.3f);
+                UICamera.Click(grid.GetChild(0).Find("btn").gameObject);
+                s.Until(() => grid.GetChild(0).Find("cishu/num").GetComponent<UILabel>().text == "1/2", "one exchange left");
+                Assert.Equal("5", s.Text("RankShopPanel(Clone)/Container/mainPanel/bg/bgdi/num"));
+                JsonObject st = s.State;
+                Assert.Equal(5L, st["fp"]);
+                Assert.Equal(5600L + 1000, st["gold"]);
+                // the gems cost more prestige than is left: refused on the client, nothing sent
+                UICamera.Click(grid.GetChild(1).Find("btn").gameObject);
+                s.Until(() => Alert("声望不足"), "the refusal");
+                Assert.Equal(5L, s.State["fp"]);
+            }
+        }
+
+        [Fact]
+        public void ReadTheRules()
+        {
+            using (GameSession s = Veteran("pvprules", Strong))
+            {
+                WinToTheMap(s);
+                Tap(s, "RankMap(Clone)/btnPanel/Container/btn3");
+                // the rules picture (cfg.pvpRankPic) takes the spinner's place
+                s.Until(() => s.Shows("RankShuoming(Clone)/Container/back_title/View/Texture")
+                    && Scene.Find("RankShuoming(Clone)/Container/back_title/View/Texture").GetComponent<UITexture>().mainTexture != null, "the rules picture");
+                Assert.False(s.Shows("RankShuoming(Clone)/loading"));
+                Tap(s, "RankShuoming(Clone)/Container/back_title/CloseBtn");
+                s.Until(() => !s.Shows("RankShuoming(Clone)/Container/back_title/CloseBtn"), "the rules closing");
+            }
+        }
+
+        [Fact]
+        public void ClearingTheSeventhStageUnlocksGeneralMerge()
+        {
+            using (GameSession s = Veteran("unlock7", st => {
+                st["unlock"] = new JsonArray();
+                st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 3 }, { "201", 1 }, { "202", 1 }, { "203", 1 }, { "204", 1 } } },
+                    { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
+            {
+                ToCity(s);
+                Assert.False(Player.instance().isUnlock(Player.LockType.GeneralMerge, false));
+                s.Click("BottomBar/buttons/2");
+                s.Until(() => Label("205.长安道") != null && FbPanel.instance.isInfoReady, "the seventh stage");
+                Scene.RunFor(0.3f);
+                UICamera.Click(Label("205.长安道").transform.parent.gameObject);
+                Tap(s, "FbDetail/btnFight");
+                s.Until(() => s.Shows("Transcript_PVE/winBox/btn"), "the win", 60);
+                // the server's onUnlock push opens merging on the client
+                s.Until(() => Player.instance().isUnlock(Player.LockType.GeneralMerge, false), "the unlock");
+                Assert.Equal(new List<object> { "GeneralMerge" }, (List<object>)s.State["unlock"]);
+            }
+        }
+
+        static UILabel Label(string text)
+        {
+            return UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && l.text == text);
+        }
+    }
+}
