@@ -11,15 +11,6 @@ namespace Game.Tests
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; st["gem"] = 1000; }
 
         /// Logs in to the city and clicks a button of the city's second bar once the bar has started.
-        static void Bar(GameSession s, string button)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-            string path = "SecondBar/buttons/" + button;
-            s.Until(() => s.Shows(path) && Scene.Find(path).GetComponents<UIButton>().Length > 0, "the second bar");
-            s.Click(path);
-        }
-
         static void Type(GameSession s, string path, string text)
         {
             s.Until(() => s.Shows(path), path);
@@ -67,7 +58,7 @@ namespace Game.Tests
                 Other(s, "zf", "张飞");
                 AddClan(s, 50, "桃园", "gy");
                 AddClan(s, 51, "燕山", "zf");
-                Bar(s, "2");
+                s.OpenSecondBar("2");
                 s.Until(() => Object.FindObjectsOfType<ClanListItem>().Length == 2 && Scene.Find("ClanList(Clone)/searchBtn").GetComponents<UIButton>()[0].onClick.Count > 0, "the clan list");
                 Type(s, "ClanList(Clone)/Input", "桃");
                 s.Click("ClanList(Clone)/searchBtn");
@@ -86,7 +77,7 @@ namespace Game.Tests
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                Bar(s, "2");
+                s.OpenSecondBar("2");
                 s.Until(() => s.Shows("ClanList(Clone)/Container/empty") || s.Shows(List + "name"), "the clan list");
                 s.Click("Clan_Panel(Clone)/Container/btns/Button1");
                 Type(s, "ClanCreat(Clone)/Sprite/Input", "蜀汉");
@@ -109,7 +100,7 @@ namespace Game.Tests
 
         static void OpenMyClan(GameSession s, string name)
         {
-            Bar(s, "2");
+            s.OpenSecondBar("2");
             s.Until(() => s.Shows("MyClan(Clone)/Container/ClanName") && s.Text("MyClan(Clone)/Container/ClanName") == name, "my clan");
         }
 
@@ -218,7 +209,7 @@ namespace Game.Tests
                     ((JsonObject)((JsonArray)sh["clans"])[0])["invites"] = new JsonArray { new JsonObject { { "id", 8 }, { "pid", lb } } };
                     ((JsonObject)((JsonArray)sh["clans"])[1])["invites"] = new JsonArray { new JsonObject { { "id", 9 }, { "pid", lb } } };
                 });
-                Bar(s, "2");
+                s.OpenSecondBar("2");
                 s.Until(() => s.Shows("ClanList(Clone)/Container/empty") || Object.FindObjectsOfType<ClanListItem>().Length > 0, "the clan list");
                 s.Click("Clan_Panel(Clone)/Container/btns/Button2");
                 s.Until(() => Object.FindObjectsOfType<ClanInviteItem>().Length == 2, "the invitations");
@@ -298,7 +289,7 @@ namespace Game.Tests
             {
                 Other(s, "gy", "关羽");
                 AddClan(s, 50, "桃园", "gy");
-                Bar(s, "2");
+                s.OpenSecondBar("2");
                 s.Until(() => Object.FindObjectsOfType<ClanListItem>().Length == 1, "the clan list");
                 s.Click("Clan_Panel(Clone)/Container/btns/Button1");
                 Type(s, "ClanCreat(Clone)/Sprite/Input", "桃园");

@@ -10,15 +10,6 @@ namespace Game.Tests
     {
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; }
 
-        static void Bar(GameSession s, string button)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-            string path = "SecondBar/buttons/" + button;
-            s.Until(() => s.Shows(path) && Scene.Find(path).GetComponents<UIButton>().Length > 0, "the second bar");
-            s.Click(path);
-        }
-
         static long Pid(GameSession s, string account) { return (long)s.Server.State(account)["pid"]; }
 
         /// Clan 50 led by lb (ClanAdmin admin) with n - 1 other members.
@@ -50,7 +41,7 @@ namespace Game.Tests
             using (GameSession s = new GameSession("lb", PastGuide))
             {
                 Clan(s, 5);
-                Bar(s, "1");
+                s.OpenSecondBar("1");
                 s.Until(() => s.Shows(Apply + "/Label") && s.Text(Apply + "/Label") == "立即报名", "the sign-up button");
                 s.Click(Apply);
                 s.Until(() => s.Text(Apply + "/Label") == "已报名", "the signed-up button");
@@ -65,7 +56,7 @@ namespace Game.Tests
             using (GameSession s = new GameSession("lb", PastGuide))
             {
                 Clan(s, 4);
-                Bar(s, "1");
+                s.OpenSecondBar("1");
                 s.Until(() => s.Shows(Apply + "/Label") && s.Text(Apply + "/Label") == "立即报名", "the sign-up button");
                 s.Click(Apply);
                 s.Until(() => Scene.Screen().Contains("军团人数不足5人,不能报名"), "the refusal");
@@ -80,7 +71,7 @@ namespace Game.Tests
             {
                 Clan(s, 5, 0);
                 s.Server.EditShared(sh => sh["cwar"] = new JsonObject { { "signed", new JsonArray { 50 } } });
-                Bar(s, "1");
+                s.OpenSecondBar("1");
                 s.Until(() => s.Shows(Apply + "/Label") && s.Text(Apply + "/Label") == "已报名", "the signed-up button");
                 Assert.False(Scene.Find(Apply).GetComponent<UIButton>().isEnabled);
             }
@@ -111,7 +102,7 @@ namespace Game.Tests
             using (GameSession s = new GameSession("lb", st => { PastGuide(st); st["gem"] = 100; }))
             {
                 OpenWar(s, new JsonObject { { "multi", 1 }, { "free", 1 }, { "relive_at", System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600 } });
-                Bar(s, "1");
+                s.OpenSecondBar("1");
                 s.Until(() => s.Shows(Open + "bottom/huoBtn") && !s.Shows(Open + "bottom/fightBtn"), "the revive button");
                 Assert.Equal("300分", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().fen2.text);
                 Assert.Equal("燕山", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().name2.text);
@@ -130,7 +121,7 @@ namespace Game.Tests
             using (GameSession s = new GameSession("lb", st => { PastGuide(st); st["gem"] = 100; st["gem_blue"] = 5; }))
             {
                 OpenWar(s, new JsonObject { { "multi", 1 }, { "free", 1 }, { "relive_at", 0 } });
-                Bar(s, "1");
+                s.OpenSecondBar("1");
                 s.Until(() => s.Shows(Open + "bottom/beishu") && s.Text(Open + "bottom/beishu") == "1", "the war's view");
                 s.Click(Open + "bottom/posBtn");
                 s.Until(() => s.Text(Open + "PostKuang/tips2/Label") == "本次免费", "the free draw");

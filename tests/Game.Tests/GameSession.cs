@@ -125,6 +125,16 @@ namespace Game.Tests
             Enter();
         }
 
+        /// Logs in to the city and clicks a button of its second bar.
+        public void OpenSecondBar(string button)
+        {
+            Login();
+            Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+            string path = "SecondBar/buttons/" + button;
+            Until(() => Shows(path) && Scene.Find(path).GetComponents<UIButton>().Length > 0, "the second bar");
+            Click(path);
+        }
+
         public JsonObject State { get { return Server.State(Account); } }
 
         public void Dispose()

@@ -10,15 +10,6 @@ namespace Game.Tests
     {
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; st["gem"] = 100; }
 
-        static void Bar(GameSession s, string button)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-            string path = "SecondBar/buttons/" + button;
-            s.Until(() => s.Shows(path) && Scene.Find(path).GetComponents<UIButton>().Length > 0, "the second bar");
-            s.Click(path);
-        }
-
         static long Pid(GameSession s, string account) { return (long)s.Server.State(account)["pid"]; }
 
         /// Clan 50 of lb (leader) and gy; gy has sent a packet of 10 shares worth 20 礼金 each.
@@ -44,7 +35,7 @@ namespace Game.Tests
             using (GameSession s = new GameSession("lb", PastGuide))
             {
                 ClanWithGift(s);
-                Bar(s, "3");
+                s.OpenSecondBar("3");
                 s.Until(() => Object.FindObjectsOfType<ClanHongBaoItem>().Length == 1, "the packet row");
                 ClanHongBaoItem row = Object.FindObjectsOfType<ClanHongBaoItem>()[0];
                 s.Until(() => row.transform.Find("content").GetComponent<UILabel>().text == "关羽的红包", "the row's content");
@@ -95,7 +86,7 @@ namespace Game.Tests
             using (GameSession s = new GameSession("lb", PastGuide))
             {
                 ClanWithGift(s);
-                Bar(s, "3");
+                s.OpenSecondBar("3");
                 UICamera.Click(GiftRow(s, "关羽的红包").transform.Find("btnGrab").gameObject);
                 string opener = Row<HongBaoOpener>(s, "the opener").name + "/";
                 s.Until(() => s.Shows(opener + "Container/Label") && Scene.Find(opener + "Container/Button_Pur").GetComponent<UIButton>().isEnabled, "the paid offer");
@@ -116,7 +107,7 @@ namespace Game.Tests
             {
                 ClanWithGift(s);
                 OwnPackets(s);
-                Bar(s, "3");
+                s.OpenSecondBar("3");
                 GiftRow(s, "关羽的红包");
                 s.Click(Row<ClanHongBaoList>(s, "the packet list").name + "/Container/bottomButtons/Button_Public");
                 HongBaoPublishItem row = Row<HongBaoPublishItem>(s, "my packets");
@@ -140,7 +131,7 @@ namespace Game.Tests
             {
                 ClanWithGift(s);
                 OwnPackets(s);
-                Bar(s, "3");
+                s.OpenSecondBar("3");
                 GiftRow(s, "关羽的红包");
                 s.Click(Row<ClanHongBaoList>(s, "the packet list").name + "/Container/bottomButtons/Button_Store");
                 HongBaoStoreClanItem row = Row<HongBaoStoreClanItem>(s, "my packets to deposit");
@@ -163,7 +154,7 @@ namespace Game.Tests
                 long gy = Pid(s, "gy");
                 s.Server.EditShared(sh => ((JsonArray)sh["clan_gifts"]).Add(new JsonObject { { "id", 8 }, { "clan_id", 50 }, { "pid", gy }, { "content", "晚上的红包" },
                     { "cnt", 10 }, { "left", 10 }, { "red_val", 20 }, { "send_at", System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600 }, { "got", new JsonArray() } }));
-                Bar(s, "3");
+                s.OpenSecondBar("3");
                 ClanHongBaoItem pending = GiftRow(s, "后发放"), row = GiftRow(s, "关羽的红包");
                 Assert.False(pending.transform.Find("btnGrab").GetComponent<UIButton>().isEnabled);
                 s.Server.EditShared(sh => ((JsonObject)((JsonArray)sh["clan_gifts"])[0])["got"] = new JsonArray { Pid(s, "lb") });
