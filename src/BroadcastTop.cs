@@ -60,6 +60,7 @@ public class BroadcastTop : View
         setRunState(0);
         Player.instance().OnBroadcastChange += OnChange;
         EventDelegate.Add(qiang.onClick, qiangHandler);
+        EventDelegate.Add(label.GetComponent<TweenPosition>().onFinished, onTextMoveDone);
 
         app.broadcastTop = this;
 
@@ -176,6 +177,7 @@ public class BroadcastTop : View
                 break;
             case 1:
                 mStarted = true;
+                qiang.gameObject.SetActive(IsRed());
                 bar.gameObject.SetActive(true);
                 break;
             case 2:
@@ -275,14 +277,15 @@ public class BroadcastTop : View
         {
             int cntTime = MAX_TIME;
             // Finds the last time this id was shown; an id not yet seen keeps MAX_TIME and passes.
-            beforTimeList.ForEach(m =>
+            beforTimeList.RemoveAll(m =>
             {
                 if (m.id == model.pg_id)
                 {
                     // Seconds since the earlier showing; under 900 the broadcast is dropped.
                     cntTime = Util.now() - m.before;
-                    beforTimeList.Remove(m);
+                    return true;
                 }
+                return false;
             });
             if (cntTime >= MAX_TIME)
             {

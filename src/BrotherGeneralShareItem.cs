@@ -21,7 +21,7 @@ public class BrotherGeneralShareItem : ListItem<BrotherGeneralShareModel>
 		ClanXDShare view = NGUITools.FindInParents<ClanXDShare>(transform);
 		if (view != null)
 		{
-			view.Share(this);
+			if (model.shared) view.Recycle(this); else view.Share(this);
 		}
 	}
 

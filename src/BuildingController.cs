@@ -152,10 +152,9 @@ public class BuildingController : MonoBehaviour
 			}
 		}
 		Sprite img;
-        // Shield buildings never get a sprite, so they always reach the null branch below and the
-        // object is deactivated.
+        // Shield buildings always reload their sprite, so the offset follows the shield's state.
         if(dataSource.type == BuildTypes.SHIELD){
-            img = null;
+            img = BuildingSpriteCache.LoadSprite((int)dataSource.type,dataSource.pic);
         }else{
             //判断图片是否被加载过了
             string name = BuildingSpriteCache.GetAllPath((int)dataSource.type,dataSource.pic);

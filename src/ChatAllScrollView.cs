@@ -42,6 +42,8 @@ public class ChatAllScrollView : ListView<ChatModel, ChatOtherItem>
 
 	public void addItems(List<ChatModel> list)
 	{
+		// Not started yet (the panel opened on another tab): its own load brings these later.
+		if (prefabItem == null) return;
 		// Once 100 entries are reached, as many of the oldest entries as are arriving get removed,
 		// so the count stays at the cap; GetRange throws if the batch is larger than the current
 		// list.

@@ -113,11 +113,9 @@ public class ChatPanel : PopupView
 
 		chatQuick = Util.Find<ChatQuick> (cacheTran, "Container/Panel");
 
-		// The start tab is selected before onSelect is hooked, so that first selection is not
-		// handled by OnTabSelect here.
-		ChangeChannel (channel_on_start);
-
+		// The start tab's selection goes through OnTabSelect too, so a clan start gets the clan input.
 		mTab.onSelect += OnTabSelect;
+		ChangeChannel (channel_on_start);
 
 	}
 	
@@ -226,6 +224,7 @@ public class ChatPanel : PopupView
 	
 	public void ChangeChannel (Channel channel)
 	{
+		if (!mStarted) { channel_on_start = channel; return; }
 		mTab.SelectTab (ChannelTabNames[channel]);
 	}
 
@@ -785,6 +784,7 @@ public class ChatQuick : MonoBehaviour {
 	void Start () {
 		var onOpen = transform.FindChild ("QuickBtn").gameObject;
 		UIEventListener.Get (onOpen).onSelect += OnSelect;
+		UIEventListener.Get (onOpen).onClick += go => ShowQuick ();
 	}
 
 

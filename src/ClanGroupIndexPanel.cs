@@ -47,7 +47,6 @@ public class ClanGroupIndexPanel : PopupView
 
         EventDelegate.Add(menuBtn1.onClick, OnMenuBtnClick);
         EventDelegate.Add(menuBtn2.onClick, OnMenuBtnClick);
-        // shouhuo_button has no case in the switch, so clicking it does nothing here.
         EventDelegate.Add(shouhuoBtn.onClick, OnMenuBtnClick);
         EventDelegate.Add(tuichuBtn.onClick, OnMenuBtnClick);
         EventDelegate.Add(shuomingBtn.onClick, openShuoming);
@@ -70,6 +69,9 @@ public class ClanGroupIndexPanel : PopupView
                 break;
             case "tuichu_button":
                 UnFollow();
+                break;
+            case "shouhuo_button":
+                openShouhuo();
                 break;
             default:
                 break;

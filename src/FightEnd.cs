@@ -51,6 +51,7 @@ public class FightEnd : View{
 		memeberTab.SetActive (false);
 		
 		itemPrefab = Resources.Load ("prefab2/Clan/fightItem") as GameObject;
+		UIEventListener.Get(Find("titleback/close").gameObject).onClick = go => BtnClose();
 	}
 	
 	

@@ -110,6 +110,7 @@ public class MyClan : Clan
         ShowMyClan();
         
         EventDelegate.Add(btnShop.onClick, OnShopBtnClick);
+        EventDelegate.Add(btnChat.onClick, OnTalkBtnClick);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "btns/rankBtn").onClick, ShowClanRanking);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/members").onClick, ShowMembers);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/admin/ApproveBtn").onClick, CreatApplyList);

@@ -66,6 +66,7 @@ namespace GameServer
         {
             this.server = server;
             this.client = client;
+            client.NoDelay = true;   // an answer and the pushes after it go out at once, in order
             writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
         }
 

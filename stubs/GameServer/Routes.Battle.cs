@@ -283,6 +283,18 @@ namespace GameServer
             return null;
         }
 
+        /// <summary>shopHandler.gemBuy {product_id:"food"} (BuyFood): cnt food for its gems, up to the granary's
+        /// size. Answers {food: added}.</summary>
+        static object FoodBuy(Ctx c, JsonObject p)
+        {
+            RefillFood(c);
+            if (c["food"] >= c["maxFood"]) throw new Refused("粮草已满");
+            c.Pay(0, 0, N(p, "cost"));
+            long add = Math.Min(N(p, "cnt"), c["maxFood"] - c["food"]);
+            c["food"] += add;
+            return new JsonObject { { "food", add } };
+        }
+
         // ---- activity stages (wz): stages of the seed's events, fought for food; a win gives the
         // killed enemies' money as the event's resource (resType) and their exp ----
 
@@ -344,9 +356,9 @@ namespace GameServer
             return new JsonObject { { res, loot[0] }, { "exp", loot[1] } };
         }
 
-        // ---- the arena (arena2): the seed's rival cities on a 20-slot map; a won attack takes the
-        // city's gold, wood and prestige (fp) and the lottery's drawn card (cards, drop), and the city
-        // turns mine; each attack is logged ----
+        // ---- the arena (arena2): the seed's rival cities and the other players' on a 20-slot map; a won
+        // attack takes the city's gold, wood and prestige (fp) and the lottery's drawn card (cards, drop),
+        // and the city turns mine; each attack is logged for the attacker and a player defender ----
 
         static JsonObject Arena(Ctx c) { return c.Seed("arena"); }
 
@@ -359,9 +371,31 @@ namespace GameServer
             return (List<object>)v;
         }
 
+        static bool InArena(JsonObject st)
+        {
+            object u, t;
+            return st.TryGetValue("unlock", out u) && u is List<object> && ((List<object>)u).Contains("Fight_PvP")
+                && st.TryGetValue("team", out t) && t is List<object> && ((List<object>)t).Count > 0;
+        }
+
+        static Account Owner(Ctx c, long pid) { return c.Server.Accounts.FirstOrDefault(a => a.Pid == pid); }
+
+        /// <summary>The seed's rival cities, then the other players' with the arena open, in the free slots:
+        /// a tenth of their gold and wood and 10 prestige at stake.</summary>
+        static List<JsonObject> Rivals(Ctx c)
+        {
+            List<JsonObject> list = ((List<object>)Arena(c)["rivals"]).Cast<JsonObject>().ToList();
+            Queue<int> free = new Queue<int>(Enumerable.Range(0, 20).Where(i => list.All(r => N(r, "idx") != i)));
+            foreach (Account a in c.Server.Accounts.Where(a => a != c.Account && InArena(a.State)).OrderBy(a => a.Pid))
+                if (free.Count > 0)
+                    list.Add(new JsonObject { { "pid", a.Pid }, { "name", S(a.State, "name") }, { "level", N(a.State, "level") },
+                        { "gold", N(a.State, "gold") / 10 }, { "stock", N(a.State, "wood") / 10 }, { "fp", 10 }, { "idx", free.Dequeue() } });
+            return list;
+        }
+
         static JsonObject Rival(Ctx c, string tpid)
         {
-            JsonObject r = ((List<object>)Arena(c)["rivals"]).Cast<JsonObject>().FirstOrDefault(x => "1:" + N(x, "pid") == tpid);
+            JsonObject r = Rivals(c).FirstOrDefault(x => "1:" + N(x, "pid") == tpid);
             if (r == null) throw new Refused("对手不存在");
             return r;
         }
@@ -370,9 +404,12 @@ namespace GameServer
         {
             JsonArray team = new JsonArray();
             int i = 0;
-            foreach (object gid in (List<object>)r["gens"])
+            Account a = Owner(c, N(r, "pid"));
+            Ctx ac = a == null ? null : new Ctx(c.Server, a);
+            foreach (JsonObject d in a == null ? ((List<object>)r["gens"]).Select(gid => GeneralDef(c, Convert.ToInt64(gid)))
+                : ac.List("team").Cast<JsonObject>().Select(t => GeneralJson(ac, FindGeneral(ac, N(t, "id")))))
             {
-                JsonObject g = Fighter(GeneralDef(c, Convert.ToInt64(gid)));
+                JsonObject g = Fighter(d);
                 g["id"] = ++i;
                 g["pos"] = i - 1;
                 team.Add(g);
@@ -385,7 +422,7 @@ namespace GameServer
         {
             JsonArray list = new JsonArray(), exch = new JsonArray();
             JsonObject taken = Progress(c, "arena");
-            foreach (JsonObject r in (List<object>)Arena(c)["rivals"])
+            foreach (JsonObject r in Rivals(c))
             {
                 JsonArray team = RivalTeam(c, r);
                 JsonObject lead = (JsonObject)team[0];
@@ -401,11 +438,18 @@ namespace GameServer
                 { "my", new JsonObject { { "food", N(Arena(c), "food") }, { "rank", taken.Count + 1 }, { "fp", c["fp"] } } } };
         }
 
-        /// <summary>player.arena2Handler.start {tpid[, id]}: the PvP battle against a rival city, for the arena's food.</summary>
+        /// <summary>player.arena2Handler.start {tpid[, id]}: the PvP battle against a rival city, for the arena's food;
+        /// with id, the revenge of that log row's lost defence.</summary>
         static object ArenaStart(Ctx c, JsonObject body)
         {
             JsonObject r = Rival(c, S(body, "tpid"));
-            if (Progress(c, "arena").ContainsKey(N(r, "pid").ToString()) && !body.ContainsKey("id")) throw new Refused("该城池已被占领");
+            if (body.ContainsKey("id"))
+            {
+                JsonObject row = ArenaLog(c).Cast<JsonObject>().FirstOrDefault(l => N(l, "id") == N(body, "id") && S(l, "pid") == S(body, "tpid"));
+                if (row == null) throw new Refused("战报不存在");
+                if (N(row, "result") == 1 || N(row, "war_back") == 1) throw new Refused("已复仇");
+            }
+            else if (Progress(c, "arena").ContainsKey(N(r, "pid").ToString())) throw new Refused("该城池已被占领");
             RefillFood(c);
             if (c["food"] < N(Arena(c), "food")) throw new Refused("粮草不足");
             c["food"] -= N(Arena(c), "food");
@@ -425,9 +469,12 @@ namespace GameServer
                     { "myIdx", 0 }, { "tpIdx", N(r, "idx") }, { "myInfo", me }, { "taInfo", ta } } } };
         }
 
+        /// <summary>A PvP battle's end: a win takes the city's stake (from a player defender too) and settles a
+        /// revenge; the attack goes into my log and, as a defence (result from his side), into a player defender's.</summary>
         static object ArenaResult(Ctx c, JsonObject war, bool win)
         {
-            JsonObject r = ((List<object>)Arena(c)["rivals"]).Cast<JsonObject>().First(x => N(x, "pid") == N(war, "fbid"));
+            JsonObject r = Rival(c, "1:" + N(war, "fbid"));
+            Account def = Owner(c, N(r, "pid"));
             JsonArray got = new JsonArray();
             if (win)
             {
@@ -438,20 +485,39 @@ namespace GameServer
                 got.Add(new JsonObject { { "key", "gold" }, { "cnt", N(r, "gold") } });
                 got.Add(new JsonObject { { "key", "stock" }, { "cnt", N(r, "stock") } });
                 AddPrize(c, ((List<object>)Arena(c)["cards"]).Cast<JsonObject>().First(d => d.ContainsKey("drop")));
+                if (def != null) { def.State["gold"] = N(def.State, "gold") - N(r, "gold"); def.State["wood"] = N(def.State, "wood") - N(r, "stock"); }
+                foreach (JsonObject row in ArenaLog(c)) if (N(row, "id") == N(war, "extra")) row["war_back"] = 1;
             }
             List<object> log = ArenaLog(c);
-            JsonObject lead = GeneralDef(c, Convert.ToInt64(((List<object>)r["gens"])[0]));
+            JsonObject lead = (JsonObject)RivalTeam(c, r)[0];
             log.Insert(0, new JsonObject { { "id", log.Count + 1 }, { "name", S(r, "name") }, { "place", "1服" }, { "level", N(r, "level") }, { "pass", "刚刚" },
                 { "pid", c.Account.Pid }, { "tpid", "1:" + N(r, "pid") }, { "result", win ? 1 : 0 }, { "war_back", 0 },
                 { "gpic", S(lead, "pic") }, { "grow", N(lead, "grow") }, { "kind", S(lead, "kind") }, { "evo", 0 }, { "data", got } });
+            if (def != null)
+            {
+                List<object> dlog = ArenaLog(new Ctx(c.Server, def));
+                JsonObject me = MainGeneral(c) ?? new JsonObject();
+                dlog.Insert(0, new JsonObject { { "id", dlog.Count + 1 }, { "name", S(c.State, "name") }, { "place", "1服" }, { "level", c["level"] }, { "pass", "刚刚" },
+                    { "pid", "1:" + c.Account.Pid }, { "tpid", "1:" + def.Pid }, { "result", win ? 0 : 1 }, { "war_back", 0 },
+                    { "gpic", S(me, "pic") }, { "grow", N(me, "grow", 1) }, { "kind", me.ContainsKey("kind") ? S(me, "kind") : "N" }, { "evo", 0 }, { "data", Server.Copy(got) } });
+                AddUnread(c, def, "war", 1);
+                c.Server.Push(def.Name, "onChange", new JsonObject { { "gold", N(def.State, "gold") }, { "wood", N(def.State, "wood") } });
+                c.Server.Push(def.Name, "onPvp", new JsonObject());
+            }
             return null;
         }
 
         /// <summary>player.arena2Handler.end: Player.battleEnd of a PvP battle (WarEnd takes it to ArenaResult).</summary>
         static object ArenaEnd(Ctx c, JsonObject body) { return WarEnd(c, body); }
 
-        /// <summary>player.arena2Handler.my: my attacks, newest first; data is the list of {key, cnt} taken (RankZhanji's form).</summary>
-        static object ArenaMy(Ctx c, JsonObject body) { return Server.Copy(ArenaLog(c)); }
+        /// <summary>player.arena2Handler.my: my attacks and the defences against me, newest first; data is the list of
+        /// {key, cnt} taken (RankZhanji's form); a defence's pid is the attacker's "1:pid". Reading clears the "war" red dot.</summary>
+        static object ArenaMy(Ctx c, JsonObject body)
+        {
+            object u;
+            if (c.State.TryGetValue("unread", out u)) AddUnread(c, c.Account, "war", -N(u as JsonObject, "war"));
+            return Server.Copy(ArenaLog(c));
+        }
 
         /// <summary>player.arena2Handler.rank {type}: the rivals and me, by power (type 0) or by cities taken (type 1).</summary>
         static object ArenaRank(Ctx c, JsonObject body)

@@ -291,9 +291,10 @@ namespace GameServer
             return list;
         }
 
-        /// <summary>What a gem purchase (shopHandler.gemBuy) buys: product_id -> {cost (gems), cnt (added), max (cap)}.</summary>
+        /// <summary>What a gem purchase (shopHandler.gemBuy) buys: product_id -> {cost (gems), cnt (added), max (cap)}; food: FoodBuy.</summary>
         static readonly JsonObject GemProducts = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(@"{
- ""max_gen"": { ""cost"": 100, ""cnt"": 5, ""max"": 100 }
+ ""max_gen"": { ""cost"": 100, ""cnt"": 5, ""max"": 100 },
+ ""food"": { ""cost"": 20, ""cnt"": 50 }
 }");
 
         static JsonObject GemProduct(JsonObject body)
@@ -315,6 +316,7 @@ namespace GameServer
         static object GemBuy(Ctx c, JsonObject body)
         {
             JsonObject p = GemProduct(body);
+            if (S(body, "product_id") == "food") return FoodBuy(c, p);
             if (c["maxGen"] >= N(p, "max")) throw new Refused("武将上限已达到最大");
             c.Pay(0, 0, N(p, "cost"));
             long add = Math.Min(N(p, "cnt"), N(p, "max") - c["maxGen"]);

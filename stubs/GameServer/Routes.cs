@@ -476,6 +476,7 @@ namespace GameServer
             if (state != 0) r["rest_time"] = Math.Max(0, N(b, "end") - c.Now);
             if (kind == 0) return r;
             JsonObject d = Def(c, kind), prop = Prop(c, kind);
+            if (kind == 99) r["expireTime"] = Math.Max(0, N(b, "expire") - c.Now);
             r["pic"] = 1 + (level - 1) / 10;
             r["offset"] = N(d, "offset");
             r["time"] = N(d, "time") * level;

@@ -1,7 +1,8 @@
 // Stand-in of NGUI's UICamera: the selected object (OnSelect messages on change), the last hit, and Click(go),
 // which delivers a tap to go as NGUI's touch input does: OnPress(true), selection of go, OnPress(false), OnClick —
 // each as a SendMessage to go, so UIEventListener, UIButton (onClick with UIButton.current), UIToggle,
-// UIPopupList, UIInput and the game's own OnClick/OnPress methods each react once. Nothing is raycast.
+// UIPopupList, UIInput and the game's own OnClick/OnPress methods each react once; and DragDrop(item, surface),
+// which drags a UIDragDropItem and lets go over surface. Nothing is raycast.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -60,5 +61,12 @@ public class UICamera : MonoBehaviour
 		selectedObject = go;
 		Notify(go, "OnPress", false);
 		Notify(go, "OnClick", null);
+	}
+
+	// Drags go's UIDragDropItem and releases it over surface, as NGUI's drag events do (start, then release).
+	public static void DragDrop(GameObject go, GameObject surface)
+	{
+		UIDragDropItem item = go != null && go.activeInHierarchy ? NGUITools.GetExisting<UIDragDropItem>(go) : null;
+		if (item != null) item.DragDrop(surface);
 	}
 }

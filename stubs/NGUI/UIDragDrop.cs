@@ -1,6 +1,6 @@
 // Stand-in of NGUI's UIDragDropItem and UIDragDropContainer: the drag-drop hooks that subclasses override. A
 // released item goes into the container under the surface it was dropped on, else back to its old parent,
-// and that parent's grid or table repositions. (No drag input reaches them.)
+// and that parent's grid or table repositions. UICamera.DragDrop delivers a drag.
 using UnityEngine;
 
 public class UIDragDropContainer : MonoBehaviour { }
@@ -10,6 +10,12 @@ public class UIDragDropItem : MonoBehaviour
 	Transform mParent;
 
 	protected virtual void Start() { }
+
+	internal void DragDrop(GameObject surface)
+	{
+		OnDragDropStart();
+		OnDragDropRelease(surface);
+	}
 
 	protected virtual void OnDragDropStart()
 	{

@@ -68,7 +68,10 @@ namespace UnityPlayer
 			GameApplication app = root.AddComponent<GameApplication>();
 			GameObject cam = new GameObject("Camera");
 			cam.transform.parent = root.transform;
-			cam.AddComponent<Camera>();
+			// an NGUI camera: orthographic, one unit high each way
+			Camera uiCam = cam.AddComponent<Camera>();
+			uiCam.orthographic = true;
+			uiCam.orthographicSize = 1f;
 			app.uiCamera = cam.AddComponent<UICamera>();
 			app.sdkApadter = root.GetComponent<SdkApadter>();
 			// the SDK's messages go to their own object: SdkApadter has methods of the same names
@@ -95,26 +98,35 @@ namespace UnityPlayer
 				GameObject go = child.Key == "" ? prefab : prefab.transform.Find(child.Key).gameObject;
 				foreach (object script in (JsonArray)child.Value)
 				{
-					// a script is its type name, or {"script": name, "fields": {...}} with the values its inspector held
+					// a script is its type name, or {"script": name, "fields": {...}, "enabled": ...} with the values its inspector held
 					JsonObject spec = script as JsonObject;
 					string name = spec == null ? (string)script : (string)spec["script"];
 					// "inactive": the object is saved inactive in the prefab (a tab page shown later)
 					if (name == "inactive") { go.SetActive(false); continue; }
-					// the game's scripts, or NGUI's (a button the code finds with GetComponentsInChildren)
-					Component c = go.AddComponent(typeof(GameApplication).Assembly.GetType(name) ?? typeof(UIButton).Assembly.GetType(name, true));
-					if (spec != null) SetFields(c, (JsonObject)spec["fields"]);
+					// "only": the object carries just the scripts listed (a drop slot that is no item)
+					if (name == "only") { EngineHost.Complete(go); continue; }
+					// the game's scripts, the engine's components (a collider), or NGUI's (a button the code finds with GetComponentsInChildren)
+					Component c = go.AddComponent(typeof(GameApplication).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name)
+						?? typeof(UIButton).Assembly.GetType(name, true));
+					if (spec != null && spec.ContainsKey("fields")) SetFields(c, (JsonObject)spec["fields"]);
+					// "enabled": false, a script the prefab holds switched off until the code turns it on
+					if (spec != null && spec.ContainsKey("enabled")) ((Behaviour)c).enabled = Convert.ToBoolean(spec["enabled"]);
 				}
 			}
 		}
 
-		// inspector values: an object fills the field's own value, [x, y] is a Vector2, a number or string is converted
+		// inspector values: an object fills the field's own value, [x, y] is a Vector2 and [x, y, z] a Vector3, a number or string is converted
 		static void SetFields(object target, JsonObject fields)
 		{
 			foreach (KeyValuePair<string, object> kv in fields)
 			{
 				System.Reflection.FieldInfo f = target.GetType().GetField(kv.Key);
 				if (kv.Value is JsonObject) SetFields(f.GetValue(target), (JsonObject)kv.Value);
-				else if (kv.Value is JsonArray) f.SetValue(target, new Vector2(Convert.ToSingle(((JsonArray)kv.Value)[0]), Convert.ToSingle(((JsonArray)kv.Value)[1])));
+				else if (kv.Value is JsonArray)
+				{
+					float[] v = ((JsonArray)kv.Value).Select(Convert.ToSingle).ToArray();
+					f.SetValue(target, v.Length == 3 ? (object)new Vector3(v[0], v[1], v[2]) : new Vector2(v[0], v[1]));
+				}
 				else f.SetValue(target, Convert.ChangeType(kv.Value, f.FieldType));
 			}
 		}
@@ -266,6 +278,36 @@ namespace UnityPlayer
 			UICamera.Click(Find(path));
 		}
 
+		/// Presses the first mouse button at one screen point, moves over a few frames and lets go at another.
+		public static void Drag(Vector3 a, Vector3 b)
+		{
+			for (int i = 0; i <= 5; i++)
+			{
+				EngineHost.Pointer(Vector3.Lerp(a, b, i / 5f), true);
+				Frame();
+			}
+			EngineHost.Pointer(b, false);
+			Frame();
+		}
+
+		/// Drags an NGUI drag-and-drop item onto another object, or else presses the pointer on one object and lets
+		/// go on the other.
+		public static void Drag(GameObject from, GameObject to)
+		{
+			if (Get<UIDragDropItem>(from) != null)
+				UICamera.DragDrop(from, to);
+			else
+				Drag(OnScreen(from), OnScreen(to));
+			Frame();
+		}
+
+		/// Where the camera that draws an object shows it.
+		public static Vector3 OnScreen(GameObject go)
+		{
+			Camera cam = Camera.allCameras.Reverse().First(c => (c.cullingMask & (1 << go.layer)) != 0);
+			return cam.WorldToScreenPoint(go.transform.position);
+		}
+
 		public static void Type(string path, string text)
 		{
 			UIInput input = Get<UIInput>(Find(path));
@@ -320,9 +362,11 @@ namespace UnityPlayer
 						case "screen": Console.Write(Scene.Screen()); break;
 						case "click": Scene.Click(string.Join(" ", words.Skip(1).ToArray())); break;
 						case "type": Scene.Type(words[1], words.Length > 2 ? words[2] : string.Empty); break;
+						case "drag": Scene.Drag(Scene.Find(words[1]), Scene.Find(words[2])); break;
+						case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
 						case "wait": waitUntil = DateTime.Now.AddSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 						case "quit": return 0;
-						default: Console.WriteLine("commands: screen | click PATH | type PATH TEXT | wait SECONDS | quit"); break;
+						default: Console.WriteLine("commands: screen | click PATH | type PATH TEXT | drag PATH PATH | key Escape | wait SECONDS | quit"); break;
 						}
 					}
 					catch (Exception e)

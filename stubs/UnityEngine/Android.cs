@@ -34,7 +34,8 @@ namespace UnityEngine
 	}
 
 	/// The SDK activity: InitSdk, SdkLogin (with the account the player was started with), SdkPay
-	/// (always unpaid unless a test's own call sets paid), SdkLogout, GetAppConfig, getServiceId.
+	/// (always unpaid unless a test's own call sets paid), SdkLogout, SkdExit (the SDK's exit box, taken as
+	/// confirmed: the app closes), GetAppConfig, getServiceId.
 	public class SdkActivity : AndroidJavaObject
 	{
 		public static readonly SdkActivity current = new SdkActivity();
@@ -51,6 +52,7 @@ namespace UnityEngine
 			case "SdkLogin": Send("OnSdkLoginDone", account); break;
 			case "SdkLogout": Send("OnSdkLogoutDone", string.Empty); break;
 			case "SdkPay": Send("OnSdkPayDone", paid ? "true" : "false"); break;
+			case "SkdExit": EngineHost.NextFrame(Application.Quit); break;
 			}
 		}
 

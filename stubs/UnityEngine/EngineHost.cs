@@ -38,9 +38,14 @@ namespace UnityEngine
         class InvokeEntry { public MonoBehaviour mb; public string name; public float due, rate; public int frame; public bool done; }
 
         public static bool IsPlaceholder(GameObject go) { return go != null && go.m_Placeholder; }
+        // the object is known whole (the start lists all its scripts): it stops growing what it is asked for
+        public static void Complete(GameObject go) { go.m_Placeholder = false; }
         public static IEnumerable<GameObject> AllObjects() { return objects.Where(g => !g.m_Destroyed).ToArray(); }
 
         public static void NextFrame(Action a) { lock (objects) nextFrame.Add(a); }
+        // the first mouse button, held or not, at a screen point; and a key pressed for the next frame
+        public static void Pointer(Vector3 screenPoint, bool held) { Input.mPos = screenPoint; Input.mHeld = held; }
+        public static void PressKey(KeyCode key) { Input.mKey = key; }
 
         public static void Reset()
         {
@@ -90,6 +95,7 @@ namespace UnityEngine
                 RunDestroys();
                 objects.RemoveAll(g => g.m_Destroyed);
                 behaviours.RemoveAll(b => b.m_Destroyed);
+                Input.EndFrame();
             }
             finally { inFrame = false; }
         }

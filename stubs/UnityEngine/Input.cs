@@ -1,4 +1,5 @@
-// Stand-in of the Unity engine's input and device queries: Input (no keys, buttons or touches ever held), Touch,
+// Stand-in of the Unity engine's input and device queries: Input (the pointer and keys that the host drives through
+// EngineHost.Pointer/PressKey; no touches), Touch,
 // TouchPhase, KeyCode, Screen (640x960 unless set), SleepTimeout and SystemInfo (a stable id for this machine and user).
 using System;
 using System.Security.Cryptography;
@@ -18,11 +19,18 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        // the state of this frame; "was" is the state at the last frame's end, so down/up last one frame
+        internal static Vector3 mPos;
+        internal static bool mHeld, mWasHeld;
+        internal static KeyCode mKey;
+
+        internal static void EndFrame() { mWasHeld = mHeld; mKey = KeyCode.None; }
+
+        public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == mKey; }
+        public static bool GetMouseButton(int button) { return button == 0 && mHeld; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && mHeld && !mWasHeld; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && !mHeld && mWasHeld; }
+        public static Vector3 mousePosition { get { return mPos; } }
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
     }

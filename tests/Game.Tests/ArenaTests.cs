@@ -106,6 +106,45 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TakeRevengeFromTheBattleLog()
+        {
+            using (GameSession s = Veteran("pvpvictim", Strong))
+            {
+                // 曹操, a player, took 500 gold and 500 wood from my city: his attack in my log
+                s.Server.Edit("raider", st => { st["guideStep"] = 1000; st["name"] = "曹操"; st["unlock"] = new JsonArray { "Fight_PvP" }; });
+                string raider = "1:" + s.Server.State("raider")["pid"];
+                s.Server.Edit(s.Account, st => st["battle"] = new JsonObject { { "log", new JsonArray { new JsonObject { { "id", 1 }, { "name", "曹操" },
+                    { "level", 1 }, { "pass", "刚刚" }, { "pid", raider }, { "tpid", "1:" + st["pid"] }, { "result", 0 }, { "war_back", 0 }, { "gpic", "1001_0" },
+                    { "grow", 1 }, { "kind", "N" }, { "evo", 0 }, { "data", new JsonArray { new JsonObject { { "key", "gold" }, { "cnt", 500 } } } } } } } });
+                WinToTheMap(s);
+                Tap(s, "RankMap(Clone)/btnPanel/Container/btn1");
+                s.Until(() => Rows(s, "RankZhanji(Clone)/Container/back_title/View/Grid") == 2, "two rows");
+                Transform lost = Scene.Find("RankZhanji(Clone)/Container/back_title/View/Grid").transform.GetChild(1);
+                Assert.Equal("[78523a]损失[-][ab3e3e]金币500+, [-]", lost.Find("getRes").GetComponent<UILabel>().text);
+                Assert.Equal("wz_lose", lost.Find("SpState").GetComponent<UISprite>().spriteName);
+                // the revenge: a PvP battle against his team, won
+                Assert.True(lost.Find("fightBtn").gameObject.activeSelf);
+                Scene.RunFor(0.3f);
+                UICamera.Click(lost.Find("fightBtn").gameObject);
+                s.Until(() => s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Text("BattleStart(Clone)/bottom_txt/Label1") == "曹操", "the VS cards");
+                s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
+                Tap(s, "FightUIPanel/auto");
+                s.Until(() => s.Shows("Transcript_PVP/winBox/btn"), "the result", 60);
+                s.Until(() => ((List<object>)((JsonObject)s.State["battle"])["log"]).Count == 3, "the battle's end");
+                // avenged; and the attack lands in his log as a defence he lost
+                List<object> mine = (List<object>)((JsonObject)s.State["battle"])["log"];
+                Assert.Equal(1L, ((JsonObject)mine[2])["war_back"]);
+                Assert.Equal(raider, ((JsonObject)mine[0])["tpid"]);
+                JsonObject his = s.Server.State("raider");
+                JsonObject defence = (JsonObject)((List<object>)((JsonObject)his["battle"])["log"])[0];
+                Assert.Equal("1:" + s.State["pid"], defence["pid"]);
+                Assert.Equal(0L, defence["result"]);
+                Assert.Equal(4500L, his["gold"]);
+                Assert.Equal(1L, ((JsonObject)his["unread"])["war"]);
+            }
+        }
+
+        [Fact]
         public void SeeTheRankings()
         {
             using (GameSession s = Veteran("pvprank", Strong))

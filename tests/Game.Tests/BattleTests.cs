@@ -235,6 +235,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BuyFoodForAnActivityStage()
+        {
+            using (GameSession s = Veteran("wzfood", st => { st["unlock"] = new JsonArray { "Acitvity_Normal", "Activity_Resource" }; st["food"] = 5; }))
+            {
+                ToCity(s);
+                s.Click("BottomBar/buttons/3");
+                Tap(s, "FirstPanel/Scroll View/grid/ActivityItem(Clone)");
+                s.Until(() => UnityEngine.Object.FindObjectsOfType<wzMissionItem>().Length == 2, "the event's stages");
+                // 10 food needed, 5 left: the purchase offers 50 food for 20 gems
+                TapStage(1001);
+                s.Until(() => s.Shows("BuyFood(Clone)/Container/btnBuy") && s.Text("BuyFood(Clone)/Container/cost/num") == "20", "the price");
+                Assert.Equal("50", s.Text("BuyFood(Clone)/Container/food/num"));
+                Assert.Equal("5/100", s.Text("BuyFood(Clone)/Container/myFood/num"));
+                Tap(s, "BuyFood(Clone)/Container/btnBuy");
+                // bought, the stage's click goes on to its details
+                s.Until(() => s.Shows("FbDetail/btnFight"), "the stage's details");
+                JsonObject st = s.State;
+                Assert.Equal(55L, st["food"]);
+                Assert.Equal(180L, st["gem"]);
+            }
+        }
+
+        [Fact]
         public void OpenTheArenaShowsItsPrizesAndExchange()
         {
             using (GameSession s = Veteran("arena"))

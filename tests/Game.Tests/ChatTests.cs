@@ -158,5 +158,35 @@ namespace Game.Tests
                 Assert.Equal(gy, (long)said["tid"]);
             }
         }
+
+        [Fact]
+        public void MyClansTalkButtonOpensTheClanChannelAndItsQuickPhrases()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                long lb = (long)s.Server.State("lb")["pid"];
+                s.Server.EditShared(sh =>
+                {
+                    sh["clans"] = new JsonArray { new JsonObject { { "id", 50 }, { "name", "桃园" }, { "desc", "" }, { "leader", lb },
+                        { "vices", new JsonArray() }, { "members", new JsonArray { lb } }, { "asks", new JsonArray() }, { "invites", new JsonArray() }, { "add_time", 0 } } };
+                    sh["chat"] = new JsonObject { { lb.ToString(), new JsonObject { { "quick", new JsonArray { "集合", "冲锋" } } } } };
+                });
+                s.Server.Edit("lb", st => { st["clan_id"] = 50; st["ClanAdmin"] = 1; });
+                s.OpenSecondBar("2");
+                s.Until(() => s.Shows("MyClan(Clone)/Container/ClanName") && s.Text("MyClan(Clone)/Container/ClanName") == "桃园", "my clan");
+                s.Click("MyClan(Clone)/Container/btns/talkBtn");
+                s.Until(() => s.Shows("ChatPanel(Clone)/Container/ClanContentPanel/Container/empty") && s.Shows("ChatPanel(Clone)/Container/Inputer/Container/inputer2")
+                    && !s.Shows("ChatPanel(Clone)/Container/AllContentPanel/Grid"), "the clan channel");
+                Scene.Type("ChatPanel(Clone)/Container/Inputer/Container/inputer2", "集合");
+                s.Click("ChatPanel(Clone)/Container/Inputer/Container/sendBtn");
+                s.Until(() => Contents("ClanContentPanel").Any(t => t.EndsWith("集合")), "the clan message, pushed back");
+                Assert.Equal(1L, (long)((JsonObject)Chats(s)[0])["type"]);
+                // the quick phrases come with the world channel's list
+                s.Click("ChatPanel(Clone)/Container/tabButtons/btnWorld");
+                s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("集合")), "the world channel");
+                s.Click("ChatPanel(Clone)/Container/Panel/QuickBtn");
+                s.Until(() => Object.FindObjectsOfType<ChatQuickItem>().Select(i => i.transform.Find("Label").GetComponent<UILabel>().text).SequenceEqual(new[] { "集合", "冲锋" }), "my quick phrases");
+            }
+        }
     }
 }

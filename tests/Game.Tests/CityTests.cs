@@ -443,5 +443,52 @@ namespace Game.Tests
                 Assert.Equal(1L, Build(s, 1)["level"]);
             }
         }
+
+        [Fact]
+        public void AClanRedPacketSentShowsOnTheBannerWhoseButtonOpensTheClansPackets()
+        {
+            using (GameSession s = new GameSession("lb", st => { st["guideStep"] = 1000; st["name"] = "刘备"; st["clan_id"] = 50; st["ClanAdmin"] = 1; }))
+            {
+                long lb = (long)s.State["pid"];
+                s.Server.EditShared(sh =>
+                {
+                    sh["clans"] = new JsonArray { new JsonObject { { "id", 50 }, { "name", "桃园" }, { "desc", "" }, { "leader", lb }, { "vices", new JsonArray() },
+                        { "members", new JsonArray { lb } }, { "asks", new JsonArray() }, { "invites", new JsonArray() }, { "add_time", 0 } } };
+                    sh["red"] = new JsonObject { { lb.ToString(), new JsonObject { { "bag", new JsonArray { new JsonObject { { "type", 1 }, { "pur_id", 3 }, { "cnt", 30 },
+                        { "total", 30 }, { "dayMax", 30 }, { "dayLeft", 30 }, { "pur_note", "648元宝" }, { "content", "刘备的红包" }, { "red_val", 20 }, { "per_add", 5 } } } } } } };
+                });
+                s.OpenSecondBar("3");
+                s.Until(() => Object.FindObjectsOfType<ClanHongBaoList>().Length == 1, "the packet list");
+                string panel = Object.FindObjectsOfType<ClanHongBaoList>()[0].name + "/";
+                Press(s, panel + "Container/bottomButtons/Button_Public");
+                Press(s, "ClanHongBaoGiveItem(Clone)/btnGive");
+                s.Until(() => Object.FindObjectsOfType<HongbMPrize>().Length == 1, "the sent prize");
+                Press(s, "HongbMPrize(Clone)/Container/btn");
+                foreach (string popup in new[] { "ClanHongBaoGivePanel", "GrabHongBaoPanel", "BroadPanel", "AdPopupPanel" })
+                    s.Click(popup + "(Clone)/Container/btnClose");
+                s.Until(() => s.Shows("Broadcast/bar/qiang"), "the banner's button");
+                Assert.Equal("[ffd74c]桃园[-]军团的[ffd74c]刘备[-]发放红包啦，价值[ffd74c]20[-]礼金，已被万人敬仰。", s.Text("Broadcast/bar/text"));
+                s.Click("Broadcast/bar/qiang");
+                s.Until(() => Object.FindObjectsOfType<ClanHongBaoPanel>().Length == 1, "the clan's packets");
+            }
+        }
+
+        [Fact]
+        public void BuyingTheCityWallFromItsMenuTakesGemsAndShowsItsTimeLeft()
+        {
+            using (GameSession s = City("wall"))
+            {
+                Tap(s, 6);
+                s.Click("BuildingMenu/Grid/Item0");
+                Assert.Equal("200", s.Text("BuildingChengqiang/Sprite/Sprite1/Label"));
+                Press(s, "BuildingChengqiang/Button");
+                s.Until(() => (long)s.State["gem"] == 100 && Tapped(6).dataSource.getExpireTime() > 10000, "the wall bought");
+                Tap(s, 6);
+                s.Until(() => s.Shows("BuildingMenu/Grid/Item2") && !s.Shows("BuildingMenu/Grid/Item0"), "the wall's menu without the buy button");
+                s.Click("BuildingMenu/Grid/Item2");
+                Assert.Equal("Lv1", s.Text("ChengqiangDetail/Label/num"));
+                Assert.StartsWith("2小时59分", s.Text("ChengqiangDetail/back/time"));
+            }
+        }
     }
 }

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Pomelo.DotNetClient;
 using SimpleJson;
 using UnityEngine;
 using UnityPlayer;
@@ -104,8 +109,8 @@ namespace Game.Tests
                 OpenWar(s, new JsonObject { { "multi", 1 }, { "free", 1 }, { "relive_at", System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600 } });
                 s.OpenSecondBar("1");
                 s.Until(() => s.Shows(Open + "bottom/huoBtn") && !s.Shows(Open + "bottom/fightBtn"), "the revive button");
-                Assert.Equal("300分", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().fen2.text);
-                Assert.Equal("燕山", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().name2.text);
+                Assert.Equal("300分", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().fen1.text);
+                Assert.Equal("燕山", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().name1.text);
                 s.Click(Open + "bottom/huoBtn");
                 Assert.Contains("20元宝", s.Text("ConfirmBox(Clone)/Label"));
                 s.Click("ConfirmBox(Clone)/Button_true");
@@ -138,6 +143,137 @@ namespace Game.Tests
                 long after = (long)Fighter(s)["multi"];
                 Assert.True(after == before || after == before + 1);
                 s.Until(() => s.Text(Open + "bottom/beishu") == after.ToString(), "the new multiplier");
+            }
+        }
+
+        /// Another player of the war, on his own connection: logged in at the gate, entered; his pushes kept.
+        sealed class Member : IDisposable
+        {
+            public readonly List<JsonObject> Pushes = new List<JsonObject>();
+            readonly PomeloClient client;
+            public readonly long Pid;
+
+            public Member(GameSession s, string account)
+            {
+                Pid = ClanWarTests.Pid(s, account);
+                using (HttpClient http = new HttpClient())
+                {
+                    string login = http.PostAsync("http://127.0.0.1:" + s.Server.GatePort + "/game.login",
+                        new FormUrlEncodedContent(new Dictionary<string, string> { { "thuid", account } })).Result.Content.ReadAsStringAsync().Result;
+                    JsonObject r = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(login);
+                    client = new PomeloClient("127.0.0.1", Convert.ToInt32(r["port"]));
+                    client.on("notify", p => { lock (Pushes) Pushes.Add(p); });
+                    client.connect(null, h => { }, true);
+                    Request("connector.entryHandler.entry", new JsonObject { { "token", r["token"] } });
+                }
+            }
+
+            public JsonObject Request(string route, JsonObject body)
+            {
+                JsonObject answer = null;
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    client.request(route, body, a => { answer = a; done.Set(); });
+                    Assert.True(done.Wait(5000), route);
+                }
+                return answer;
+            }
+
+            /// Starts a battle and reports damage done to the boss, as BattleMain's BossStatusSync does.
+            public void Hit(long hurt)
+            {
+                long wid = Convert.ToInt64(((JsonObject)Request("player.cwarHandler.cwStart", new JsonObject { { "clan_id", 50 } })["data"])["wid"]);
+                string sign = Util.getMd5(Pid + "|" + hurt + "|" + wid);
+                Assert.Equal(200L, Request("player.cwarHandler.cwUpdate", new JsonObject { { "hurt", hurt }, { "sign", sign } })["code"]);
+            }
+
+            public List<List<object>> Cmds()
+            {
+                lock (Pushes) return Pushes.Where(p => (string)p["route"] == "onClanWarCmd").Select(p => (List<object>)p["cmd"]).ToList();
+            }
+
+            public void Dispose() { client.disconnect(); }
+        }
+
+        static JsonObject War(GameSession s) { return (JsonObject)s.Server.SharedState()["cwar"]; }
+
+        [Fact]
+        public void AttacksTheBossAndTheOthersSeeTheHits()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                OpenWar(s, new JsonObject { { "multi", 2 }, { "free", 0 }, { "relive_at", 0 } });
+                using (Member m1 = new Member(s, "m1"))
+                {
+                    s.OpenSecondBar("1");
+                    s.Until(() => s.Shows(Open + "bottom/fightBtn") && s.Text(Open + "bottom/hp/value") == "200000/200000", "the fight button");
+                    s.Click(Open + "bottom/fightBtn");
+                    s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fight, "the fight", 10);
+                    s.Until(() => s.Shows("Transcript_ClanWar/winBox/contentBox/btn"), "the result", 60);
+                    long hurt = long.Parse(s.Text("Transcript_ClanWar/winBox/contentBox/num1"));
+                    Assert.True(hurt > 0);
+                    Assert.Equal((hurt / 10).ToString(), s.Text("Transcript_ClanWar/winBox/contentBox/num2"));
+                    JsonObject rec = null;
+                    s.Until(() => (rec = (JsonObject)((JsonObject)((JsonObject)War(s)["hurt"])["50"])[Pid(s, "lb").ToString()]) != null && (long)rec["hurt"] == hurt, "every hit reported");
+                    Assert.Equal(2L, (long)rec["multi"]);
+                    Assert.Equal(200000 - hurt, (long)((JsonObject)((JsonObject)War(s)["bosses"])["50"])["cur_hp"]);
+                    Assert.Equal(hurt / 10, (long)((JsonObject)War(s)["scores"])["50"]);
+                    // m1, another member online, saw each hit: [1, boss, hp left, damage, who]
+                    List<List<object>> cmds = m1.Cmds();
+                    Assert.Equal(hurt, cmds.Sum(c => Convert.ToInt64(c[3])));
+                    Assert.All(cmds, c => Assert.Equal("刘备", c[4]));
+                    Assert.Equal(200000 - hurt, Convert.ToInt64(cmds.Last()[2]));
+                    // back on the war's view: the fallen fighter waits to revive
+                    s.Click("Transcript_ClanWar/winBox/contentBox/btn");
+                    s.Until(() => s.Shows(Open + "bottom/huoBtn") && s.Text(Open + "bottom/hp/value") == (200000 - hurt) + "/200000", "the revive button");
+                    Assert.Equal((hurt / 10) + "分", Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>().fen2.text);
+                }
+            }
+        }
+
+        static bool Under(Transform t, string name) { return t != null && (t.name == name || Under(t.parent, name)); }
+
+        /// The rows (name and damage) of the fighter list in the view.
+        static string[] Rows(string panel)
+        {
+            return UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.name == "name" && l.gameObject.activeInHierarchy && l.transform.parent.parent.name == "Grid"
+                && Under(l.transform, panel + "(Clone)")).Select(l => l.text + " " + l.transform.parent.Find("hurt/fen").GetComponent<UILabel>().text).ToArray();
+        }
+
+        [Fact]
+        public void SeesAClansDamageThenTheWarsEndAndItsRecord()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                OpenWar(s, new JsonObject { { "multi", 1 }, { "free", 1 }, { "relive_at", 0 } });
+                s.Server.EditShared(sh => ((JsonObject)sh["cwar"])["bosses"] = new JsonObject { { "50", new JsonObject { { "idx", 1 }, { "cur_hp", 100 } } } });
+                using (Member m1 = new Member(s, "m1"))
+                {
+                    s.OpenSecondBar("1");
+                    s.Until(() => s.Shows(Open + "bottom/fightBtn") && s.Text(Open + "bottom/hp/value") == "100/300000", "the war's view");
+                    // m1 beats 吕布: the next boss comes to everyone
+                    m1.Hit(100);
+                    s.Until(() => m1.Cmds().Any(c => (long)c[0] == 2), "the boss change");
+                    Assert.Equal("董卓", ((JsonObject)m1.Cmds().Last()[1])["name"]);
+                    ClanFightOpen view = Scene.Find("ClanFight(Clone)").GetComponentInChildren<ClanFightOpen>();
+                    UICamera.Click(view.search2.gameObject);
+                    s.Until(() => Rows("FightInfo").SequenceEqual(new[] { "兵m1 100" }), "m1's damage");
+                    // the last boss falls: the war ends, and its result shows
+                    m1.Hit(500000);
+                    s.Until(() => s.Shows("FightEnd(Clone)/back/clan/1/name") && s.Text("FightEnd(Clone)/back/clan/1/name") == "桃园", "the war's end");
+                    Assert.Equal("50010分", s.Text("FightEnd(Clone)/back/clan/1/fen"));
+                    Assert.Equal("燕山", s.Text("FightEnd(Clone)/back/clan/2/name"));
+                    s.Click("FightEnd(Clone)/back/clan/1/search1");
+                    s.Until(() => Rows("FightEnd").SequenceEqual(new[] { "兵m1 500100" }), "the clan's fighters");
+                    Assert.Empty(Signed(s));
+                }
+                // back on the clan war: not signed up any more; the record keeps the war
+                s.Click("FightEnd(Clone)/titleback/close");
+                s.Until(() => s.Shows(Apply + "/Label") && s.Text(Apply + "/Label") == "立即报名", "the sign-up button");
+                ClanFight.instance.OpenRecord();
+                s.Until(() => s.Shows("FightRecord(Clone)/back/clan/1/name") && s.Text("FightRecord(Clone)/back/clan/1/name") == "桃园", "the record");
+                Assert.Equal("1", s.Text("FightRecord(Clone)/back/title/name"));
+                Assert.Equal("300分", s.Text("FightRecord(Clone)/back/clan/2/fen"));
             }
         }
     }

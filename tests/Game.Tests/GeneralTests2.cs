@@ -225,6 +225,22 @@ namespace Game.Tests
                 s.Until(() => Wearer(s, 1) == 0, "the weapon taken off");
             }
         }
+        [Fact]
+        public void TheFormationPopupMovesAMemberToAnotherSlot()
+        {
+            using (GameSession s = City("former"))
+            {
+                long id = Num((JsonObject)((List<object>)s.State["team"])[0], "id"), from = Num((JsonObject)((List<object>)s.State["team"])[0], "pos");
+                s.Click("BtnPanel/TeamButton");
+                s.Click("teamPanel(Clone)/Container/team/mBtnGeneralList");
+                string item = "TeamPositionSetting(Clone)/Container/pos" + from + "/buzhenItem(Clone)";
+                s.Until(() => s.Shows(item), "the member in his slot");
+                Scene.Drag(Scene.Find(item), Scene.Find("TeamPositionSetting(Clone)/Container/pos4"));
+                s.Until(() => Num((JsonObject)((List<object>)s.State["team"])[0], "pos") == 4, "the new slot saved");
+                Assert.Equal(id, Num((JsonObject)((List<object>)s.State["team"])[0], "id"));
+            }
+        }
+
             [Fact]
         public void GivingUpAnArenaBattleComparesTheTeams()
         {

@@ -1,6 +1,7 @@
 // Jobs of issue 9 beyond sign-in and enter (LoginTests): the gate's failure box with retry, choosing a
 // server, reconnect and kick, log out, and the new-player guide's steps (naming, first general).
 using System;
+using System.Linq;
 using SimpleJson;
 using UnityEngine;
 using UnityPlayer;
@@ -87,7 +88,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GuidedFirstBattleLoadsAndTalksUpToTheFirstOrder()
+        public void BackKeyClosesTheGameThroughTheSdksExitBox()
+        {
+            using (GameSession s = new GameSession("quitter", st => st["guideStep"] = 1000))
+            {
+                s.Login();
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+                Assert.False(EngineHost.QuitRequested);
+                EngineHost.PressKey(KeyCode.Escape);
+                s.Until(() => EngineHost.QuitRequested, "the quit");
+            }
+        }
+
+        [Fact]
+        public void GuidedFirstBattleIsWonByDraggingToEachEnemy()
         {
             using (GameSession s = new GameSession("recruit"))
             {
@@ -97,8 +111,10 @@ namespace Game.Tests
                 Assert.Contains("我们还是来晚了吗", s.Text("StoryDialog(Clone)/dialogBg/text"));
                 Assert.Equal(2, Convert.ToInt32(s.State["guideStep"]));
                 Assert.Equal(4, BattleController.GetInstance().enemyArmys.Count);
-                TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) == 3, "the first order");
-                Assert.Equal(ControllerId.Fight, GameApplication.instance.CurrentCtrlId);  // the guide waits for a drag
+                // the guide points from the army to each enemy in turn; dragging along it orders the attack
+                TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) == 20, "the last enemy beaten", 60);
+                Assert.All(BattleController.GetInstance().enemyArmys, e => Assert.False(e.isAlive));
+                TapUntil(s, () => s.Shows("NicknameInputer(Clone)/btnOk"), "the naming step after the battle");
             }
         }
 
@@ -177,16 +193,28 @@ namespace Game.Tests
         }
 
         /// Taps through the guide's story lines until the condition holds.
-        static void TapUntil(GameSession s, Func<bool> condition, string what)
+        static void TapUntil(GameSession s, Func<bool> condition, string what, float seconds = 30)
         {
             s.Until(() =>
             {
                 if (condition()) return true;
-                if (s.Shows("ScreenClickListener(Clone)")) Scene.Click("ScreenClickListener(Clone)");
+                SlidePointer pointer = UnityEngine.Object.FindObjectOfType<SlidePointer>();
+                if (pointer != null && pointer.gameObject.activeInHierarchy)
+                {
+                    Camera ui = NGUITools.FindCameraForLayer(pointer.gameObject.layer);
+                    Vector3 end = pointer.transform.TransformPoint(pointer.transform.Find("finger").GetComponent<TweenPosition>().to);
+                    // aims at the enemy that the pointer's finger points towards
+                    Vector3 from = ui.WorldToScreenPoint(pointer.transform.position), to = ui.WorldToScreenPoint(end);
+                    GameObject aim = BattleController.GetInstance().enemyArmys.Select(a => a.gameObject)
+                        .OrderBy(g => Vector3.Angle(to - from, Scene.OnScreen(g) - from)).First();
+                    Scene.Drag(from, Scene.OnScreen(aim));
+                }
+                else if (s.Shows("Transcript_PVE/winBox/btn")) Scene.Click("Transcript_PVE/winBox/btn");
+                else if (s.Shows("ScreenClickListener(Clone)")) Scene.Click("ScreenClickListener(Clone)");
                 else if (s.Shows("FbStoryPlayer(Clone)/mask")) Scene.Click("FbStoryPlayer(Clone)/mask");
                 Scene.RunFor(0.2f);
                 return false;
-            }, what);
+            }, what, seconds);
         }
 
         [Fact]
