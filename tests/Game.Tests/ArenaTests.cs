@@ -211,15 +211,15 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("unlock7", st => {
                 st["unlock"] = new JsonArray();
-                st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 3 }, { "201", 1 }, { "202", 1 }, { "203", 1 }, { "204", 1 } } },
+                st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "3", 3 }, { "4", 3 }, { "201", 1 }, { "202", 1 } } },
                     { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
             {
                 ToCity(s);
                 Assert.False(Player.instance().isUnlock(Player.LockType.GeneralMerge, false));
                 s.Click("BottomBar/buttons/2");
-                s.Until(() => Label("205.长安道") != null && FbPanel.instance.isInfoReady, "the seventh stage");
+                s.Until(() => Label("203.荥阳") != null && FbPanel.instance.isInfoReady, "the seventh stage");
                 Scene.RunFor(0.3f);
-                UICamera.Click(Label("205.长安道").transform.parent.gameObject);
+                UICamera.Click(Label("203.荥阳").transform.parent.gameObject);
                 Tap(s, "FbDetail/btnFight");
                 s.Until(() => s.Shows("Transcript_PVE/winBox/btn"), "the win", 60);
                 // the server's onUnlock push opens merging on the client

@@ -66,7 +66,7 @@ namespace Game.Tests
         [Fact]
         public void BrowseChaptersAndWatchTheIntroStory()
         {
-            using (GameSession s = Veteran("fbbrowse", st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 2 } } } }))
+            using (GameSession s = Veteran("fbbrowse", st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 2 }, { "3", 3 }, { "4", 3 } } } }))
             {
                 ToCity(s);
                 s.Click("BottomBar/buttons/2");
@@ -76,12 +76,12 @@ namespace Game.Tests
                 Assert.Equal("第二章 讨伐董卓", s.Text("Panel/title/text"));
                 Assert.Equal("201.虎牢关", s.Text("fbMissionNode(Clone)/name"));
                 Assert.Equal(1, ((JsonObject)((JsonObject)s.State["battle"])["story"])["21"] is long ? 1 : 0);
-                // the previous chapter: two stages, 5 of 6 stars, its ending story not yet seen
+                // the previous chapter: four stages, 11 of 12 stars, its ending story not yet seen
                 Tap(s, "buttonsContainer/btnPrev");
                 Assert.Equal(new List<string> { "黄巾已平，天下却未安。" }, WatchStory(s));
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱", "chapter one");
-                Assert.Equal("5 / 6", s.Text("title/box/Label"));
-                Assert.Equal(2, Scene.Find("Container/Scroll View/Grid").transform.childCount);
+                Assert.Equal("11 / 12", s.Text("title/box/Label"));
+                Assert.Equal(4, Scene.Find("Container/Scroll View/Grid").transform.childCount);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Game.Tests
             using (GameSession s = Veteran("fbfight"))
             {
                 ToFb(s);
-                Assert.Equal("101.涿郡初战", s.Text("fbMissionNode(Clone)/name"));
+                Assert.Equal("1.涿郡初战", s.Text("fbMissionNode(Clone)/name"));
                 Tap(s, "Grid/fbMissionNode(Clone)");
                 Assert.Equal("全歼敌军", s.Text("FbDetail/star3/Label"));
                 Tap(s, "FbDetail/btnFight");
@@ -101,7 +101,7 @@ namespace Game.Tests
                 JsonObject st = s.State;
                 Assert.Equal(95L, st["food"]);
                 Assert.Equal(5100L, st["gold"]);
-                Assert.Equal(3L, ((JsonObject)((JsonObject)st["battle"])["fb"])["101"]);
+                Assert.Equal(3L, ((JsonObject)((JsonObject)st["battle"])["fb"])["1"]);
                 Tap(s, "Transcript_PVE/winBox/btn");
                 // back on the dungeon screen, the next stage is open
                 s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fb, "the dungeon screen");
@@ -109,7 +109,7 @@ namespace Game.Tests
             }
         }
 
-        static Action<JsonObject> ChapterOneDone = st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 3 } } },
+        static Action<JsonObject> ChapterOneDone = st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "3", 3 }, { "4", 3 } } },
             { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } };
 
         [Fact]
@@ -158,21 +158,21 @@ namespace Game.Tests
         [Fact]
         public void SweepAThreeStarStage()
         {
-            using (GameSession s = Veteran("fbsweep", st => { ChapterOneDone(st); st["vip"] = 3; ((JsonObject)((JsonObject)st["battle"])["fb"])["102"] = 2L; }))
+            using (GameSession s = Veteran("fbsweep", st => { ChapterOneDone(st); st["vip"] = 3; ((JsonObject)((JsonObject)st["battle"])["fb"])["2"] = 2L; }))
             {
                 ToCity(s);
                 s.Click("BottomBar/buttons/2");
                 s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
                 Tap(s, "buttonsContainer/btnPrev");
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱" && FbPanel.instance.isInfoReady, "chapter one");
-                // 102 has two stars: no sweep
-                TapRow(s, "102.广宗之战");
+                // 2 has two stars: no sweep
+                TapRow(s, "2.护城之战");
                 Tap(s, "FbDetail/btnQuickAttack");
                 s.Until(() => Label("需要三星通过本关，才可进行扫荡！") != null, "the refusal");
                 Assert.Equal(100L, s.State["food"]);
                 Scene.RunFor(3);
                 Tap(s, "FbDetail/btnBack");
-                TapRow(s, "101.涿郡初战");
+                TapRow(s, "1.涿郡初战");
                 Tap(s, "FbDetail/btnQuickAttack");
                 s.Until(() => s.Shows("sweep/winBox/gold/value"), "the sweep's result");
                 Assert.Equal("100", s.Text("sweep/winBox/gold/value"));
@@ -193,7 +193,7 @@ namespace Game.Tests
                 s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
                 Tap(s, "buttonsContainer/btnPrev");
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱" && FbPanel.instance.isInfoReady, "chapter one");
-                Assert.Equal("6 / 6", s.Text("title/box/Label"));
+                Assert.Equal("12 / 12", s.Text("title/box/Label"));
                 Tap(s, "Panel/title/box");
                 Tap(s, "fbRewardPanel(Clone)/Container/btnPrize");
                 s.Until(() => s.Shows("fbRewardPanel(Clone)/Container/getDown"), "the claimed stamp");

@@ -408,7 +408,7 @@ namespace Game.Tests
         {
             using (GameSession s = City("goer", st => {
                 st["mission"] = 3;
-                st["battle"] = new JsonObject { { "fb", new JsonObject { { "101", 3 }, { "102", 3 } } }, { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
+                st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "3", 3 }, { "4", 3 } } }, { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
             {
                 try
                 {
@@ -417,7 +417,7 @@ namespace Game.Tests
                     Press(s, "MissionPanel(Clone)/Container/btn");
                     s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fb && FbPanel.instance != null && FbPanel.instance.isInfoReady
                         && s.Shows("Panel/title/text") && s.Text("Panel/title/text") == "第一章 黄巾之乱", "chapter one");
-                    Assert.Equal("101.涿郡初战", s.Text("fbMissionNode(Clone)/name#1"));
+                    Assert.Equal("1.涿郡初战", s.Text("fbMissionNode(Clone)/name#1"));
                 }
                 finally { FbPanel.ChapterToShow = -1; }
             }
