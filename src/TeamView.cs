@@ -263,6 +263,7 @@ public class TeamView : View {
         LoadTextures();
         ShowMember(0);
         StartCoroutine(CheckTopFreeEquipment(true));
+        _isReady = true;
     }
 
 	protected override void Awake(){

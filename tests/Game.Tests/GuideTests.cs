@@ -210,11 +210,24 @@ namespace Game.Tests
                     Scene.Drag(from, Scene.OnScreen(aim));
                 }
                 else if (s.Shows("Transcript_PVE/winBox/btn")) Scene.Click("Transcript_PVE/winBox/btn");
+                else if (s.Shows("cursor(Clone)/border")) Scene.Click("cursor(Clone)/border");
                 else if (s.Shows("ScreenClickListener(Clone)")) Scene.Click("ScreenClickListener(Clone)");
                 else if (s.Shows("FbStoryPlayer(Clone)/mask")) Scene.Click("FbStoryPlayer(Clone)/mask");
                 Scene.RunFor(0.2f);
                 return false;
             }, what, seconds);
+        }
+
+        [Fact]
+        public void GuideEndsWithTheNewGeneralInTheTeam()
+        {
+            using (GameSession s = new GameSession("joiner", st => { st["guideStep"] = 800; st["name"] = "郑奉先";
+                ((System.Collections.Generic.List<object>)st["generals"]).Add(new JsonObject { { "id", 3 }, { "gid", 1019 }, { "level", 1 }, { "exp", 0 }, { "evo", 0 } }); }))
+            {
+                s.Login();
+                TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) >= 1000, "the guide's end");
+                Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == 3);
+            }
         }
 
         [Fact]
