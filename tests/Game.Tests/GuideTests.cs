@@ -101,7 +101,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GuidedFirstBattleIsWonByDraggingToEachEnemy()
+        public void NewAccountPlaysTheGuideToItsEnd()
         {
             using (GameSession s = new GameSession("recruit"))
             {
@@ -115,6 +115,13 @@ namespace Game.Tests
                 TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) == 20, "the last enemy beaten", 60);
                 Assert.All(BattleController.GetInstance().enemyArmys, e => Assert.False(e.isAlive));
                 TapUntil(s, () => s.Shows("NicknameInputer(Clone)/btnOk"), "the naming step after the battle");
+                s.Click("NicknameInputer(Clone)/inputer/dice");
+                s.Until(() => Scene.Find("NicknameInputer(Clone)/inputer").GetComponent<UIInput>().value.Length > 0, "a random name");
+                s.Click("NicknameInputer(Clone)/btnOk");
+                // four more guided battles, the equipment, the first general chosen and put in the team
+                TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) >= 1000, "the guide's end", 600);
+                JsonObject chosen = (JsonObject)(s.State["generals"] as System.Collections.Generic.List<object>).First(g => Convert.ToInt64(((JsonObject)g)["gid"]) == 1019);
+                Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == Convert.ToInt64(chosen["id"]));
             }
         }
 
@@ -203,12 +210,13 @@ namespace Game.Tests
                 {
                     Camera ui = NGUITools.FindCameraForLayer(pointer.gameObject.layer);
                     Vector3 end = pointer.transform.TransformPoint(pointer.transform.Find("finger").GetComponent<TweenPosition>().to);
-                    // aims at the enemy that the pointer's finger points towards
+                    // aims at the enemy or marked spot that the pointer's finger points towards
                     Vector3 from = ui.WorldToScreenPoint(pointer.transform.position), to = ui.WorldToScreenPoint(end);
-                    GameObject aim = BattleController.GetInstance().enemyArmys.Select(a => a.gameObject)
+                    GameObject aim = BattleController.GetInstance().enemyArmys.Select(a => a.gameObject).Concat(EngineHost.AllObjects().Where(g => g.name == "GuidePosition(Clone)"))
                         .OrderBy(g => Vector3.Angle(to - from, Scene.OnScreen(g) - from)).First();
                     Scene.Drag(from, Scene.OnScreen(aim));
                 }
+                else if (s.Shows("Guide_Panel(Clone)/Container/bg/kuang3")) { Scene.Click("Guide_Panel(Clone)/Container/bg/kuang3"); Scene.Click("Guide_Panel(Clone)/Container/bg/btn"); }
                 else if (s.Shows("Transcript_PVE/winBox/btn")) Scene.Click("Transcript_PVE/winBox/btn");
                 else if (s.Shows("cursor(Clone)/border")) Scene.Click("cursor(Clone)/border");
                 else if (s.Shows("ScreenClickListener(Clone)")) Scene.Click("ScreenClickListener(Clone)");
@@ -216,18 +224,6 @@ namespace Game.Tests
                 Scene.RunFor(0.2f);
                 return false;
             }, what, seconds);
-        }
-
-        [Fact]
-        public void GuideEndsWithTheNewGeneralInTheTeam()
-        {
-            using (GameSession s = new GameSession("joiner", st => { st["guideStep"] = 800; st["name"] = "郑奉先";
-                ((System.Collections.Generic.List<object>)st["generals"]).Add(new JsonObject { { "id", 3 }, { "gid", 1019 }, { "level", 1 }, { "exp", 0 }, { "evo", 0 } }); }))
-            {
-                s.Login();
-                TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) >= 1000, "the guide's end");
-                Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == 3);
-            }
         }
 
         [Fact]
