@@ -103,7 +103,7 @@ public partial class NewPlayerGuider : MonoBehaviour {
         // Step 501 is written after the city controller loads, so BuildCity's own sub-steps (502
         // to 526) stay below 600 until it finishes.
         if (this.player.guideStep < 600) {
-            yield return this.app.SetController(ControllerId.CityHome);
+            yield return this.app.SetController(ControllerId.CityHome, true);
             UpdateStep(501);
             yield return StartCoroutine(this.BuildCity());
             UpdateStep(600);

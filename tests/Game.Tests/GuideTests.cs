@@ -118,8 +118,10 @@ namespace Game.Tests
                 s.Click("NicknameInputer(Clone)/inputer/dice");
                 s.Until(() => Scene.Find("NicknameInputer(Clone)/inputer").GetComponent<UIInput>().value.Length > 0, "a random name");
                 s.Click("NicknameInputer(Clone)/btnOk");
-                // four more guided battles, the equipment, the first general chosen and put in the team
+                // four more guided battles, the equipment, two buildings built in the city, the first general chosen and put in the team
+                int built = ((System.Collections.Generic.List<object>)s.State["builds"]).Count(b => Convert.ToInt64(((JsonObject)b)["kind"]) != 0);
                 TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) >= 1000, "the guide's end", 600);
+                Assert.Equal(built + 2, ((System.Collections.Generic.List<object>)s.State["builds"]).Count(b => Convert.ToInt64(((JsonObject)b)["kind"]) != 0));
                 JsonObject chosen = (JsonObject)(s.State["generals"] as System.Collections.Generic.List<object>).First(g => Convert.ToInt64(((JsonObject)g)["gid"]) == 1019);
                 Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == Convert.ToInt64(chosen["id"]));
             }
