@@ -305,10 +305,6 @@ namespace UnityEngine
                         if (!isGo && !(ft == typeof(Transform) || CanGrow(ft))) continue;
                         if (!isGo && filling.Any(s => ft.IsAssignableFrom(s) || s.IsAssignableFrom(ft))) continue;
                         if ((f.GetValue(c) as Object) != null || c.m_Destroyed || SetByCode(type, f)) continue;
-                        // a game script that the scene holds once: the prefab's reference is to that object
-                        Component[] inScene = ft.Assembly == type.Assembly && typeof(MonoBehaviour).IsAssignableFrom(ft)
-                            ? objects.Where(g => !g.m_Destroyed).SelectMany(g => g.m_Components).Where(x => !x.m_Destroyed && ft.IsInstanceOfType(x)).ToArray() : new Component[0];
-                        if (inScene.Length == 1) { f.SetValue(c, inScene[0]); continue; }
                         Transform child = c.m_GameObject.m_Transform.Find(f.Name);
                         if ((object)child == null) continue;
                         f.SetValue(c, isGo ? (object)child.m_GameObject : child.m_GameObject.GetComponent(ft));
