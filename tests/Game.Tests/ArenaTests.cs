@@ -16,13 +16,6 @@ namespace Game.Tests
             return new GameSession(name, st => { st["guideStep"] = 1000; st["name"] = "刘备"; st["unlock"] = new JsonArray { "Fight_PvP" }; if (setUp != null) setUp(st); });
         }
 
-        static void Tap(GameSession s, string path)
-        {
-            s.Until(() => s.Shows(path), path);
-            Scene.RunFor(0.3f);
-            s.Click(path);
-        }
-
         /// An active label shows this text (an alert).
         static bool Alert(string text)
         {
@@ -35,12 +28,6 @@ namespace Game.Tests
             return s.Shows(grid) ? Scene.Find(grid).transform.childCount : 0;
         }
 
-        static void ToCity(GameSession s)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-        }
-
         /// The team's generals at level 400 (forty times their base stats): strong enough to win.
         static Action<JsonObject> Strong = st => { foreach (JsonObject g in (List<object>)st["generals"]) g["level"] = 400; };
 
@@ -49,14 +36,14 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("pvpwin", Strong))
             {
-                ToCity(s);
-                Tap(s, "BottomBar/buttons/4");
-                Tap(s, "Scroll View_juezhan/Grid/1/fight_button");
+                s.EnterCity();
+                s.Tap("BottomBar/buttons/4");
+                s.Tap("Scroll View_juezhan/Grid/1/fight_button");
                 // the VS cards pause midway while the battle loads, then give way to the battle
                 s.Until(() => s.Shows("BattleStart(Clone)/bottom_txt/Label1"), "the VS cards");
                 s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1"), "the battle", 10);
                 // the armies attack on their own
-                Tap(s, "FightUIPanel/auto");
+                s.Tap("FightUIPanel/auto");
                 s.Until(() => s.Shows("Transcript_PVP/winBox/btn"), "the result", 60);
                 Assert.Equal("600", s.Text("Transcript_PVP/winBox/gold/value"));
                 Assert.Equal("500", s.Text("Transcript_PVP/winBox/wood/value"));
@@ -68,9 +55,9 @@ namespace Game.Tests
                 Assert.Equal(5500L, st["wood"]);
                 Assert.Equal(15L, st["fp"]);
                 Assert.True(((JsonObject)((JsonObject)st["battle"])["arena"]).ContainsKey("20002"));
-                Tap(s, "Transcript_PVP/winBox/btn");
+                s.Tap("Transcript_PVP/winBox/btn");
                 // the lottery: the card drawn shows the won one (10 gems), the others the rest
-                Tap(s, "BattleLottery(Clone)/winBox/cards/Grid/card2");
+                s.Tap("BattleLottery(Clone)/winBox/cards/Grid/card2");
                 s.Until(() => s.Shows("Grid/card2/selected"), "the drawn card");
                 Assert.Equal(210L, s.State["gem"]);
                 // back in the city, the arena's map opens
@@ -81,13 +68,13 @@ namespace Game.Tests
         /// Wins the attack on 袁绍's city (the lottery drawn); the arena's map opens after it.
         static void WinToTheMap(GameSession s)
         {
-            ToCity(s);
-            Tap(s, "BottomBar/buttons/4");
-            Tap(s, "Scroll View_juezhan/Grid/1/fight_button");
+            s.EnterCity();
+            s.Tap("BottomBar/buttons/4");
+            s.Tap("Scroll View_juezhan/Grid/1/fight_button");
             s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
-            Tap(s, "FightUIPanel/auto");
-            Tap(s, "Transcript_PVP/winBox/btn");
-            Tap(s, "BattleLottery(Clone)/winBox/cards/Grid/card1");
+            s.Tap("FightUIPanel/auto");
+            s.Tap("Transcript_PVP/winBox/btn");
+            s.Tap("BattleLottery(Clone)/winBox/cards/Grid/card1");
             s.Until(() => s.Shows("RankMap(Clone)/btnPanel/Current/lbGet"), "the arena map");
         }
 
@@ -97,7 +84,7 @@ namespace Game.Tests
             using (GameSession s = Veteran("pvplog", Strong))
             {
                 WinToTheMap(s);
-                Tap(s, "RankMap(Clone)/btnPanel/Container/btn1");
+                s.Tap("RankMap(Clone)/btnPanel/Container/btn1");
                 // the won attack, newest first: the rival, the win, what was taken
                 Assert.Equal("[0070cf]袁绍[-][78523a] (1服)[-]", s.Text("RankZhanji(Clone)/Container/back_title/View/Grid/item_zhanji(Clone)/name"));
                 Assert.Equal("[78523a]抢夺[-][ab3e3e]金币600+, 木材500+[-]", s.Text("item_zhanji(Clone)/getRes"));
@@ -117,7 +104,7 @@ namespace Game.Tests
                     { "level", 1 }, { "pass", "刚刚" }, { "pid", raider }, { "tpid", "1:" + st["pid"] }, { "result", 0 }, { "war_back", 0 }, { "gpic", "1001_0" },
                     { "grow", 1 }, { "kind", "N" }, { "evo", 0 }, { "data", new JsonArray { new JsonObject { { "key", "gold" }, { "cnt", 500 } } } } } } } });
                 WinToTheMap(s);
-                Tap(s, "RankMap(Clone)/btnPanel/Container/btn1");
+                s.Tap("RankMap(Clone)/btnPanel/Container/btn1");
                 s.Until(() => Rows(s, "RankZhanji(Clone)/Container/back_title/View/Grid") == 2, "two rows");
                 Transform lost = Scene.Find("RankZhanji(Clone)/Container/back_title/View/Grid").transform.GetChild(1);
                 Assert.Equal("[78523a]损失[-][ab3e3e]金币500+, [-]", lost.Find("getRes").GetComponent<UILabel>().text);
@@ -128,7 +115,7 @@ namespace Game.Tests
                 UICamera.Click(lost.Find("fightBtn").gameObject);
                 s.Until(() => s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Text("BattleStart(Clone)/bottom_txt/Label1") == "曹操", "the VS cards");
                 s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
-                Tap(s, "FightUIPanel/auto");
+                s.Tap("FightUIPanel/auto");
                 s.Until(() => s.Shows("Transcript_PVP/winBox/btn"), "the result", 60);
                 s.Until(() => ((List<object>)((JsonObject)s.State["battle"])["log"]).Count == 3, "the battle's end");
                 // avenged; and the attack lands in his log as a defence he lost
@@ -150,7 +137,7 @@ namespace Game.Tests
             using (GameSession s = Veteran("pvprank", Strong))
             {
                 WinToTheMap(s);
-                Tap(s, "RankMap(Clone)/btnPanel/Container/btn4");
+                s.Tap("RankMap(Clone)/btnPanel/Container/btn4");
                 // by power: me first (1040), then 袁绍 (1000) and 董卓 (960); the top three in red
                 s.Until(() => Rows(s, "RankBang(Clone)/Container/back_title/ScrollView/Grid") == 3, "three rows");
                 Transform grid = Scene.Find("RankBang(Clone)/Container/back_title/ScrollView/Grid").transform;
@@ -169,7 +156,7 @@ namespace Game.Tests
             using (GameSession s = Veteran("pvpshop", Strong))
             {
                 WinToTheMap(s);
-                Tap(s, "RankMap(Clone)/btnPanel/Container/btn2");
+                s.Tap("RankMap(Clone)/btnPanel/Container/btn2");
                 // the 15 prestige won buy 1000 gold for 10, twice a day; 20 gems cost 50
                 Assert.Equal("15", s.Text("RankShopPanel(Clone)/Container/mainPanel/bg/bgdi/num"));
                 s.Until(() => Rows(s, "RankShopPanel(Clone)/Container/mainPanel/list_Panel/Grid") == 2, "two rows");
@@ -196,12 +183,12 @@ namespace Game.Tests
             using (GameSession s = Veteran("pvprules", Strong))
             {
                 WinToTheMap(s);
-                Tap(s, "RankMap(Clone)/btnPanel/Container/btn3");
+                s.Tap("RankMap(Clone)/btnPanel/Container/btn3");
                 // the rules picture (cfg.pvpRankPic) takes the spinner's place
                 s.Until(() => s.Shows("RankShuoming(Clone)/Container/back_title/View/Texture")
                     && Scene.Find("RankShuoming(Clone)/Container/back_title/View/Texture").GetComponent<UITexture>().mainTexture != null, "the rules picture");
                 Assert.False(s.Shows("RankShuoming(Clone)/loading"));
-                Tap(s, "RankShuoming(Clone)/Container/back_title/CloseBtn");
+                s.Tap("RankShuoming(Clone)/Container/back_title/CloseBtn");
                 s.Until(() => !s.Shows("RankShuoming(Clone)/Container/back_title/CloseBtn"), "the rules closing");
             }
         }
@@ -214,13 +201,13 @@ namespace Game.Tests
                 st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "3", 3 }, { "4", 3 }, { "201", 1 }, { "202", 1 } } },
                     { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
             {
-                ToCity(s);
+                s.EnterCity();
                 Assert.False(Player.instance().isUnlock(Player.LockType.GeneralMerge, false));
                 s.Click("BottomBar/buttons/2");
                 s.Until(() => Label("203.荥阳") != null && FbPanel.instance.isInfoReady, "the seventh stage");
                 Scene.RunFor(0.3f);
                 UICamera.Click(Label("203.荥阳").transform.parent.gameObject);
-                Tap(s, "FbDetail/btnFight");
+                s.Tap("FbDetail/btnFight");
                 s.Until(() => s.Shows("Transcript_PVE/winBox/btn"), "the win", 60);
                 // the server's onUnlock push opens merging on the client
                 s.Until(() => Player.instance().isUnlock(Player.LockType.GeneralMerge, false), "the unlock");

@@ -15,20 +15,6 @@ namespace Game.Tests
             return new GameSession(name, st => { st["guideStep"] = 1000; if (setUp != null) setUp(st); });
         }
 
-        /// A player's tap: the object shows, a moment passes (its view starts), then the click.
-        static void Tap(GameSession s, string path)
-        {
-            s.Until(() => s.Shows(path), path);
-            Scene.RunFor(0.3f);
-            s.Click(path);
-        }
-
-        static void ToCity(GameSession s)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-        }
-
         /// Taps through the story that plays, line by line; answers the lines shown.
         static List<string> WatchStory(GameSession s)
         {
@@ -50,7 +36,7 @@ namespace Game.Tests
         /// From the city to the dungeon screen (bottom bar), through the chapter's intro story.
         static void ToFb(GameSession s)
         {
-            ToCity(s);
+            s.EnterCity();
             s.Click("BottomBar/buttons/2");
             WatchStory(s);
             s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
@@ -68,7 +54,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("fbbrowse", st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 2 }, { "3", 3 }, { "4", 3 } } } }))
             {
-                ToCity(s);
+                s.EnterCity();
                 s.Click("BottomBar/buttons/2");
                 // the newest chapter opens, and its intro story plays once
                 Assert.Equal(new List<string> { "董卓暴虐，诸侯共讨之！" }, WatchStory(s));
@@ -77,7 +63,7 @@ namespace Game.Tests
                 Assert.Equal("201.虎牢关", s.Text("fbMissionNode(Clone)/name"));
                 Assert.Equal(1, ((JsonObject)((JsonObject)s.State["battle"])["story"])["21"] is long ? 1 : 0);
                 // the previous chapter: four stages, 11 of 12 stars, its ending story not yet seen
-                Tap(s, "buttonsContainer/btnPrev");
+                s.Tap("buttonsContainer/btnPrev");
                 Assert.Equal(new List<string> { "黄巾已平，天下却未安。" }, WatchStory(s));
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱", "chapter one");
                 Assert.Equal("11 / 12", s.Text("title/box/Label"));
@@ -92,9 +78,9 @@ namespace Game.Tests
             {
                 ToFb(s);
                 Assert.Equal("1.涿郡初战", s.Text("fbMissionNode(Clone)/name"));
-                Tap(s, "Grid/fbMissionNode(Clone)");
+                s.Tap("Grid/fbMissionNode(Clone)");
                 Assert.Equal("全歼敌军", s.Text("FbDetail/star3/Label"));
-                Tap(s, "FbDetail/btnFight");
+                s.Tap("FbDetail/btnFight");
                 FightToEnd(s, "Transcript_PVE/winBox/btn");
                 Assert.Equal("100", s.Text("Transcript_PVE/winBox/gold/value"));
                 Assert.Equal("icon_fight_star_01", Scene.Find("Transcript_PVE/winBox/starBox/star3").GetComponent<UISprite>().spriteName);
@@ -102,7 +88,7 @@ namespace Game.Tests
                 Assert.Equal(95L, st["food"]);
                 Assert.Equal(5100L, st["gold"]);
                 Assert.Equal(3L, ((JsonObject)((JsonObject)st["battle"])["fb"])["1"]);
-                Tap(s, "Transcript_PVE/winBox/btn");
+                s.Tap("Transcript_PVE/winBox/btn");
                 // back on the dungeon screen, the next stage is open
                 s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Fb, "the dungeon screen");
                 s.Until(() => s.Shows("Container/Scroll View/Grid") && Scene.Find("Container/Scroll View/Grid").transform.childCount == 2, "two stages");
@@ -117,24 +103,24 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("fblose", ChapterOneDone))
             {
-                ToCity(s);
+                s.EnterCity();
                 s.Click("BottomBar/buttons/2");
                 s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
                 Assert.Equal("201.虎牢关", s.Text("fbMissionNode(Clone)/name"));
-                Tap(s, "Grid/fbMissionNode(Clone)");
+                s.Tap("Grid/fbMissionNode(Clone)");
                 Assert.Equal("吕布", s.Text("FbDetail/armyName"));
-                Tap(s, "FbDetail/btnFight");
+                s.Tap("FbDetail/btnFight");
                 // 吕布 beats the team: the continue box offers 50 of the 200 gems
                 FightToEnd(s, "isContinueBattle/LeaveBattleBtn_1");
                 Assert.Equal("200", s.Text("isContinueBattle/bgLy/bg1/value1"));
-                Tap(s, "isContinueBattle/LeaveBattleBtn_1");
+                s.Tap("isContinueBattle/LeaveBattleBtn_1");
                 s.Until(() => s.State["gem"].Equals(150L), "the gems paid");
                 s.Until(() => BattleController.GetInstance().battleState == BattleController.BattleState.Battle_InBattle
                     && BattleController.GetInstance().myArmys.All(a => a.curHp > 0), "the revived team");
                 // lost again: this time leave; the loss goes to the server and nothing is won
                 FightToEnd(s, "isContinueBattle/LeaveBattleBtn_2");
-                Tap(s, "isContinueBattle/LeaveBattleBtn_2");
-                Tap(s, "LeaveBattle/LeaveBattleBtn_1");
+                s.Tap("isContinueBattle/LeaveBattleBtn_2");
+                s.Tap("LeaveBattle/LeaveBattleBtn_1");
                 s.Until(() => !s.State.ContainsKey("war"), "the battle's end");
                 Assert.Equal(0L, ((JsonObject)((JsonObject)s.State["battle"])["fb"]).ContainsKey("201") ? 1L : 0L);
                 Assert.Equal(100L - 8, s.State["food"]);
@@ -160,20 +146,20 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("fbsweep", st => { ChapterOneDone(st); st["vip"] = 3; ((JsonObject)((JsonObject)st["battle"])["fb"])["2"] = 2L; }))
             {
-                ToCity(s);
+                s.EnterCity();
                 s.Click("BottomBar/buttons/2");
                 s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
-                Tap(s, "buttonsContainer/btnPrev");
+                s.Tap("buttonsContainer/btnPrev");
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱" && FbPanel.instance.isInfoReady, "chapter one");
                 // 2 has two stars: no sweep
                 TapRow(s, "2.护城之战");
-                Tap(s, "FbDetail/btnQuickAttack");
+                s.Tap("FbDetail/btnQuickAttack");
                 s.Until(() => Label("需要三星通过本关，才可进行扫荡！") != null, "the refusal");
                 Assert.Equal(100L, s.State["food"]);
                 Scene.RunFor(3);
-                Tap(s, "FbDetail/btnBack");
+                s.Tap("FbDetail/btnBack");
                 TapRow(s, "1.涿郡初战");
-                Tap(s, "FbDetail/btnQuickAttack");
+                s.Tap("FbDetail/btnQuickAttack");
                 s.Until(() => s.Shows("sweep/winBox/gold/value"), "the sweep's result");
                 Assert.Equal("100", s.Text("sweep/winBox/gold/value"));
                 Assert.Equal("20", s.Text("sweep/winBox/exp/value"));
@@ -188,14 +174,14 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("fbchest", ChapterOneDone))
             {
-                ToCity(s);
+                s.EnterCity();
                 s.Click("BottomBar/buttons/2");
                 s.Until(() => s.Shows("Grid/fbMissionNode(Clone)/name") && FbPanel.instance.isInfoReady, "the stage list");
-                Tap(s, "buttonsContainer/btnPrev");
+                s.Tap("buttonsContainer/btnPrev");
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱" && FbPanel.instance.isInfoReady, "chapter one");
                 Assert.Equal("12 / 12", s.Text("title/box/Label"));
-                Tap(s, "Panel/title/box");
-                Tap(s, "fbRewardPanel(Clone)/Container/btnPrize");
+                s.Tap("Panel/title/box");
+                s.Tap("fbRewardPanel(Clone)/Container/btnPrize");
                 s.Until(() => s.Shows("fbRewardPanel(Clone)/Container/getDown"), "the claimed stamp");
                 s.Until(() => !s.Shows("fbRewardPanel(Clone)/Container/getDown"), "the chest closing", 5);
                 Assert.True(s.Shows("title/box/boxSpriteEmpty"));
@@ -216,17 +202,17 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("wzfight", st => st["unlock"] = new JsonArray { "Acitvity_Normal", "Activity_Resource" }))
             {
-                ToCity(s);
+                s.EnterCity();
                 s.Click("BottomBar/buttons/3");
                 Assert.Equal("击败黄巾军，夺回大量金币", s.Text("ActivityItem(Clone)/bg/Label"));
-                Tap(s, "FirstPanel/Scroll View/grid/ActivityItem(Clone)");
+                s.Tap("FirstPanel/Scroll View/grid/ActivityItem(Clone)");
                 s.Until(() => UnityEngine.Object.FindObjectsOfType<wzMissionItem>().Length == 2, "the event's stages");
                 // 150 food is more than the granary holds
                 TapStage(1002);
                 s.Until(() => Label("粮草总量不足，请先升级农田！") != null, "the refusal");
                 Scene.RunFor(3);
                 TapStage(1001);
-                Tap(s, "FbDetail/btnFight");
+                s.Tap("FbDetail/btnFight");
                 FightToEnd(s, "Transcript_Activity/winBox/contentBox/resource/Label");
                 Assert.Contains("1000", s.Text("Transcript_Activity/winBox/contentBox/resource/Label"));
                 s.Until(() => s.State["gold"].Equals(6000L), "the gold won");
@@ -239,16 +225,16 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("wzfood", st => { st["unlock"] = new JsonArray { "Acitvity_Normal", "Activity_Resource" }; st["food"] = 5; }))
             {
-                ToCity(s);
+                s.EnterCity();
                 s.Click("BottomBar/buttons/3");
-                Tap(s, "FirstPanel/Scroll View/grid/ActivityItem(Clone)");
+                s.Tap("FirstPanel/Scroll View/grid/ActivityItem(Clone)");
                 s.Until(() => UnityEngine.Object.FindObjectsOfType<wzMissionItem>().Length == 2, "the event's stages");
                 // 10 food needed, 5 left: the purchase offers 50 food for 20 gems
                 TapStage(1001);
                 s.Until(() => s.Shows("BuyFood(Clone)/Container/btnBuy") && s.Text("BuyFood(Clone)/Container/cost/num") == "20", "the price");
                 Assert.Equal("50", s.Text("BuyFood(Clone)/Container/food/num"));
                 Assert.Equal("5/100", s.Text("BuyFood(Clone)/Container/myFood/num"));
-                Tap(s, "BuyFood(Clone)/Container/btnBuy");
+                s.Tap("BuyFood(Clone)/Container/btnBuy");
                 // bought, the stage's click goes on to its details
                 s.Until(() => s.Shows("FbDetail/btnFight"), "the stage's details");
                 JsonObject st = s.State;
@@ -262,8 +248,8 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("arena"))
             {
-                ToCity(s);
-                Tap(s, "SecondBar/buttons/0");
+                s.EnterCity();
+                s.Tap("SecondBar/buttons/0");
                 s.Until(() => UnityEngine.Object.FindObjectOfType<RankIndex>() != null && Label("元宝") != null, "the arena's prizes");
                 Assert.NotNull(Label("金币"));
                 Assert.Equal(2, Scene.Find("Container/Container/exch/Grid").transform.childCount);
@@ -275,11 +261,11 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("arenafight", st => st["unlock"] = new JsonArray { "Fight_PvP" }))
             {
-                ToCity(s);
-                Tap(s, "BottomBar/buttons/4");
+                s.EnterCity();
+                s.Tap("BottomBar/buttons/4");
                 Assert.Equal("[0070cf]袁绍[-]", s.Text("Scroll View_juezhan/Grid/1/name_label"));
                 Assert.Equal("[78523a]可抢夺[ab3e3e]金币600+, 木材500+[-]", s.Text("Scroll View_juezhan/Grid/1/getRes/Label"));
-                Tap(s, "Scroll View_juezhan/Grid/1/fight_button");
+                s.Tap("Scroll View_juezhan/Grid/1/fight_button");
                 // the PvP battle opens on its VS cards, the rival's side named, for the arena's 2 food
                 Assert.Equal("袁绍", s.Text("BattleStart(Clone)/bottom_txt/Label1"));
                 Assert.Equal("[186f09]廖化[-]", s.Text("BattleStart(Clone)/poker_top/Sprite1/Label"));

@@ -10,15 +10,9 @@ namespace Game.Tests
     {
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; }
 
-        static void City(GameSession s)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-        }
-
         static void OpenChat(GameSession s)
         {
-            City(s);
+            s.EnterCity();
             s.Until(() => s.Shows("Chat/ChatWidget/icon") && Scene.Find("Chat/ChatWidget/icon").GetComponents<UIEventListener>().Length > 0, "the chat icon");
             s.Click("Chat/ChatWidget/icon");
             s.Until(() => s.Shows("ChatPanel(Clone)/Container/Inputer/Container/sendBtn"), "the chat panel");
@@ -90,7 +84,7 @@ namespace Game.Tests
                 Friend(s, 1, "lb", "mc", 1);
                 Friend(s, 2, "gy", "lb", 0);
                 Friend(s, 3, "lb", "zf", 0);
-                City(s);
+                s.EnterCity();
                 // Nothing in the code calls PopupTest (the menu button lived in a missing prefab).
                 GameApplication.instance.PopupTest();
                 s.Click("Container/content/btn5");

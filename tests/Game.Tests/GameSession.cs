@@ -125,11 +125,25 @@ namespace Game.Tests
             Enter();
         }
 
-        /// Logs in to the city and clicks a button of its second bar.
-        public void OpenSecondBar(string button)
+        /// Logs in and waits for the city.
+        public void EnterCity()
         {
             Login();
             Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
+        }
+
+        /// A player's tap: the object shows, a moment passes (its view starts), then the click.
+        public void Tap(string path)
+        {
+            Until(() => Shows(path), path);
+            Scene.RunFor(0.3f);
+            Click(path);
+        }
+
+        /// Logs in to the city and clicks a button of its second bar.
+        public void OpenSecondBar(string button)
+        {
+            EnterCity();
             string path = "SecondBar/buttons/" + button;
             Until(() => Shows(path) && Scene.Find(path).GetComponents<UIButton>().Length > 0, "the second bar");
             Click(path);

@@ -10,7 +10,7 @@ namespace Game.Tests
     public class GeneralTests
     {
         /// An account past the guide, in the city; setUp edits its state first.
-        static GameSession City(string account, System.Action<JsonObject> setUp = null)
+        internal static GameSession City(string account, System.Action<JsonObject> setUp = null)
         {
             GameSession s = new GameSession(account, st => { st["guideStep"] = 1000; if (setUp != null) setUp(st); });
             s.Login();

@@ -10,13 +10,7 @@ namespace Game.Tests
     /// Generals, team and equipment jobs of round 2: pieces, roster limit, catalogue, bag, shop, formation.
     public class GeneralTests2
     {
-        static GameSession City(string account, System.Action<JsonObject> setUp = null)
-        {
-            GameSession s = new GameSession(account, st => { st["guideStep"] = 1000; if (setUp != null) setUp(st); });
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome && UIMain.instance != null, "the city");
-            return s;
-        }
+        static GameSession City(string account, System.Action<JsonObject> setUp = null) { return GeneralTests.City(account, setUp); }
 
         static long Num(JsonObject o, string k) { return o.ContainsKey(k) ? System.Convert.ToInt64(o[k]) : 0; }
         static JsonObject Items(GameSession s) { return (JsonObject)s.State["items"]; }

@@ -14,12 +14,6 @@ namespace Game.Tests
             return new GameSession(account, st => { st["guideStep"] = 1000; st["name"] = "刘备"; if (setUp != null) setUp(st); });
         }
 
-        static void EnterCity(GameSession s)
-        {
-            s.Login();
-            s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-        }
-
         static long Item(JsonObject state, string key)
         {
             object items;
@@ -40,7 +34,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("shopper", st => st["gem"] = 100))
             {
-                EnterCity(s);
+                s.EnterCity();
                 OpenGemShop(s);
                 s.Click("ShopPanel/grid1/1/getBtn");
                 s.Until(() => s.Shows("Container/quantity/num"), "the quantity");
@@ -65,7 +59,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("payer", st => st["gem"] = 100))
             {
-                EnterCity(s);
+                s.EnterCity();
                 s.Click("TopUserInfo/gem");
                 s.Until(() => s.Shows("vipContainer/vipLevel/Value"), "the recharge tab");
                 Assert.Equal("0 / 60", s.Text("vipContainer/exp/expBg/value"));
@@ -99,7 +93,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("nopay", st => st["gem"] = 100))
             {
-                EnterCity(s);
+                s.EnterCity();
                 s.Click("TopUserInfo/gem");
                 s.Until(() => s.Shows("vipContainer/vipLevel/Value"), "the recharge tab");
                 UICamera.Click(Row("item_cost(Clone)", "back/cost/money", "6 元").transform.Find("back/btn").gameObject);
@@ -115,7 +109,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("vipreader"))
             {
-                EnterCity(s);
+                s.EnterCity();
                 s.Click("TopUserInfo/vipLabel");
                 s.Until(() => s.Shows("tqContainer/Value") && s.Text("tqContainer/Value") == "VIP 1", "the VIP privileges");
                 Assert.Equal("0 / 60", s.Text("VipTequanDesc(Clone)/Container/back_title/vipContainer/exp/expBg/value"));
@@ -139,7 +133,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("signer", st => st["unread"] = new JsonObject { { "sign", 1 }, { "msg1", 0 } }))
             {
-                EnterCity(s);
+                s.EnterCity();
                 OpenSignIn(s);
                 Assert.Equal("第 1 天", s.Text("Grid/1/Label"));
                 Assert.False(UnityPlayer.Scene.Find("Grid/2/btnGet").GetComponent<UIButton>().isEnabled);
@@ -160,7 +154,7 @@ namespace Game.Tests
                 st["dayPur"] = new JsonObject { { "day", today }, { "money", 6 } };
             }))
             {
-                EnterCity(s);
+                s.EnterCity();
                 OpenSignIn(s);
                 s.Click("DayPrizeView(Clone)/Container/back_title/SpecialBtn");
                 s.Until(() => s.Shows("SpecialView/Grid/2/chongzhiBtn"), "the top-up tiers");
@@ -175,7 +169,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("secret", st => { st["gem"] = 200; st["items"] = new JsonObject { { "rfShop", 1 } }; }))
             {
-                EnterCity(s);
+                s.EnterCity();
                 s.Click("BroadPanel(Clone)/Container/btnClose");
                 s.Click("AdPopupPanel(Clone)/Container/btnClose");
                 s.Click("MenuButton");
@@ -204,7 +198,7 @@ namespace Game.Tests
         {
             using (GameSession s = Veteran("adreader"))
             {
-                EnterCity(s);
+                s.EnterCity();
                 s.Click("BroadPanel(Clone)/Container/btnClose");
                 s.Until(() => s.Shows("AdPopupPanel(Clone)/back/View/Grid/adpopItem(Clone)"), "the ad");
                 s.Click("AdPopupPanel(Clone)/back/View/Grid/adpopItem(Clone)");
@@ -216,7 +210,7 @@ namespace Game.Tests
         /// The bag's coupons lead to the activities hub on its coupon tab.
         static void OpenHubFromCoupons(GameSession s)
         {
-            EnterCity(s);
+            s.EnterCity();
             s.Click("BroadPanel(Clone)/Container/btnClose");
             s.Click("AdPopupPanel(Clone)/Container/btnClose");
             s.Click("MenuButton");
@@ -349,7 +343,7 @@ namespace Game.Tests
             using (GameSession s = Veteran("mailfund", st => { st["gem"] = 0; st["level"] = 10;
                 st["mails"] = new JsonArray { new JsonObject { { "id", 7 }, { "title", "补偿" }, { "state", 0 }, { "prize", new JsonArray { new JsonObject { { "key", "gem" }, { "cnt", 50 } } } } } }; }))
             {
-                EnterCity(s);
+                s.EnterCity();
                 PomeloResponse first = null, again = null, fund = null;
                 Player.instance().FetchMailPrize(7, r => { first = r; Player.instance().FetchMailPrize(7, r2 => again = r2); });
                 NetworkManager.request("player.msgHandler.fetchPrize", new JsonObject { { "id", 2005 } }, r => fund = r);
