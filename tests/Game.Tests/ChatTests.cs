@@ -31,17 +31,24 @@ namespace Game.Tests
             return s.Server.SharedState().TryGetValue("chats", out v) ? (JsonArray)v : new JsonArray();
         }
 
+        /// 关羽 has greeted in the world channel; the chat opens on it. Answers 关羽's pid.
+        static long WorldGreetingOpened(GameSession s)
+        {
+            s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
+            long gy = (long)s.Server.State("gy")["pid"];
+            s.Server.EditShared(sh => sh["chats"] = new JsonArray {
+                new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", gy }, { "content", "兄长安好" }, { "add_time", 1 } } });
+            OpenChat(s);
+            s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("兄长安好")), "the world message");
+            return gy;
+        }
+
         [Fact]
         public void ReadsTheWorldChannelAndSaysSomething()
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
-                long gy = (long)s.Server.State("gy")["pid"];
-                s.Server.EditShared(sh => sh["chats"] = new JsonArray {
-                    new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", gy }, { "content", "兄长安好" }, { "add_time", 1 } } });
-                OpenChat(s);
-                s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("兄长安好")), "the world message");
+                WorldGreetingOpened(s);
                 Scene.Type("ChatPanel(Clone)/Container/Inputer/Container/inputer", "二弟辛苦");
                 s.Click("ChatPanel(Clone)/Container/Inputer/Container/sendBtn");
                 s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("二弟辛苦")), "my message, pushed back");
@@ -132,12 +139,7 @@ namespace Game.Tests
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
-                long gy = (long)s.Server.State("gy")["pid"];
-                s.Server.EditShared(sh => sh["chats"] = new JsonArray {
-                    new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", gy }, { "content", "兄长安好" }, { "add_time", 1 } } });
-                OpenChat(s);
-                s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("兄长安好")), "the world message");
+                long gy = WorldGreetingOpened(s);
                 GameObject head = Object.FindObjectsOfType<GeneralHead>().First(h => h.GetComponentInParent<ChatOtherItem>() != null).gameObject;
                 UICamera.Click(head);
                 s.Until(() => s.Shows("UserDetailChat(Clone)/btnAdd") && Scene.Find("UserDetailChat(Clone)/btnAdd").activeInHierarchy
