@@ -115,13 +115,16 @@ namespace UnityPlayer
 			}
 		}
 
-		// inspector values: an object fills the field's own value, [x, y] is a Vector2 and [x, y, z] a Vector3, a number or string is converted
+		// inspector values: an object fills the field's own value, [x, y] is a Vector2 and [x, y, z] a Vector3, a list of strings
+		// is a List<string> (a popup's items), a number or string is converted
 		static void SetFields(object target, JsonObject fields)
 		{
 			foreach (KeyValuePair<string, object> kv in fields)
 			{
 				System.Reflection.FieldInfo f = target.GetType().GetField(kv.Key);
 				if (kv.Value is JsonObject) SetFields(f.GetValue(target), (JsonObject)kv.Value);
+				else if (kv.Value is JsonArray && f.FieldType == typeof(List<string>))
+					f.SetValue(target, ((JsonArray)kv.Value).Select(Convert.ToString).ToList());
 				else if (kv.Value is JsonArray)
 				{
 					float[] v = ((JsonArray)kv.Value).Select(Convert.ToSingle).ToArray();
