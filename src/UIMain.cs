@@ -205,6 +205,7 @@ public class UIMain : View
         mInited = true;
         EventDelegate.Add(Find<UIButton>("Container/BtnPanel/TeamButton", null).onClick, OnClickHandler);
         EventDelegate.Add(Find<UIButton>("Container/BtnPanel/MenuButton", null).onClick, OnClickHandler);
+        EventDelegate.Add(Find<UIButton>("Container/MoreBtns/CaiDanButton", null).onClick, app.PopupTest);
     }
 
     private void OnPlayerUnlock(Player.LockType type)

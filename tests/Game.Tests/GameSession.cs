@@ -149,6 +149,13 @@ namespace Game.Tests
             Click(path);
         }
 
+        /// Logs in to the city and opens the game menu with the main screen's menu button.
+        public void OpenMenu()
+        {
+            EnterCity();
+            Click("Container/MoreBtns/CaiDanButton");
+        }
+
         public JsonObject State { get { return Server.State(Account); } }
 
         public void Dispose()
