@@ -148,6 +148,8 @@ public class MailItem : View {
         btn.isEnabled = isEnabled;
         UILabel label = FindLabel("Label",btn.transform);
 		if (isEnabled) {
+				btn.gameObject.SetActive (true);
+				getDown.gameObject.SetActive (false);
 				label.text = "领取";
                 label.spacingX = 10;
 				return;

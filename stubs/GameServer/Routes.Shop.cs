@@ -800,6 +800,7 @@ namespace GameServer
                 if (N(mail, "state") != 0) throw new Refused("附件已领取");
                 mail["state"] = 1;
                 GivePrizes(c, (List<object>)mail["prize"]);
+                MailUnread(c);
                 return Server.Copy(mail["prize"]);
             }
             bool grow = id >= GrowPrizeId;

@@ -112,6 +112,7 @@ namespace GameServer
             c.State["generals"] = gens;
             c.State["team"] = team;
             foreach (JsonObject b in c.List("builds")) b["since"] = c.Now;
+            foreach (JsonObject m in c.List("mails")) m["add_time"] = c.Now;
             UpdatePower(c);
         }
 

@@ -11,9 +11,29 @@ namespace Game.Tests
     /// The game menu that the main screen's menu button opens: growth guide, generals, profile, mail, settings.
     public class MenuTests
     {
-        const string Menu = "CaiDan(Clone)/Container/";
+        const string Menu = "CaiDan(Clone)/Container/", Mail = "MailBox(Clone)/Container/";
 
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; }
+
+        static JsonObject Prize(string key, long cnt) { return new JsonObject { { "key", key }, { "cnt", cnt } }; }
+
+        static JsonObject Letter(long id, string title, long state, params JsonObject[] prize)
+        {
+            JsonObject mail = new JsonObject { { "id", id }, { "title", title }, { "content", "" }, { "state", state }, { "prize", new JsonArray() } };
+            ((JsonArray)mail["prize"]).AddRange(prize);
+            return mail;
+        }
+
+        static GameObject Row(string title)
+        {
+            return Object.FindObjectsOfType<UILabel>().Where(l => l.name == "title" && l.text == title && l.gameObject.activeInHierarchy).Select(l => l.transform.parent.gameObject).FirstOrDefault();
+        }
+
+        static bool Shows(GameObject row, string path)
+        {
+            Transform t = row.transform.Find(path);
+            return t != null && t.gameObject.activeInHierarchy;
+        }
 
         [Fact]
         public void TheMenuOpensTheGrowthGuide()
@@ -61,6 +81,65 @@ namespace Game.Tests
                 s.Until(() => !s.Shows("CaiDan(Clone)"), "the menu to close");
                 s.Click("Container/MoreBtns/CaiDanButton");
                 s.Until(() => s.Shows(Menu + "content/btn6"), "the menu again");
+            }
+        }
+
+        [Fact]
+        public void MailFromTheMenuGivesTheNewPlayersGift()
+        {
+            using (GameSession s = new GameSession("reader", PastGuide))
+            {
+                s.OpenMenu();
+                s.Until(() => s.Shows(Menu + "content/btn4/light"), "the unread dot");
+                s.Click(Menu + "content/btn4");
+                s.Until(() => Row("新手礼包") != null && Row("欢迎来到桃园结义") != null, "the seed's two mails");
+                Assert.Equal("MailItemTextOnly(Clone)", Row("欢迎来到桃园结义").name);
+                Assert.False(Shows(Row("新手礼包"), "btnGet/getDown"));
+                UICamera.Click(Row("新手礼包").transform.Find("btnGet/btnGet").gameObject);
+                s.Until(() => Convert.ToInt64(s.State["gem"]) == 250 && Convert.ToInt64(s.State["gold"]) == 6000, "the gift");
+                s.Until(() => Shows(Row("新手礼包"), "btnGet/getDown") && !Shows(Row("新手礼包"), "btnGet/btnGet") && !s.Shows(Mail + "btnGetAll"), "the claimed stamp");
+                s.Until(() => Player.instance().GetUnread(Player.UnreadMsgType.Mail) == 0, "the unread count");
+                s.Click(Mail + "btnClose");
+                s.Click("Container/MoreBtns/CaiDanButton");
+                s.Until(() => s.Shows(Menu + "content/btn4"), "the menu again");
+                Assert.False(s.Shows(Menu + "content/btn4/light"));
+            }
+        }
+
+        [Fact]
+        public void ClaimAllTakesEveryAttachmentLeft()
+        {
+            using (GameSession s = new GameSession("hoarder", st => { PastGuide(st); st["gem"] = 0;
+                st["mails"] = new JsonArray { Letter(1, "补偿", 0, Prize("gem", 30)), Letter(2, "活动奖励", 0, Prize("gem", 20), Prize("stock", 500)), Letter(3, "旧奖励", 1, Prize("gem", 99)) };
+                st["unread"] = new JsonObject { { "msg1", 2 } }; }))
+            {
+                s.OpenMenu();
+                s.Click(Menu + "content/btn4");
+                s.Until(() => Row("旧奖励") != null && Shows(Row("旧奖励"), "btnGet/getDown"), "the mails, one claimed before");
+                s.Click(Mail + "btnGetAll");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text") && s.Text("MessageBox(Clone)/Text") == "领取成功！", "the claim");
+                Assert.Equal(50L, Convert.ToInt64(s.State["gem"]));
+                Assert.Equal(5500L, Convert.ToInt64(s.State["wood"]));
+                Assert.All(new[] { "补偿", "活动奖励" }, t => Assert.True(Shows(Row(t), "btnGet/getDown") && !Shows(Row(t), "btnGet/btnGet")));
+                Assert.Equal(0L, Convert.ToInt64(((JsonObject)s.State["unread"])["msg1"]));
+            }
+        }
+
+        [Fact]
+        public void AClaimRefusedByTheServerGivesTheButtonBack()
+        {
+            using (GameSession s = new GameSession("twice", st => { PastGuide(st); st["mails"] = new JsonArray { Letter(1, "补偿", 0, Prize("gem", 30)) }; }))
+            {
+                s.OpenMenu();
+                s.Click(Menu + "content/btn4");
+                s.Until(() => Row("补偿") != null && Shows(Row("补偿"), "btnGet/btnGet"), "the mail");
+                s.Server.Edit(s.Account, st => ((JsonObject)((JsonArray)st["mails"])[0])["state"] = 1);  // claimed meanwhile on another device
+                UICamera.Click(Row("补偿").transform.Find("btnGet/btnGet").gameObject);
+                s.Until(() => s.Shows("MessageBox(Clone)/Text") && s.Text("MessageBox(Clone)/Text") == "抱歉，领取失败，请稍候再试。（附件已领取）", "the refusal");
+                Assert.True(Shows(Row("补偿"), "btnGet/btnGet") && !Shows(Row("补偿"), "btnGet/getDown"));
+                s.Click(Mail + "btnGetAll");
+                s.Until(() => Scene.Screen().Contains("MessageBox(Clone)/Text: 抱歉，发生错误，请稍候再试。（没有可领取的附件）"), "the claim-all refusal");
+                Assert.Equal(200L, Convert.ToInt64(s.State["gem"]));
             }
         }
     }
