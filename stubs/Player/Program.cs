@@ -235,6 +235,8 @@ namespace UnityPlayer
 				if (input != null) parts.Add("input \"" + input.value + "\"");
 				UIToggle toggle = Get<UIToggle>(go);
 				if (toggle != null) parts.Add("toggle " + (toggle.value ? "on" : "off"));
+				ToggleButton switcher = Get<ToggleButton>(go);
+				if (switcher != null) parts.Add("toggle " + (switcher.value ? "on" : "off"));
 				UIProgressBar bar = Get<UIProgressBar>(go);
 				if (bar != null) parts.Add("progress " + bar.value.ToString("0.00"));
 				UISprite sprite = Get<UISprite>(go);

@@ -74,10 +74,10 @@ namespace Game.Tests
         {
             using (GameSession s = new GameSession("leaver", st => st["guideStep"] = 1000))
             {
-                s.Login();
-                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-                GameApplication.instance.PopupTest();  // the menu's only opener in the code (its button lived in a missing prefab)
+                s.OpenMenu();
                 s.Click("CaiDan(Clone)/Container/content/btn6");
+                s.Until(() => s.Shows("XitongShezhi(Clone)/Container/Grid/btnLogout"), "the settings");
+                Assert.False(s.Shows("XitongShezhi(Clone)/Container/Grid/btnSwitchAccount") || s.Shows("XitongShezhi(Clone)/Container/Grid/btnExit"));
                 s.Click("XitongShezhi(Clone)/Container/Grid/btnLogout");
                 s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Welcome && s.Shows("SdkLoginBtn"), "the welcome screen");
                 Assert.Null(Player.instance());

@@ -11,7 +11,7 @@ namespace Game.Tests
     /// The game menu that the main screen's menu button opens: growth guide, generals, profile, mail, settings.
     public class MenuTests
     {
-        const string Menu = "CaiDan(Clone)/Container/", Mail = "MailBox(Clone)/Container/";
+        const string Menu = "CaiDan(Clone)/Container/", Mail = "MailBox(Clone)/Container/", Settings = "XitongShezhi(Clone)/Container/";
 
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; }
 
@@ -140,6 +140,59 @@ namespace Game.Tests
                 s.Click(Mail + "btnGetAll");
                 s.Until(() => Scene.Screen().Contains("MessageBox(Clone)/Text: 抱歉，发生错误，请稍候再试。（没有可领取的附件）"), "the claim-all refusal");
                 Assert.Equal(200L, Convert.ToInt64(s.State["gem"]));
+            }
+        }
+
+        [Fact]
+        public void TheSettingsSwitchTheSoundAndThePushesOffAndOn()
+        {
+            using (GameSession s = new GameSession("quiet", PastGuide))
+            {
+                s.OpenMenu();
+                AudioSource music = Object.FindObjectOfType<SoundHelper>().bgmSource;
+                Assert.True(music.isPlaying);
+                s.Click(Menu + "content/btn6");
+                s.Tap(Settings + "bg/back/btn1");
+                Assert.False(SoundManager.playBgm || SoundManager.playSound || music.isPlaying);
+                s.Tap(Settings + "bg/back/btn2");
+                s.Until(() => Convert.ToInt64(s.State["pushEnabled"]) == 0 && !Player.instance().pushEnabled, "the pushes off");
+                s.Tap(Settings + "bg/back/btn1");
+                s.Tap(Settings + "bg/back/btn2");
+                s.Until(() => Convert.ToInt64(s.State["pushEnabled"]) == 1 && Player.instance().pushEnabled, "the pushes on");
+                Assert.True(SoundManager.playBgm && SoundManager.playSound && music.isPlaying);
+            }
+        }
+
+        [Fact]
+        public void TheRedPacketSwitchStopsThePopup()
+        {
+            using (GameSession s = new GameSession("busy", PastGuide))
+            {
+                s.OpenMenu();
+                s.Click(Menu + "content/btn6");
+                s.Tap(Settings + "bg/back/btn3");
+                s.Server.Push(s.Account, "onUnread", new JsonObject { { "unread", new JsonObject { { "clan_red", 1 } } } });
+                s.Until(() => Player.instance().GetUnread(Player.UnreadMsgType.HongBao) == 1, "the red packet count");
+                Scene.RunFor(1);
+                Assert.False(s.Shows("QiangHbPanel(Clone)"));
+                s.Tap(Settings + "bg/back/btn3");
+                s.Server.Push(s.Account, "onUnread", new JsonObject { { "unread", new JsonObject { { "clan_red", 2 } } } });
+                s.Until(() => s.Shows("QiangHbPanel(Clone)"), "the red packet popup");
+            }
+        }
+
+        [Fact]
+        public void ExitFromTheSettingsAsksTheSdksQuitBox()
+        {
+            using (GameSession s = new GameSession("goer", PastGuide))
+            {
+                SdkApadter.cfg = new SdkApadter.SdkCfg { logoutEnabled = false };  // an SDK without its own log out
+                s.OpenMenu();
+                s.Click(Menu + "content/btn6");
+                s.Until(() => s.Shows(Settings + "Grid/btnExit"), "the exit button");
+                Assert.False(s.Shows(Settings + "Grid/btnLogout") || s.Shows(Settings + "Grid/btnSwitchAccount"));
+                s.Click(Settings + "Grid/btnExit");
+                s.Until(() => EngineHost.QuitRequested, "the quit");
             }
         }
     }
