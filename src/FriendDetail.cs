@@ -29,9 +29,6 @@ public class FriendDetail : View {
         switch (btn.name) {
             case "btnConfirm":
                 this.tryDelete();
-                // Closes at once without waiting for the reply. The callback's null check covers
-                // the destroyed view, and a failure alert still appears.
-                this.Close();
                 break;
             case "btnClose":
                 this.Close();
@@ -50,6 +47,7 @@ public class FriendDetail : View {
                 NGUITools.Destroy(this.item);
                 // Removing the row leaves a gap until the grid is repositioned.
                 this.grid.GetComponent<UIGrid>().repositionNow = true;
+                this.Close();
             } else {
                 MessageBox.alert("删除好友失败，请重试！", 2f, null);
             }   

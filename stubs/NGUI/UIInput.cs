@@ -1,6 +1,6 @@
 // Stand-in of NGUI's UIInput: holds the typed value (cut to characterLimit), shows it on its label (the default
-// text when empty and not selected), runs onChange on each change and onSubmit on Submit; selection follows
-// UICamera.selectedObject (a click selects it). There is no keyboard.
+// text when empty and not selected), runs onChange on each change and onSubmit on Submit or on the Return key while
+// selected; selection follows UICamera.selectedObject (a click selects it). There is no keyboard.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,6 +57,12 @@ public class UIInput : MonoBehaviour
 	public void Submit()
 	{
 		if (NGUITools.GetActive(this)) EventDelegate.Execute(onSubmit);
+	}
+
+	// the Return key submits the selected input, as on a keyboard (an input for several lines takes it as a new line)
+	void Update()
+	{
+		if (isSelected && onReturnKey != OnReturnKey.NewLine && Input.GetKeyDown(KeyCode.Return)) Submit();
 	}
 
 	void UpdateLabel()

@@ -81,32 +81,92 @@ namespace Game.Tests
             return Object.FindObjectsOfType<UILabel>().Where(l => l.name == "username" && l.gameObject.activeInHierarchy).Select(l => l.text).ToArray();
         }
 
+        /// Clicks a button of the friend row that shows that name.
+        static void ClickRowButton(string name, string button)
+        {
+            UILabel label = Object.FindObjectsOfType<UILabel>().First(l => l.name == "username" && l.text == name && l.gameObject.activeInHierarchy);
+            UICamera.Click(label.transform.parent.Find(button).gameObject);
+        }
+
+        static void Named(GameSession s, params string[] accountAndName)
+        {
+            for (int i = 0; i < accountAndName.Length; i += 2)
+                s.Server.Edit(accountAndName[i], st => { st["guideStep"] = 1000; st["name"] = accountAndName[i + 1]; });
+        }
+
         [Fact]
-        public void FriendsListAcceptsARequestAndCancelsOne()
+        public void FriendsListAcceptsARequestRejectsOneAndCancelsMine()
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                foreach (var p in new[] { new[] { "gy", "关羽" }, new[] { "zf", "张飞" }, new[] { "mc", "马超" } })
-                    s.Server.Edit(p[0], st => { st["guideStep"] = 1000; st["name"] = p[1]; });
+                Named(s, "gy", "关羽", "zf", "张飞", "mc", "马超", "zy", "赵云");
                 Friend(s, 1, "lb", "mc", 1);
                 Friend(s, 2, "gy", "lb", 0);
                 Friend(s, 3, "lb", "zf", 0);
-                s.EnterCity();
-                // Nothing in the code calls PopupTest (the menu button lived in a missing prefab).
-                GameApplication.instance.PopupTest();
+                Friend(s, 4, "zy", "lb", 0);
+                s.OpenMenu();
                 s.Click("Container/content/btn5");
                 s.Until(() => Names().SequenceEqual(new[] { "马超" }), "my friends");
-                Assert.Equal("1", s.Text(Friends + "uiPanel/bgSprite/btn3/countSprite/Label"));
+                Assert.Equal("2", s.Text(Friends + "uiPanel/bgSprite/btn3/countSprite/Label"));
                 s.Click(Friends + "uiPanel/bgSprite/btn3");
-                s.Until(() => Names().SequenceEqual(new[] { "关羽" }), "the request to me");
-                s.Click("bgSprite/btn_1");
-                s.Until(() => Names().Length == 0, "the row to go");
+                s.Until(() => Names().OrderBy(n => n).SequenceEqual(new[] { "关羽", "赵云" }.OrderBy(n => n)), "the requests to me");
+                ClickRowButton("关羽", "btn_1");
+                ClickRowButton("赵云", "btn_2");
+                s.Until(() => Names().Length == 0 && !s.Shows(Friends + "uiPanel/bgSprite/btn3/countSprite"), "the rows to go");
                 Assert.Equal(1L, (long)Friendship(s, 2)["state"]);
+                Assert.Null(Friendship(s, 4));
                 s.Click(Friends + "uiPanel/bgSprite/btn2");
                 s.Until(() => Names().SequenceEqual(new[] { "张飞" }), "my request");
                 s.Click("bgSprite/btn_3");
                 s.Until(() => Names().Length == 0, "the request to go");
                 Assert.Null(Friendship(s, 3));
+            }
+        }
+
+        [Fact]
+        public void FindsAPlayerByNameAndAsksHimToBeFriends()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Named(s, "gy", "关羽", "zf", "张飞");
+                Friend(s, 3, "lb", "zf", 0);
+                s.OpenMenu();
+                s.Click("Container/content/btn5");
+                s.Click(Friends + "uiPanel/titlebg/search_btn");
+                s.Until(() => Names().OrderBy(n => n).SequenceEqual(new[] { "关羽", "张飞" }.OrderBy(n => n)), "the players of my level range");
+                ClickRowButton("张飞", "btn_4");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text") && s.Text("MessageBox(Clone)/Text") == "申请盟友失败，请重试！", "the refusal (asked before)");
+                string keyword = Friends + "uiPanel/searchBox/keyword";
+                s.Click(keyword);
+                Scene.Type(keyword, "关");
+                EngineHost.PressKey(KeyCode.Return);
+                s.Until(() => Names().SequenceEqual(new[] { "关羽" }), "the player found by name");
+                ClickRowButton("关羽", "btn_4");
+                s.Until(() => s.Text("bgSprite/btn_4/Label") == "已申请", "the request sent");
+                long lb = (long)s.State["pid"], gy = (long)s.Server.State("gy")["pid"];
+                Assert.Contains(((JsonArray)s.Server.SharedState()["friends"]).Cast<JsonObject>(), f => (long)f["a"] == lb && (long)f["b"] == gy && (long)f["state"] == 0);
+                Assert.Equal(1L, (long)((JsonObject)s.Server.State("gy")["unread"])["friend"]);
+            }
+        }
+
+        [Fact]
+        public void ViewsAFriendAndDeletesHim()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Named(s, "mc", "马超");
+                s.Server.Edit("mc", st => st["level"] = 3);
+                Friend(s, 1, "lb", "mc", 1);
+                s.OpenMenu();
+                s.Click("Container/content/btn5");
+                s.Until(() => Names().SequenceEqual(new[] { "马超" }), "my friend");
+                s.Click(Friends + "List_Panel/grid/0");
+                s.Until(() => s.Text("FriendDetail(Clone)/contentSprite/content/friend_total/Value") == "1/50", "his details");
+                Assert.Equal("马超", s.Text("FriendDetail(Clone)/titleSprite/Label"));
+                Assert.Equal("3", s.Text("FriendDetail(Clone)/contentSprite/content/level/Value"));
+                s.Click("FriendDetail(Clone)/btnConfirm");
+                s.Until(() => Names().Length == 0 && !s.Shows("FriendDetail(Clone)"), "the friend's row and details to go");
+                Assert.Null(Friendship(s, 1));
             }
         }
 
