@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Marks the main screen's side-button panel (Container/MoreBtns); its buttons are wired in the prefab, UIMain only looks it up.
+// Marks the main screen's side-button panel (Container/MoreBtns); UIMain looks it up and joins its game-menu button (CaiDanButton).
 public class MoreBtns : MonoBehaviour
 {
 }
