@@ -244,6 +244,7 @@ namespace GameServer
                 if (N(b, "kind") != N(ext, "kind") || N(b, "state") == 1) continue;
                 if (type == 1 || (type == 2 && N(b, "level") >= N(ext, "level"))) done = true;
             }
+            if (type == 3) done = Chapters(c).Any(ch => N(ch, "cid") == N(ext, "cid") && Stages(ch).All(s => Star(c, N(s, "id")) > 0));
             m["state"] = done ? 1 : 0;
             return m;
         }

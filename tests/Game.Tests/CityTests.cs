@@ -13,7 +13,7 @@ namespace Game.Tests
         static readonly long Now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         /// An account past the guide, in the city with the entry popups closed.
-        static GameSession City(string account, Action<JsonObject> setUp = null)
+        internal static GameSession City(string account, Action<JsonObject> setUp = null)
         {
             GameSession s = new GameSession(account, st => { st["guideStep"] = 1000; st["name"] = "曹操"; if (setUp != null) setUp(st); });
             s.Login();
@@ -25,30 +25,30 @@ namespace Game.Tests
         }
 
         /// The building with that id on the map, or null.
-        static BuildingController Tapped(int id)
+        internal static BuildingController Tapped(int id)
         {
             return Object.FindObjectsOfType<BuildingController>().FirstOrDefault(b => b.dataSource != null && b.dataSource.id == id);
         }
 
-        static void Tap(GameSession s, int id)
+        internal static void Tap(GameSession s, int id)
         {
             s.Until(() => Tapped(id) != null && Tapped(id).hasInit, "building " + id);
             UICamera.Click(Tapped(id).gameObject);
         }
 
         /// Clicks a button once its view has wired it (in its Start, a frame after it shows).
-        static void Press(GameSession s, string path)
+        internal static void Press(GameSession s, string path)
         {
             s.Until(() => s.Shows(path) && UnityPlayer.Scene.Find(path).GetComponents<UIButton>().Any(b => b.onClick.Count > 0), path + " wired");
             s.Click(path);
         }
 
-        static JsonObject Build(GameSession s, int id)
+        internal static JsonObject Build(GameSession s, int id)
         {
             return ((JsonArray)s.State["builds"]).Cast<JsonObject>().First(b => Convert.ToInt32(b["id"]) == id);
         }
 
-        static void BuildAt(JsonObject st, int id, int kind, int level, int state, long end, long since = 0)
+        internal static void BuildAt(JsonObject st, int id, int kind, int level, int state, long end, long since = 0)
         {
             JsonObject b = ((JsonArray)st["builds"]).Cast<JsonObject>().First(x => Convert.ToInt32(x["id"]) == id);
             b["kind"] = kind; b["level"] = level; b["state"] = state; b["since"] = since > 0 ? since : Now;
@@ -407,8 +407,8 @@ namespace Game.Tests
         public void AStageMissionLeadsToItsChapterNotTheLatest()
         {
             using (GameSession s = City("goer", st => {
-                st["mission"] = 3;
-                st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "3", 3 }, { "4", 3 } } }, { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
+                st["mission"] = 3;  // stage 3 not won: chapter one's mission is not done, though chapter two is open
+                st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "4", 3 } } }, { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } }; }))
             {
                 try
                 {
