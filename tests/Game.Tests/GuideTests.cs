@@ -124,6 +124,11 @@ namespace Game.Tests
                 Assert.Equal(built + 2, ((System.Collections.Generic.List<object>)s.State["builds"]).Count(b => Convert.ToInt64(((JsonObject)b)["kind"]) != 0));
                 JsonObject chosen = (JsonObject)(s.State["generals"] as System.Collections.Generic.List<object>).First(g => Convert.ToInt64(((JsonObject)g)["gid"]) == 1019);
                 Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == Convert.ToInt64(chosen["id"]));
+                // chapter one's prize held ten exp pills; the guide's one-click upgrade fed one (100 exp) to the first general,
+                // on top of the battles' exp that the second has too
+                Assert.Equal(9L, ((JsonObject)s.State["items"])["genExpPk"]);
+                System.Collections.Generic.List<object> gens = (System.Collections.Generic.List<object>)s.State["generals"];
+                Assert.Equal(Convert.ToInt64(((JsonObject)gens[1])["exp"]) + 100, Convert.ToInt64(((JsonObject)gens[0])["exp"]));
             }
         }
 
