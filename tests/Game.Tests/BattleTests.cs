@@ -204,8 +204,8 @@ namespace Game.Tests
             {
                 s.EnterCity();
                 s.Click("BottomBar/buttons/3");
-                Assert.Equal("击败黄巾军，夺回大量金币", s.Text("ActivityItem(Clone)/bg/Label"));
-                s.Tap("FirstPanel/Scroll View/grid/ActivityItem(Clone)");
+                Assert.Equal("击败黄巾军，夺回大量金币", s.Text("ActivityItem(Clone)/bg/Label#1"));
+                s.Tap("FirstPanel/Scroll View/grid/ActivityItem(Clone)#1");
                 s.Until(() => UnityEngine.Object.FindObjectsOfType<wzMissionItem>().Length == 2, "the event's stages");
                 // 150 food is more than the granary holds
                 TapStage(1002);
@@ -227,7 +227,7 @@ namespace Game.Tests
             {
                 s.EnterCity();
                 s.Click("BottomBar/buttons/3");
-                s.Tap("FirstPanel/Scroll View/grid/ActivityItem(Clone)");
+                s.Tap("FirstPanel/Scroll View/grid/ActivityItem(Clone)#1");
                 s.Until(() => UnityEngine.Object.FindObjectsOfType<wzMissionItem>().Length == 2, "the event's stages");
                 // 10 food needed, 5 left: the purchase offers 50 food for 20 gems
                 TapStage(1001);

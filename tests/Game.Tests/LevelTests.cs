@@ -34,5 +34,32 @@ namespace Game.Tests
                 Assert.Equal(220L, s.State["gem"]);
             }
         }
+
+        [Fact]
+        public void UnlockedHistoricEventsAreAnnouncedAndTouredToTheirEvent()
+        {
+            using (GameSession s = CityTests.City("historian", st => st["battle"] = new JsonObject { { "story", new JsonObject { { "11", 1 } } } }))
+            {
+                // the city's entry steps, its own unlock check among them, end with the battlefield's pointer
+                s.Until(() => s.Shows("GuidePointer(Clone)/Sprite/Label"), "the city's entry steps");
+                // what the server sends when the fifteenth stage opens the historic events
+                s.Server.Edit(s.Account, st => ((JsonArray)st["unlock"]).Add("Acitvity_Normal"));
+                s.Server.Push(s.Account, "onUnlock", new JsonObject { { "type", "Acitvity_Normal" } });
+                s.Until(() => Player.instance().isUnlock(Player.LockType.Acitvity_Normal, false), "the unlock");
+                s.Click("BottomBar/buttons/2");  // the chapters screen shows pending activity unlocks
+                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/styleCommon/Label"), "the unlock box");
+                Assert.Equal("史实活动开启", s.Text("UnlockPanel(Clone)/Container/styleCommon/Label"));
+                CityTests.Press(s, "UnlockPanel(Clone)/Container/btn");
+                s.Until(() => s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"), "the guide girl");
+                Assert.Equal("主公，您解锁了史实活动功能，快去看看。", s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"));
+                s.Click("GuiderPanel(Clone)/fullScreenWidget");
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Activity && ActivityPanel.instance != null && ActivityPanel.instance.isReady, "the events");
+                UnityPlayer.Scene.RunFor(1.5f);  // the cursor moves onto the historic event
+                s.Click("GuiderPanel(Clone)/fullScreenWidget");
+                // the tour opens the event it pointed at
+                s.Until(() => Object.FindObjectsOfType<wzMissionItem>().Any(w => System.Convert.ToInt64(w.info["id"]) == 2001), "the event's stage");
+                Assert.False(s.Shows("GuiderPanel(Clone)"));
+            }
+        }
     }
 }
