@@ -122,6 +122,10 @@ public class UnlockChecker : MonoBehaviour
 						case Player.LockType.Acitvity_Normal:
 								yield return StartCoroutine (activityGuide (data));
 								break;
+						case Player.LockType.Building:
+						case Player.LockType.BuildingSpace:
+								yield return StartCoroutine (ShowUnlockPanel (data));
+								break;
 						}
 				}
 

@@ -197,6 +197,7 @@ namespace GameServer
                 if (k >= 1 && k <= enemies.Count) { gold += N((JsonObject)enemies[(int)k - 1], "money"); exp += N((JsonObject)enemies[(int)k - 1], "exp"); }
             c["gold"] += gold;
             c["exp"] += exp;
+            RaiseLevel(c);
             foreach (JsonObject t in c.List("team")) { JsonObject g = FindGeneral(c, N(t, "id")); g["exp"] = N(g, "exp") + exp; }
             return new[] { gold, exp };
         }

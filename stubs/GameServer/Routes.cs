@@ -279,6 +279,32 @@ namespace GameServer
                 if (!c.State.TryGetValue("items", out items)) c.State["items"] = items = new JsonObject();
                 ((JsonObject)items)[key] = N((JsonObject)items, key) + cnt;
             }
+            if (key == "exp") RaiseLevel(c);
+        }
+
+        /// <summary>Raises the level while exp reaches the level's nEXp (the seed's levels, as the client's UserLevel
+        /// holds them; the last is the highest). Each new level's plots (space: plot locations) join the builds
+        /// empty, and its mapId and teamSize apply; the new plots go out as "spaces" beside the level in the
+        /// onChange push, as Player.OnLevelChanged reads them.</summary>
+        static void RaiseLevel(Ctx c)
+        {
+            List<object> levels = (List<object>)c.Server.Seed["levels"];
+            JsonArray spaces = new JsonArray();
+            while (c["level"] < levels.Count && c["exp"] >= N((JsonObject)levels[(int)c["level"] - 1], "nEXp"))
+            {
+                JsonObject lv = (JsonObject)levels[(int)c["level"]];
+                c["level"] += 1;
+                foreach (object at in (List<object>)lv["space"])
+                {
+                    JsonObject plot = new JsonObject { { "id", c.List("builds").Cast<JsonObject>().Max(b => N(b, "id")) + 1 }, { "kind", 0 },
+                        { "level", 1 }, { "location", Convert.ToInt64(at) }, { "state", 0 } };
+                    c.List("builds").Add(plot);
+                    spaces.Add(BuildJson(c, plot));
+                }
+                c.State["mapId"] = S(lv, "mapId");
+                if (lv.ContainsKey("teamSize")) c["teamSize"] = N(lv, "teamSize");
+            }
+            if (spaces.Count > 0) c.State["spaces"] = spaces;
         }
 
         // ---- generals ----

@@ -161,28 +161,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LevelFiveQueuesTheGuidedTipToRecruit()
-        {
-            using (GameSession s = new GameSession("climber", st => { st["guideStep"] = 1000; st["level"] = 4; st["exp"] = 700; }))
-            {
-                s.Login();
-                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-                s.Click("BroadPanel(Clone)/Container/btnClose");
-                s.Click("AdPopupPanel(Clone)/Container/btnClose");
-                // what the server sends when exp lifts the level to 5
-                s.Server.Edit(s.Account, st => { st["level"] = 5; st["exp"] = 760; });
-                s.Server.Push(s.Account, "onChange", new JsonObject { { "level", 5 }, { "exp", 760 } });
-                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/styleCommon/Label"), "the unlock box");
-                Assert.Equal("武将上阵数量增加", s.Text("UnlockPanel(Clone)/Container/styleCommon/Label"));
-                s.Click("UnlockPanel(Clone)/Container/btn");
-                s.Until(() => s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"), "the guide girl's tip");
-                Assert.StartsWith("恭喜主公，国力上升至5级", s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"));
-                s.Click("GuiderPanel(Clone)/fullScreenWidget");
-                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Shop, "the tavern");
-            }
-        }
-
-        [Fact]
         public void NamingStepTakesARandomNameAndSavesIt()
         {
             using (GameSession s = new GameSession("namer", st => st["guideStep"] = 100))

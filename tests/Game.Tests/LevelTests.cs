@@ -12,6 +12,105 @@ namespace Game.Tests
 {
     public class LevelTests
     {
+        /// In the city at that level and exp, with the home at level 2: the main mission "升级主城" done.
+        static GameSession City(string account, int level, int exp)
+        {
+            return CityTests.City(account, st => { st["level"] = level; st["exp"] = exp; st["mission"] = 2; CityTests.BuildAt(st, 1, 1, 2, 0, 0); });
+        }
+
+        /// Claims the mission's prize and closes the mission box once the next mission shows.
+        static void ClaimTheMission(GameSession s)
+        {
+            s.Click("cityUIPanel(Clone)/buttons/3BtnMission");
+            s.Until(() => s.Text("MissionPanel(Clone)/Container/title") == "升级主城", "the mission");
+            CityTests.Press(s, "MissionPanel(Clone)/Container/btnPrize");
+            s.Until(() => s.Text("MissionPanel(Clone)/Container/title") == "平定黄巾", "the next mission");
+            s.Click("MissionPanel(Clone)/Container/btnClose");
+        }
+
+        [Fact]
+        public void LevelTwoGivesThePlotThatIsThenBuiltOn()
+        {
+            using (GameSession s = City("riser", 1, 90))
+            {
+                ClaimTheMission(s);
+                s.Until(() => (long)s.State["level"] == 2, "level 2");
+                // the level's plot (location 6) joins the builds empty, and the open city places it
+                JsonObject plot = CityTests.Build(s, 7);
+                Assert.Equal(0L, plot["kind"]);
+                Assert.Equal(6L, plot["location"]);
+                s.Until(() => CityTests.Tapped(7) != null, "the new plot on the map");
+                // the unlock notices: the barracks that level 2 allows, then the plot
+                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/title") && s.Text("UnlockPanel(Clone)/Container/title") == "新建筑解锁", "the building notice");
+                Assert.Equal("兵营", s.Text("UnlockPanel(Clone)/Container/buildings/Grid/Grid(Clone)/label"));
+                CityTests.Press(s, "UnlockPanel(Clone)/Container/btn");
+                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/title") && s.Text("UnlockPanel(Clone)/Container/title") == "空地解锁", "the plot notice");
+                Assert.Equal("空地 X1", s.Text("UnlockPanel(Clone)/Container/buildings/Grid/Grid(Clone)/label"));
+                CityTests.Press(s, "UnlockPanel(Clone)/Container/btn");
+                s.Until(() => !s.Shows("UnlockPanel(Clone)"), "the notices closed");
+                CityTests.Tap(s, 7);
+                s.Until(() => Object.FindObjectsOfType<UILabel>().Any(l => l.name == "name_label" && l.text == "兵营" && l.gameObject.activeInHierarchy), "the barracks in the list");
+                UICamera.Click(Object.FindObjectsOfType<UILabel>().First(l => l.name == "name_label" && l.text == "兵营" && l.gameObject.activeInHierarchy).transform.parent.gameObject);
+                s.Until(() => (long)CityTests.Build(s, 7)["kind"] == 3, "the barracks under construction");
+            }
+        }
+
+        [Fact]
+        public void TwoLevelsAtOnceReachTheNewMapShownOnTheTopBarAndProfile()
+        {
+            using (GameSession s = City("mapper", 8, 4400))
+            {
+                Assert.Equal("1_HomeField_Bg_Down", Object.FindObjectOfType<HomeController>().transform.parent.Find("BackgroundLayer/BottomMap").GetComponent<UI2DSprite>().sprite2D.name);
+                ClaimTheMission(s);
+                // 4600 exp passes level 9 (3600) and level 10 (4500); level 10 moves the city to map 2, with its plot
+                s.Until(() => s.Text("TopUserInfo/level") == "Lv.10", "the top bar's level");
+                Assert.Equal("2", (string)s.State["mapId"]);
+                s.Until(() => CityTests.Tapped(7) != null, "level 10's plot");
+                s.Until(() => Object.FindObjectOfType<HomeController>().transform.parent.Find("BackgroundLayer/BottomMap").GetComponent<UI2DSprite>().sprite2D.name == "2_HomeField_Bg_Down", "the new map", 15);
+                s.Click("TopUserInfo/face");
+                s.Until(() => s.Shows("PersonalData(Clone)/Container/bg/baseInfo/face/guoli"), "the profile");
+                Assert.Equal("Lv.10", s.Text("PersonalData(Clone)/Container/bg/baseInfo/face/guoli"));
+                Assert.Equal("100 / 1000", s.Text("PersonalData(Clone)/Container/bg/baseInfo/exp/expBg/value"));
+            }
+        }
+
+        [Fact]
+        public void LevelFiveQueuesTheGuidedTipToRecruit()
+        {
+            using (GameSession s = City("climber", 4, 900))
+            {
+                ClaimTheMission(s);
+                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/styleCommon/Label"), "the unlock box");
+                Assert.Equal(5L, s.State["level"]);
+                Assert.Equal("武将上阵数量增加", s.Text("UnlockPanel(Clone)/Container/styleCommon/Label"));
+                s.Click("UnlockPanel(Clone)/Container/btn");
+                s.Until(() => s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"), "the guide girl's tip");
+                Assert.StartsWith("恭喜主公，国力上升至5级", s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"));
+                s.Click("GuiderPanel(Clone)/fullScreenWidget");
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Shop, "the tavern");
+            }
+        }
+
+        [Fact]
+        public void LevelFifteenPointsToTheTeamThatTakesAFourthGeneral()
+        {
+            using (GameSession s = City("captain", 14, 10400))
+            {
+                Assert.Equal(3, Player.instance().teamSize);
+                ClaimTheMission(s);
+                s.Until(() => (long)s.State["level"] == 15, "level 15");
+                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/styleCommon/Label"), "the unlock box");
+                Assert.Equal("武将上阵数量增加", s.Text("UnlockPanel(Clone)/Container/styleCommon/Label"));
+                CityTests.Press(s, "UnlockPanel(Clone)/Container/btn");
+                s.Until(() => s.Shows("GuidePointer(Clone)/Sprite/Label") && s.Text("GuidePointer(Clone)/Sprite/Label") == "可以上阵更多武将了", "the pointer");
+                s.Tap("GuidePointer(Clone)");
+                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Team && TeamView.instance != null && TeamView.instance.isReady, "the team");
+                Assert.Equal(4, Player.instance().teamSize);
+                Assert.Equal(TeamFaceItem.Style.Add, UnityPlayer.Scene.Find("team/m4").GetComponent<TeamFaceItem>().style);
+                Assert.Equal(TeamFaceItem.Style.Disabled, UnityPlayer.Scene.Find("team/m5").GetComponent<TeamFaceItem>().style);
+            }
+        }
+
         [Fact]
         public void TheSawmillMissionGivesWoodAndAClearedChapterDoesItsMission()
         {
