@@ -89,6 +89,8 @@ public class GuideGirl : MonoBehaviour
         LoadData();
         var icon = transform.FindChild("icon").gameObject;
         UIEventListener.Get(icon).onSelect += OnSelect;
+        UIEventListener.Get(icon).onClick += go => AutoToggle();
+        EventDelegate.Add(tweenWidth.onFinished, OnTweenDone);
     }
 
     void OnSelect(GameObject go, bool isSelected)

@@ -1,7 +1,7 @@
 // Jobs of issue 19: the level rises as the server adds exp (here the main mission "升级主城", whose prize holds 200
 // exp), and the game reacts: new plots and the unlock notices in the city, the map of a new level, the top bar and
 // the profile, the level-5 and level-15 tips of the action queue. And the seed's slips: the sawmill mission's wood,
-// the chapter mission, the historic events' unlock tour.
+// the chapter mission, the historic events' unlock tour; and the helper girl's tips on the main screen.
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
@@ -158,6 +158,21 @@ namespace Game.Tests
                 // the tour opens the event it pointed at
                 s.Until(() => Object.FindObjectsOfType<wzMissionItem>().Any(w => System.Convert.ToInt64(w.info["id"]) == 2001), "the event's stage");
                 Assert.False(s.Shows("GuiderPanel(Clone)"));
+            }
+        }
+        [Fact]
+        public void TheHelperGirlShowsATipAndHidesItAgain()
+        {
+            using (GameSession s = CityTests.City("listener"))
+            {
+                s.Until(() => s.Shows("GuidePointer(Clone)/Sprite/Label"), "the city's entry steps");
+                Assert.False(s.Shows("GuideGirl/box"));
+                s.Click("GuideGirl/icon");
+                s.Until(() => s.Shows("GuideGirl/label") && s.Text("GuideGirl/label").Length > 0, "a tip");
+                Assert.Contains("[ffd974]", s.Text("GuideGirl/label"));  // one of its tips about the game
+                Assert.True(s.Shows("GuideGirl/box"));
+                s.Click("GuideGirl/icon");
+                s.Until(() => !s.Shows("GuideGirl/box"), "the box to close");
             }
         }
     }
