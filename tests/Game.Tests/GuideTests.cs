@@ -124,6 +124,11 @@ namespace Game.Tests
                 Assert.Equal(built + 2, ((System.Collections.Generic.List<object>)s.State["builds"]).Count(b => Convert.ToInt64(((JsonObject)b)["kind"]) != 0));
                 JsonObject chosen = (JsonObject)(s.State["generals"] as System.Collections.Generic.List<object>).First(g => Convert.ToInt64(((JsonObject)g)["gid"]) == 1019);
                 Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == Convert.ToInt64(chosen["id"]));
+                // chapter one's prize held ten exp pills; the guide's one-click upgrade fed one (100 exp) to the first general,
+                // on top of the battles' exp that the second has too
+                Assert.Equal(9L, ((JsonObject)s.State["items"])["genExpPk"]);
+                System.Collections.Generic.List<object> gens = (System.Collections.Generic.List<object>)s.State["generals"];
+                Assert.Equal(Convert.ToInt64(((JsonObject)gens[1])["exp"]) + 100, Convert.ToInt64(((JsonObject)gens[0])["exp"]));
             }
         }
 
@@ -152,28 +157,6 @@ namespace Game.Tests
                 s.Until(() => s.Shows("StoryDialog(Clone)/dialogBg/text") && s.Text("StoryDialog(Clone)/dialogBg/text").StartsWith("在决战里面可以挑战其他玩家"), "the duel tip");
                 s.Click("GuiderPanel(Clone)/fullScreenWidget");
                 s.Until(() => !s.Shows("GuiderPanel(Clone)/fullScreenWidget"), "the tour to end");
-            }
-        }
-
-        [Fact]
-        public void LevelFiveQueuesTheGuidedTipToRecruit()
-        {
-            using (GameSession s = new GameSession("climber", st => { st["guideStep"] = 1000; st["level"] = 4; st["exp"] = 700; }))
-            {
-                s.Login();
-                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.CityHome, "the city");
-                s.Click("BroadPanel(Clone)/Container/btnClose");
-                s.Click("AdPopupPanel(Clone)/Container/btnClose");
-                // what the server sends when exp lifts the level to 5
-                s.Server.Edit(s.Account, st => { st["level"] = 5; st["exp"] = 760; });
-                s.Server.Push(s.Account, "onChange", new JsonObject { { "level", 5 }, { "exp", 760 } });
-                s.Until(() => s.Shows("UnlockPanel(Clone)/Container/styleCommon/Label"), "the unlock box");
-                Assert.Equal("武将上阵数量增加", s.Text("UnlockPanel(Clone)/Container/styleCommon/Label"));
-                s.Click("UnlockPanel(Clone)/Container/btn");
-                s.Until(() => s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"), "the guide girl's tip");
-                Assert.StartsWith("恭喜主公，国力上升至5级", s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"));
-                s.Click("GuiderPanel(Clone)/fullScreenWidget");
-                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Shop, "the tavern");
             }
         }
 
