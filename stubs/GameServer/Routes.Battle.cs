@@ -487,6 +487,8 @@ namespace GameServer
                 AddPrize(c, ((List<object>)Arena(c)["cards"]).Cast<JsonObject>().First(d => d.ContainsKey("drop")));
                 if (def != null) { def.State["gold"] = N(def.State, "gold") - N(r, "gold"); def.State["wood"] = N(def.State, "wood") - N(r, "stock"); }
                 foreach (JsonObject row in ArenaLog(c)) if (N(row, "id") == N(war, "extra")) row["war_back"] = 1;
+                Post(c, new JsonObject { { "id", NextId(c, "chat") }, { "type", 3 }, { "sender", c.Account.Pid }, { "flag", 31 },
+                    { "content", S(c.State, "name") + "攻下了" + S(r, "name") + "的城池" }, { "add_time", c.Now } });
             }
             List<object> log = ArenaLog(c);
             JsonObject lead = (JsonObject)RivalTeam(c, r)[0];

@@ -1,7 +1,7 @@
 // Stand-in of the game server's chat handlers (player.clanHandler chat routes, the player lookups
 // of the chat and friend screens) and friend handlers (player.friendHandler.*). Messages and
 // friendships are shared, so they live in Server.Shared: "chats" [{id, type 1 clan/2 private/3 world,
-// sender, tid (private), clan_id, content, add_time}], "friends" [{id, a (asker), b, state 0 asked /
+// sender, tid (private), clan_id, content, add_time, flag (1 when absent), pg_id, red_val}], "friends" [{id, a (asker), b, state 0 asked /
 // 1 friends}]. A message goes to the players who may read it as an onChat push {list:[ChatJSON]}.
 using System;
 using System.Collections.Generic;
@@ -40,7 +40,9 @@ namespace GameServer
             r["pname"] = r["name"];
             r["content"] = S(m, "content");
             r["type"] = N(m, "type");
-            r["flag"] = 1;
+            r["flag"] = N(m, "flag", 1);
+            r["pg_id"] = N(m, "pg_id");
+            r["red_val"] = N(m, "red_val");
             r["sender"] = N(m, "sender");
             r["clan_id"] = N(m, "clan_id");
             JsonObject clan = Clans(c).FirstOrDefault(x => N(x, "id") == N(m, "clan_id"));
@@ -98,13 +100,20 @@ namespace GameServer
                 if (to == c.Account) throw new Refused("不能和自己私聊");
                 m["tid"] = to.Pid;
             }
+            Post(c, m);
+            return null;
+        }
+
+        /// <summary>Keeps a message (a player's, or a system row: flag 21 a clan red packet with its pg_id and red_val,
+        /// 31 a fight) and pushes it to every connected reader.</summary>
+        static void Post(Ctx c, JsonObject m)
+        {
             List<object> chats = Shared(c, "chats");
             chats.Add(m);
             if (chats.Count > ChatKept) chats.RemoveAt(0);
             JsonObject json = ChatJson(c, m);
             foreach (Account a in c.Server.Accounts.ToList())
                 if (Reads(a, m)) c.Server.Push(a.Name, "onChat", new JsonObject { { "list", new JsonArray { Server.Copy(json) } } });
-            return null;
         }
 
         /// <summary>player.clanHandler.chatQuick {quick:[str]}: my quick phrases (at most 10).</summary>

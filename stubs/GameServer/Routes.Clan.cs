@@ -413,7 +413,7 @@ namespace GameServer
                 if (Pids(clan, "members").Count >= ClanMaxMembers) throw new Refused("该军团人数已满");
             }
             ((List<object>)clan["invites"]).Remove(found.Value);
-            AddUnread(c, c.Account, "clan_invite", -1);
+            AddUnread(c, c.Account, "clan_invite", agree ? -1 - InvitesOf(c).Count() : -1);
             if (!agree) return null;
             SetPids(clan, "members", Pids(clan, "members").Concat(new[] { (long)c.Account.Pid }));
             foreach (JsonObject other in Clans(c)) DropAsksOf(other, c.Account.Pid);

@@ -51,11 +51,11 @@ namespace GameServer
             return signed.Skip(i / 3 * 3).Take(3).ToList();
         }
 
-        /// <summary>player.cwarHandler.index: state 0 not signed, 1 signed and waiting for rivals, 2 open.</summary>
+        /// <summary>player.cwarHandler.index: state 0 not signed, 1 signed and waiting for rivals, 2 open; prize: the seed's reward tiers.</summary>
         static object ClanWarIndex(Ctx c, JsonObject body)
         {
             List<long> group = LiveGroup(c);
-            if (group == null || group.Count < 3) return new JsonObject { { "state", group == null ? 0 : 1 } };
+            if (group == null || group.Count < 3) return new JsonObject { { "state", group == null ? 0 : 1 }, { "prize", Server.Copy(c.Server.Seed["cwarPrize"]) } };
             JsonObject war = ClanWar(c), own = Fighter(c);
             string key = group[0].ToString();
             JsonObject opened = Sub(war, "opened"), boss = Boss(c, group);
@@ -63,7 +63,7 @@ namespace GameServer
             return new JsonObject { { "state", 2 }, { "info", WarInfo(c, group, false) }, { "boss", BossJson(N(boss, "idx"), N(boss, "cur_hp")) }, { "multi", N(own, "multi") },
                 { "multi_cost", new JsonObject { { "cnt", ClanWarMultiCost }, { "key", "gem" }, { "key2", "gem_blue" } } }, { "multi_free", N(own, "free") },
                 { "relive_time", Math.Max(0, N(own, "relive_at") - c.Now) }, { "relive_cost", new JsonObject { { "cnt", ClanWarReliveCost }, { "key", "gem" } } },
-                { "left_time", Math.Max(0, N(opened, key) + ClanWarSeconds - c.Now) } };
+                { "left_time", Math.Max(0, N(opened, key) + ClanWarSeconds - c.Now) }, { "prize", Server.Copy(c.Server.Seed["cwarPrize"]) } };
         }
 
         static JsonObject Sub(JsonObject o, string key)

@@ -152,6 +152,8 @@ namespace GameServer
             Shared(c, "clan_gifts").Add(new JsonObject { { "id", NextId(c, "clan_gift") }, { "clan_id", N(clan, "id") }, { "pid", pid },
                 { "content", name + "的红包" }, { "cnt", cnt }, { "left", cnt }, { "red_val", val }, { "send_at", at }, { "got", new JsonArray() } });
             BroadcastGift(c, clan, (JsonObject)Shared(c, "clan_gifts").Last());
+            if (at <= c.Now) Post(c, new JsonObject { { "id", NextId(c, "chat") }, { "type", 3 }, { "sender", pid }, { "clan_id", N(clan, "id") }, { "flag", 21 },
+                { "pg_id", N((JsonObject)Shared(c, "clan_gifts").Last(), "id") }, { "red_val", val }, { "content", name + "的红包" }, { "add_time", c.Now } });
             Shared(c, "gift_log").Add(new JsonObject { { "clan_id", N(clan, "id") }, { "content", S(clan, "name") + "军团的" + name + "发放了" + cnt + "个红包" } });
             foreach (long m in Pids(clan, "members"))
                 if (m != c.Account.Pid) AddUnread(c, ByPid(c, m), "clan_red", 1);
