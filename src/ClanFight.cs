@@ -50,6 +50,10 @@ public class ClanFight : PopupView
 		opponent = goOpened.GetComponent<ClanFightOpen> ();
 
 		tab = GetComponent<TabControl> ();
+		EventDelegate.Add (Find<UIButton> ("Container/btnRecord").onClick, OpenRecord);
+		EventDelegate.Add (Find<UIButton> ("Container/btnJiangli").onClick, OpenJiangli);
+		EventDelegate.Add (Find<UIButton> ("Container/btnShuoming").onClick, OpenShuoming);
+		EventDelegate.Add (Find<UIButton> ("Container/btnClose", rankShuoming.transform).onClick, CloseShuoming);
 
 		// Children are looked up before the base Start.
 		base.Start ();

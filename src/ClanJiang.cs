@@ -15,6 +15,7 @@ public class ClanJiang : View {
 		view = Find<UIScrollView>("view",null);
 		grid = Find<UIGrid>("view/Grid",null);
 		prefb = Resources.Load("prefab2/Clan/jiangItem") as GameObject;
+		EventDelegate.Add(Find<UIButton>("btnClose",null).onClick, ClosePanel);
 		if(prize.Count==0){
 			return;	
 		}

@@ -112,6 +112,9 @@ public class MyClan : Clan
         EventDelegate.Add(btnShop.onClick, OnShopBtnClick);
         EventDelegate.Add(btnChat.onClick, OnTalkBtnClick);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "btns/rankBtn").onClick, ShowClanRanking);
+        EventDelegate.Add(tranBtnHongBao.GetComponent<UIButton>().onClick, ShowHongbao);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "btns/FightBtn").onClick, ShowClanFighting);
+        EventDelegate.Add(Util.Find<UIButton>(tranCnt, "btns/xdBtn").onClick, ShowXd);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/members").onClick, ShowMembers);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/admin/ApproveBtn").onClick, CreatApplyList);
         EventDelegate.Add(Util.Find<UIButton>(tranCnt, "ClanInfo/admin/inviteBtn").onClick, OpenInvite);

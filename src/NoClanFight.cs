@@ -7,7 +7,7 @@ using SimpleJson;
 public class NoClanFight : View {
 	
 	void Start (){
-	
+		EventDelegate.Add (Find<UIButton> ("Container/btnClose").onClick, BtnClosePanel);
 	}
 	
 	void Update (){

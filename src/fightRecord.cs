@@ -66,6 +66,7 @@ public class fightRecord : View {
 		EventDelegate.Add (prevBtn.onClick, leftBtnClick);
 		EventDelegate.Add (nextBtn.onClick, rightBtnClick);
 		itemPrefab = Resources.Load ("prefab2/Clan/fightItem") as GameObject;
+		UIEventListener.Get(Find("titleback/close").gameObject).onClick = go => BtnClose();
 	}
 	
 	

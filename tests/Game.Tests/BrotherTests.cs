@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// Brothers (结义) inside clan 50. No button of the code calls MyClan.ShowXd, so the tests call it.
+    /// Brothers (结义) inside clan 50, through my clan's brothers button.
     public class BrotherTests
     {
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; st["level"] = 12; }
@@ -44,9 +44,10 @@ namespace Game.Tests
 
         static void OpenBrothers(GameSession s)
         {
-            s.OpenSecondBar("2");
+            s.EnterCity();
+            s.Click("BottomBar/buttons/6");
             s.Until(() => s.Shows("MyClan(Clone)/Container/ClanName") && s.Text("MyClan(Clone)/Container/ClanName") == "桃园", "my clan");
-            MyClan.instance.ShowXd();
+            s.Click("MyClan(Clone)/Container/btns/xdBtn");
         }
 
         static T Row<T>(GameSession s, string label, string text) where T : Component
@@ -87,7 +88,7 @@ namespace Game.Tests
                 Assert.Equal((long)row.model.id, (long)Bro(s, "lb")["ask"]);
                 s.Click("ClanGroupIndexPanel(Clone)/Container/headContainer/tuichu_button");
                 s.Until(() => Scene.Screen().Contains("您已与大哥决裂"), "the message");
-                Assert.False(s.Shows("ClanGroupIndexPanel(Clone)/Container/headContainer"));
+                s.Until(() => !s.Shows("ClanGroupIndexPanel(Clone)/Container/headContainer"), "the panel closing");
                 Assert.Equal(0L, (long)Bro(s, "lb")["big"]);
             }
         }

@@ -98,7 +98,7 @@ namespace Game.Tests
             UICamera.Click(row.transform.Find(child).gameObject);
         }
 
-        static void OpenMyClan(GameSession s, string name)
+        internal static void OpenMyClan(GameSession s, string name)
         {
             s.OpenSecondBar("2");
             s.Until(() => s.Shows("MyClan(Clone)/Container/ClanName") && s.Text("MyClan(Clone)/Container/ClanName") == name, "my clan");
@@ -303,6 +303,95 @@ namespace Game.Tests
                 Assert.Equal(100L, (long)s.State["gem"]);
                 Assert.Single((JsonArray)s.Server.SharedState()["clans"]);
             }
+        }
+
+        [Fact]
+        public void TheBottomBarsClanButtonShowsTheClansToJoin()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Other(s, "gy", "关羽");
+                AddClan(s, 50, "桃园", "gy");
+                s.EnterCity();
+                s.Click("BottomBar/buttons/6");
+                s.Until(() => s.Shows(List + "name") && s.Text(List + "name") == "桃园", "the clan list");
+                Assert.False(Scene.Find("Clan_Panel(Clone)/Container/btns/Button0").GetComponent<UIButton>().isEnabled);
+            }
+        }
+
+        [Fact]
+        public void WithoutAClanTheClanWarButtonShowsNoWarAndCloses()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                s.OpenSecondBar("1");
+                s.Click("NoClanFight(Clone)/Container/btnClose");
+                s.Until(() => !s.Shows("NoClanFight(Clone)/Container/btnClose"), "the panel closing");
+                Assert.Null(Object.FindObjectOfType<ClanFight>());
+            }
+        }
+
+        [Fact]
+        public void AnInvitationArrivingOpensTheInvitationsAndOneIsAgreedTo()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Other(s, "gy", "关羽");
+                Other(s, "zf", "张飞");
+                AddClan(s, 50, "桃园", "gy");
+                AddClan(s, 51, "燕山", "zf");
+                long lb = Pid(s, "lb");
+                s.Server.EditShared(sh => ((JsonObject)((JsonArray)sh["clans"])[1])["invites"] = new JsonArray { new JsonObject { { "id", 9 }, { "pid", lb } } });
+                s.Server.Edit("lb", st => st["unread"] = new JsonObject { { "clan_invite", 1 } });
+                s.EnterCity();
+                // the notice and the home ad go first
+                s.Click("BroadPanel(Clone)/Container/btnClose");
+                s.Click("AdPopupPanel(Clone)/Container/btnClose");
+                using (ClanWarTests.Member gy = new ClanWarTests.Member(s, "gy"))
+                    Assert.Equal(200L, gy.Request("player.clanHandler.invite", new JsonObject { { "clan_id", 50 }, { "tid", lb } })["code"]);
+                ClanInvitationOpenItem tao = null;
+                s.Until(() => Object.FindObjectsOfType<ClanInvitationOpenItem>().Length == 2
+                    && (tao = Object.FindObjectsOfType<ClanInvitationOpenItem>().FirstOrDefault(i => i.transform.Find("title/txt").GetComponent<UILabel>().text == "桃园")) != null, "the two invitations");
+                Scene.RunFor(0.3f);
+                UICamera.Click(tao.transform.Find("btn/btn_agree").gameObject);
+                s.Until(() => (long)s.State["clan_id"] == 50, "the clan joined");
+                // the other clan's invitation goes with the join, and no invitation is left to count
+                Assert.Empty((JsonArray)Clan(s, 51)["invites"]);
+                Assert.Equal(0L, (long)((JsonObject)s.State["unread"])["clan_invite"]);
+            }
+        }
+
+        [Fact]
+        public void OrdersThePlayersToInviteByPowerAndSearchesAName()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Other(s, "gy", "关羽");
+                Other(s, "zf", "张飞");
+                s.Server.Edit("gy", st => st["vip"] = 3);
+                s.Server.Edit("zf", st => st["power"] = 5000);
+                AddClan(s, 50, "桃园", "lb");
+                OpenMyClan(s, "桃园");
+                s.Click("MyClan(Clone)/Container/ClanInfo/admin/inviteBtn");
+                const string search = "ClanInvite(Clone)/Container/SearchPanel/searchBox/";
+                s.Until(() => Invitable(s).SequenceEqual(new[] { "关羽", "张飞" }), "the players by VIP level");
+                s.Click(search + "levels");
+                s.Click(search + "levels/Drop-down List/战斗力");
+                s.Until(() => Invitable(s).SequenceEqual(new[] { "张飞", "关羽" }), "the players by power");
+                Assert.Equal("战斗力", s.Text(search + "levels/Label"));
+                Scene.Type(search + "keyword", "关");
+                Scene.Submit(search + "keyword");
+                s.Until(() => Invitable(s).SequenceEqual(new[] { "关羽" }), "the name searched");
+            }
+        }
+
+        /// The names in the invite list, in its order.
+        static string[] Invitable(GameSession s)
+        {
+            if (!s.Shows("ClanInvite(Clone)/Container/ContentPanel/Grid")) return new string[0];
+            Transform grid = Scene.Find("ClanInvite(Clone)/Container/ContentPanel/Grid").transform;
+            return Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i)).Where(t => t.GetComponents<ClanInvitePlayerItem>().Length > 0)
+                .Select(t => t.Find("name_label").GetComponent<UILabel>().text).ToArray();
         }
     }
 }

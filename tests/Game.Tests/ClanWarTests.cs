@@ -82,6 +82,43 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ReadsTheRewardsOfEachPlace()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Clan(s, 5);
+                s.OpenSecondBar("1");
+                s.Until(() => s.Shows(Apply + "/Label"), "the clan war");
+                s.Click("ClanFight(Clone)/Container/btnJiangli");
+                string[] places = null;
+                s.Until(() => (places = UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.name == "name" && l.transform.parent.name == "title").Select(l => l.text).ToArray()).Length == 3, "three places");
+                Assert.Equal(new[] { "第一名", "第二名", "第三名" }, places);
+                Assert.Equal("x300", Scene.Find("Clanjiang(Clone)/view/Grid").transform.GetChild(0).Find("Grid").GetChild(0).Find("num").GetComponent<UILabel>().text);
+                s.Click("Clanjiang(Clone)/btnClose");
+                s.Until(() => !s.Shows("Clanjiang(Clone)/btnClose"), "the rewards closing");
+            }
+        }
+
+        [Fact]
+        public void MyClansWarButtonOpensTheWarAndItsRules()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                Clan(s, 5);
+                ClanTests.OpenMyClan(s, "桃园");
+                s.Click("MyClan(Clone)/Container/btns/FightBtn");
+                s.Until(() => s.Shows(Apply + "/Label"), "the clan war");
+                s.Click("ClanFight(Clone)/Container/btnShuoming");
+                // the rules picture (cfg.cwarNotePic), at its own size
+                s.Until(() => s.Shows("ClanFight(Clone)/Container/rankShuoming/Container/backtitle/View/Texture")
+                    && Scene.Find("ClanFight(Clone)/Container/rankShuoming/Container/backtitle/View/Texture").GetComponent<UITexture>().mainTexture != null, "the rules picture");
+                s.Click("ClanFight(Clone)/Container/rankShuoming/Container/btnClose");
+                s.Until(() => !s.Shows("ClanFight(Clone)/Container/rankShuoming/Container/btnClose"), "the rules closing");
+                Assert.True(s.Shows(Apply));
+            }
+        }
+
         const string Open = "ClanFight(Clone)/Container/opened/";
 
         /// Clans 50 (lb's, five strong), 51 and 52 signed up, so their war is open; lb's own war record as given.
@@ -147,7 +184,7 @@ namespace Game.Tests
         }
 
         /// Another player of the war, on his own connection: logged in at the gate, entered; his pushes kept.
-        sealed class Member : IDisposable
+        internal sealed class Member : IDisposable
         {
             public readonly List<JsonObject> Pushes = new List<JsonObject>();
             readonly PomeloClient client;
@@ -270,7 +307,7 @@ namespace Game.Tests
                 // back on the clan war: not signed up any more; the record keeps the war
                 s.Click("FightEnd(Clone)/titleback/close");
                 s.Until(() => s.Shows(Apply + "/Label") && s.Text(Apply + "/Label") == "立即报名", "the sign-up button");
-                ClanFight.instance.OpenRecord();
+                s.Click("ClanFight(Clone)/Container/btnRecord");
                 s.Until(() => s.Shows("FightRecord(Clone)/back/clan/1/name") && s.Text("FightRecord(Clone)/back/clan/1/name") == "桃园", "the record");
                 Assert.Equal("1", s.Text("FightRecord(Clone)/back/title/name"));
                 Assert.Equal("300分", s.Text("FightRecord(Clone)/back/clan/2/fen"));
