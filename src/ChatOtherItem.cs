@@ -66,6 +66,7 @@ public class ChatOtherItem : ListItem<ChatModel>
             contentLabel.text = "[6b583d]" + this.model.FormatContent("d0461b");
             this.btn = Util.Find<UIButton>(base.transform, str + "/btn");
             this.btnLabel = Util.Find<UILabel>(base.transform, str + "/btn/Label");
+            EventDelegate.Add(this.btn.onClick, AskForPublishHongbao);
             // Action types not listed keep the prefab's button text and sprites.
             switch (this.model.actionType)
             {

@@ -785,6 +785,7 @@ public class ChatQuick : MonoBehaviour {
 		var onOpen = transform.FindChild ("QuickBtn").gameObject;
 		UIEventListener.Get (onOpen).onSelect += OnSelect;
 		UIEventListener.Get (onOpen).onClick += go => ShowQuick ();
+		UIEventListener.Get (transform.FindChild ("Quick/btnAdd").gameObject).onClick += go => OnAddQuick ();
 	}
 
 
@@ -930,6 +931,8 @@ public class ChatQuickItem : PopupView
 
 		UILabel title = Util.Find<UILabel>(transform,"Label");
 		title.text = content;
+		UIEventListener.Get (gameObject).onClick += go => OnSelectHandler ();
+		UIEventListener.Get (transform.FindChild ("btnEdit").gameObject).onClick += go => OnButtonHandler ();
 	}
 
 	public string content{ get; set;}
@@ -958,6 +961,8 @@ public class ChatSearch : PopupView
 			trans.gameObject.SetActive(false);
 		}
 		ParsePlayerList (playerList, prefabItem);
+		EventDelegate.Add(Util.Find<UIInput>(transform,"Container/Input").onChange, OnInputChange);
+		EventDelegate.Add(Util.Find<UIButton>(transform,"Container/btnSearch").onClick, OnSearchPerson);
 	}
 
 	void ParsePlayerList(List<BasePlayerModel> list,GameObject item){

@@ -19,6 +19,8 @@ public class ChatShortcutOpener : PopupView
         label = Util.Find<UILabel>(this.transform, "Container/Container/Label");
 
         label.text = content;
+        EventDelegate.Add(Find<UIButton>("Container/btnEnter").onClick, OnEnter);
+        EventDelegate.Add(Find<UIButton>("Container/btnDel").onClick, onDel);
     }
 
     public void OnEnter()

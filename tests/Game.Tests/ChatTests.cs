@@ -10,7 +10,7 @@ namespace Game.Tests
     {
         static void PastGuide(JsonObject st) { st["guideStep"] = 1000; st["name"] = "刘备"; }
 
-        static void OpenChat(GameSession s)
+        internal static void OpenChat(GameSession s)
         {
             s.EnterCity();
             s.Until(() => s.Shows("Chat/ChatWidget/icon") && Scene.Find("Chat/ChatWidget/icon").GetComponents<UIEventListener>().Length > 0, "the chat icon");
@@ -182,6 +182,94 @@ namespace Game.Tests
                 s.Until(() => Contents("AllContentPanel").Any(t => t.EndsWith("集合")), "the world channel");
                 s.Click("ChatPanel(Clone)/Container/Panel/QuickBtn");
                 s.Until(() => Object.FindObjectsOfType<ChatQuickItem>().Select(i => i.transform.Find("Label").GetComponent<UILabel>().text).SequenceEqual(new[] { "集合", "冲锋" }), "my quick phrases");
+            }
+        }
+
+        [Fact]
+        public void FindsAPlayerByNameToTalkToPrivately()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                s.Server.Edit("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; });
+                OpenChat(s);
+                s.Click("ChatPanel(Clone)/Container/tabButtons/btnPrivate");
+                // no one to talk to yet: the name search opens; an empty or unknown name is refused
+                s.Click("ChatSearch(Clone)/Container/btnSearch");
+                s.Until(() => Scene.Screen().Contains("请输入好友昵称"), "the empty name refused");
+                Scene.Type("ChatSearch(Clone)/Container/Input", "曹操");
+                s.Click("ChatSearch(Clone)/Container/btnSearch");
+                s.Until(() => Scene.Screen().Contains("找不到该昵称的人物！"), "the unknown name refused");
+                Scene.Type("ChatSearch(Clone)/Container/Input", "关羽");
+                s.Click("ChatSearch(Clone)/Container/btnSearch");
+                s.Until(() => !s.Shows("ChatSearch(Clone)/Container/btnSearch") && s.Text("ChatPanel(Clone)/Container/Inputer/Container/channel2/Label") == "关羽", "the private channel to him");
+                Scene.Type("ChatPanel(Clone)/Container/Inputer/Container/inputer", "云长何在");
+                s.Click("ChatPanel(Clone)/Container/Inputer/Container/sendBtn");
+                s.Until(() => Chats(s).Count == 1, "the private message");
+                Assert.Equal((long)s.Server.State("gy")["pid"], (long)((JsonObject)Chats(s)[0])["tid"]);
+            }
+        }
+
+        const string Quick = "ChatPanel(Clone)/Container/Panel/";
+
+        /// My quick phrases as the server keeps them.
+        static string[] QuickPhrases(GameSession s)
+        {
+            object chat, quick;
+            return s.Server.SharedState().TryGetValue("chat", out chat) && ((JsonObject)((JsonObject)chat)[s.State["pid"].ToString()]).TryGetValue("quick", out quick)
+                ? ((JsonArray)quick).Select(q => (string)q).ToArray() : new string[0];
+        }
+
+        [Fact]
+        public void AddsAQuickPhraseAndChoosesIt()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                OpenChat(s);
+                s.Until(() => s.Shows("ChatPanel(Clone)/Container/AllContentPanel/Container/empty"), "the world channel with my phrases");
+                s.Click(Quick + "QuickBtn");
+                s.Click(Quick + "Quick/btnAdd");
+                // an empty phrase is refused and the box stays
+                s.Click("ChatOpener(Clone)/Container/btnEnter");
+                s.Until(() => Scene.Screen().Contains("请输入快捷文字内容！"), "the empty phrase refused");
+                Scene.Type("ChatOpener(Clone)/Container/Container", "集合");
+                s.Click("ChatOpener(Clone)/Container/btnEnter");
+                s.Until(() => QuickPhrases(s).SequenceEqual(new[] { "集合" }), "the phrase kept");
+                s.Tap(Quick + "QuickBtn");
+                s.Until(() => s.Shows(Quick + "Quick/Grid/QuickItem(Clone)/Label") && s.Text(Quick + "Quick/Grid/QuickItem(Clone)/Label") == "集合", "the phrase's row");
+                s.Click(Quick + "Quick/Grid/QuickItem(Clone)");
+                s.Until(() => Scene.Find("ChatPanel(Clone)/Container/Inputer/Container/inputer").GetComponent<UIInput>().value == "集合", "the phrase in the input");
+            }
+        }
+
+        /// The edit button of a phrase's row in the list, once the row has started (rows of a list shown before are let go at once).
+        static GameObject EditButton(GameSession s, string phrase)
+        {
+            ChatQuickItem row = null;
+            s.Until(() => (row = Object.FindObjectsOfType<ChatQuickItem>().FirstOrDefault(i => i.content == phrase && i.transform.parent != null
+                && i.transform.Find("btnEdit").GetComponents<UIEventListener>().Length > 0)) != null, phrase + "'s row");
+            return row.transform.Find("btnEdit").gameObject;
+        }
+
+        [Fact]
+        public void EditsOneQuickPhraseAndDeletesAnother()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                long lb = (long)s.Server.State("lb")["pid"];
+                s.Server.EditShared(sh => sh["chat"] = new JsonObject { { lb.ToString(), new JsonObject { { "quick", new JsonArray { "集合", "冲锋" } } } } });
+                OpenChat(s);
+                s.Until(() => s.Shows("ChatPanel(Clone)/Container/AllContentPanel/Container/empty"), "the world channel with my phrases");
+                s.Click(Quick + "QuickBtn");
+                UICamera.Click(EditButton(s, "冲锋"));
+                s.Until(() => s.Shows("ChatOpener(Clone)/Container/Container/Label") && s.Text("ChatOpener(Clone)/Container/Container/Label") == "冲锋", "the phrase to edit");
+                Scene.Type("ChatOpener(Clone)/Container/Container", "全军冲锋");
+                s.Click("ChatOpener(Clone)/Container/btnEnter");
+                s.Until(() => Scene.Screen().Contains("聊天快捷键更新成功！"), "the phrase edited");
+                Assert.Equal(new[] { "集合", "全军冲锋" }, QuickPhrases(s));
+                s.Tap(Quick + "QuickBtn");
+                UICamera.Click(EditButton(s, "集合"));
+                s.Click("ChatOpener(Clone)/Container/btnDel");
+                s.Until(() => QuickPhrases(s).SequenceEqual(new[] { "全军冲锋" }), "the phrase deleted");
             }
         }
     }

@@ -121,6 +121,41 @@ namespace Game.Tests
                 Assert.Equal(20L, (long)OwnPacket(s)["cnt"]);
                 Assert.Equal(1L, (long)((JsonObject)s.Server.State("gy")["unread"])["clan_red"]);
                 s.Until(() => Object.FindObjectsOfType<ClanHongBaoItem>().Length == 2, "the new packet in the clan's list");
+                // the released packet's row in the world channel: a red-packet row (flag 21) with the packet and its worth
+                JsonObject said = (JsonObject)((JsonArray)s.Server.SharedState()["chats"])[0];
+                Assert.Equal(new object[] { 3L, 21L, (long)((JsonObject)gifts[1])["id"], 20L }, new[] { said["type"], said["flag"], said["pg_id"], said["red_val"] });
+            }
+        }
+
+        [Fact]
+        public void GrabsAClanPacketFromItsRowInTheWorldChat()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                ClanWithGift(s);
+                s.Server.EditShared(sh => sh["chats"] = new JsonArray { new JsonObject { { "id", 1 }, { "type", 3 }, { "sender", Pid(s, "gy") }, { "clan_id", 50 },
+                    { "flag", 21 }, { "pg_id", 7 }, { "red_val", 20 }, { "content", "关羽的红包" }, { "add_time", 1 } } });
+                ChatTests.OpenChat(s);
+                const string row = "ChatPanel(Clone)/Container/AllContentPanel/Grid/ChatOtherItem(Clone)/hongbaoItem/";
+                s.Until(() => s.Shows(row + "btn/Label") && s.Text(row + "btn/Label") == "抢红包", "the packet's row");
+                Assert.Equal("[6b583d]你的军团[d0461b]关羽[-]发放红包啦，价值[d0461b]20[-]礼金，赶快去抢吧。", s.Text(row + "content/Label"));
+                s.Click(row + "btn");
+                s.Until(() => (long)Gift(s)["left"] == 9, "the share grabbed");
+                JsonObject got = (JsonObject)((JsonArray)((JsonObject)((JsonObject)s.Server.SharedState()["red"])[Pid(s, "lb").ToString()])["bag"])[0];
+                Assert.Equal(new object[] { 2L, 20L }, new[] { got["type"], got["red_val"] });
+                s.Until(() => s.Shows("GrabHongBaoPanel(Clone)/Container/btnClose"), "the clan's packets");
+            }
+        }
+
+        [Fact]
+        public void MyClansRedPacketButtonOpensTheClansPackets()
+        {
+            using (GameSession s = new GameSession("lb", PastGuide))
+            {
+                ClanWithGift(s);
+                ClanTests.OpenMyClan(s, "桃园");
+                s.Click("MyClan(Clone)/Container/btns/huodongBtn");
+                Assert.Equal("关羽的红包", GiftRow(s, "关羽的红包").transform.Find("content").GetComponent<UILabel>().text);
             }
         }
 
