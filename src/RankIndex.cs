@@ -100,6 +100,7 @@ public class RankIndex : PopupView {
 		});
 		exchGrid.repositionNow = true;
 		exchScroll.ResetPosition();
+		EventDelegate.Add(Find<UIButton>("Container/not_open/btnGo").onClick, GoRankMap);
 		
 		// Team fullness is worked out after the UI is built, so isFull stays true until the team
 		// callback returns.

@@ -65,6 +65,30 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void OpenTheMapFromTheArenaScreenAndAttackACityOnIt()
+        {
+            using (GameSession s = Veteran("pvpmap", Strong))
+            {
+                s.OpenSecondBar("0");
+                s.Tap("RankIndex(Clone)/Container/not_open/btnGo");
+                // two generals in a team of three: the screen offers the team first
+                Assert.Contains("您有多余的武将栏没有上阵武将", s.Text("ConfirmBox(Clone)/Label"));
+                s.Click("ConfirmBox(Clone)/Button_close");
+                s.Tap("RankMap(Clone)/Container/map/Texture/7");
+                Assert.Equal("[0070cf]袁绍[-]", s.Text("RankStart(Clone)/Container/name"));
+                s.Tap("RankStart(Clone)/Container/btnFight");
+                s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
+                Assert.Equal(98L, s.State["food"]);
+                s.Tap("FightUIPanel/auto");
+                s.Until(() => s.Shows("Transcript_PVP/winBox/btn"), "the result", 60);
+                s.Until(() => ((JsonObject)((JsonObject)s.State["battle"])["arena"]).ContainsKey("20002"), "the city taken");
+                // the win's row in the world channel (flag 31, a fight)
+                JsonObject row = (JsonObject)((JsonArray)s.Server.SharedState()["chats"])[0];
+                Assert.Equal(new object[] { 3L, 31L, "刘备攻下了袁绍的城池" }, new[] { row["type"], row["flag"], row["content"] });
+            }
+        }
+
         /// Wins the attack on 袁绍's city (the lottery drawn); the arena's map opens after it.
         static void WinToTheMap(GameSession s)
         {
@@ -147,6 +171,26 @@ namespace Game.Tests
                 Assert.Equal("战斗力: 1040", grid.GetChild(0).Find("level").GetComponent<UILabel>().text);
                 Assert.Equal("1", grid.GetChild(0).Find("cnt").GetComponent<UILabel>().text);
                 Assert.Equal("1", s.Text("RankBang(Clone)/Container/back_title/lbPaim/num"));
+            }
+        }
+
+        [Fact]
+        public void SeeTheRankingsByCitiesTaken()
+        {
+            using (GameSession s = Veteran("pvprank2", Strong))
+            {
+                WinToTheMap(s);
+                s.Tap("RankMap(Clone)/btnPanel/Container/btn4");
+                s.Until(() => Rows(s, "RankBang(Clone)/Container/back_title/ScrollView/Grid") == 3, "the first tab");
+                s.Click("RankBang(Clone)/Container/back_title/SpecialBtn");
+                // by cities taken (rank {type:1}): me first with the one taken, one attack and one win
+                s.Until(() => Rows(s, "RankBang(Clone)/Container/back_title/SpecialView/Grid") == 3, "three rows");
+                Transform grid = Scene.Find("RankBang(Clone)/Container/back_title/SpecialView/Grid").transform;
+                s.Until(() => grid.GetChild(2).Find("name").GetComponent<UILabel>().text != "", "the rows filled");
+                Assert.Equal("[ff2727]刘备[-]", grid.GetChild(0).Find("name").GetComponent<UILabel>().text);
+                Assert.Equal("100%", grid.GetChild(0).Find("cnt").GetComponent<UILabel>().text);
+                Assert.Equal("1", s.Text("RankBang(Clone)/Container/back_title/lbSpPaim/num"));
+                Assert.False(s.Shows("RankBang(Clone)/Container/back_title/ScrollView/Grid"));
             }
         }
 
