@@ -320,15 +320,6 @@ namespace UnityPlayer
 				throw new ArgumentException("no input at " + path);
 			input.value = text;
 		}
-
-		/// Submits an input as NGUI does when its return key is pressed.
-		public static void Submit(string path)
-		{
-			UIInput input = Get<UIInput>(Find(path));
-			if (input == null)
-				throw new ArgumentException("no input at " + path);
-			input.Submit();
-		}
 	}
 
 	public static class Program
@@ -376,12 +367,11 @@ namespace UnityPlayer
 						case "screen": Console.Write(Scene.Screen()); break;
 						case "click": Scene.Click(string.Join(" ", words.Skip(1).ToArray())); break;
 						case "type": Scene.Type(words[1], words.Length > 2 ? words[2] : string.Empty); break;
-						case "submit": Scene.Submit(words[1]); break;
 						case "drag": Scene.Drag(Scene.Find(words[1]), Scene.Find(words[2])); break;
 						case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
 						case "wait": waitUntil = DateTime.Now.AddSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 						case "quit": return 0;
-						default: Console.WriteLine("commands: screen | click PATH | type PATH TEXT | submit PATH | drag PATH PATH | key Escape | wait SECONDS | quit"); break;
+						default: Console.WriteLine("commands: screen | click PATH | type PATH TEXT | drag PATH PATH | key Escape|Return | wait SECONDS | quit"); break;
 						}
 					}
 					catch (Exception e)

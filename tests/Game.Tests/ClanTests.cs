@@ -379,8 +379,9 @@ namespace Game.Tests
                 s.Click(search + "levels/Drop-down List/战斗力");
                 s.Until(() => Invitable(s).SequenceEqual(new[] { "张飞", "关羽" }), "the players by power");
                 Assert.Equal("战斗力", s.Text(search + "levels/Label"));
+                s.Click(search + "keyword");
                 Scene.Type(search + "keyword", "关");
-                Scene.Submit(search + "keyword");
+                EngineHost.PressKey(KeyCode.Return);
                 s.Until(() => Invitable(s).SequenceEqual(new[] { "关羽" }), "the name searched");
             }
         }
