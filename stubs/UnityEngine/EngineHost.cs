@@ -304,7 +304,7 @@ namespace UnityEngine
                         bool isGo = ft == typeof(GameObject);
                         if (!isGo && !(ft == typeof(Transform) || CanGrow(ft))) continue;
                         if (!isGo && filling.Any(s => ft.IsAssignableFrom(s) || s.IsAssignableFrom(ft))) continue;
-                        if ((f.GetValue(c) as Object) != null || c.m_Destroyed || SetByCode(type, f)) continue;
+                        if ((f.GetValue(c) as Object) != null || c.m_Destroyed || SetByCode(f)) continue;
                         Transform child = c.m_GameObject.m_Transform.Find(f.Name);
                         if ((object)child == null) continue;
                         f.SetValue(c, isGo ? (object)child.m_GameObject : child.m_GameObject.GetComponent(ft));
@@ -313,31 +313,22 @@ namespace UnityEngine
             finally { filling.Remove(type); }
         }
 
-        // a field that the code stores into in a method (constructors aside) -- in the component's own class, or, for a
-        // field holding a View, in any class (a panel handing itself to its detail view) -- is the code's to set (a
-        // runtime object), not a reference that the prefab holds
-        static readonly Dictionary<object, HashSet<int>> storedFields = new Dictionary<object, HashSet<int>>();
-        static bool SetByCode(Type type, FieldInfo f)
+        // a field that the code stores into in a method (constructors aside) -- in any class of the assembly that declares
+        // it (a panel handing itself to its detail view, a battle giving its transcript the controller) -- is the code's
+        // to set (a runtime object), not a reference that the prefab holds
+        static readonly Dictionary<Assembly, HashSet<int>> storedFields = new Dictionary<Assembly, HashSet<int>>();
+        static bool SetByCode(FieldInfo f)
         {
-            bool view = false;
-            for (Type t = f.FieldType.BaseType; t != null; t = t.BaseType) view |= t.Name == "View";
-            return (view && Stored(type.Assembly).Contains(f.MetadataToken)) || Stored(type).Contains(f.MetadataToken);
+            return Stored(f.DeclaringType.Assembly).Contains(f.MetadataToken);
         }
 
-        // the fields that the methods of a class (with its bases and nested classes), or of a whole assembly, store into
-        static HashSet<int> Stored(object scope)
+        // the fields that the methods of an assembly store into
+        static HashSet<int> Stored(Assembly scope)
         {
             HashSet<int> stored;
             if (storedFields.TryGetValue(scope, out stored)) return stored;
             storedFields[scope] = stored = new HashSet<int>();
-            List<Type> types = new List<Type>();
-            if (scope is Assembly) types.AddRange(((Assembly)scope).GetTypes());
-            else
-            {
-                for (Type t = (Type)scope; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) types.Add(t);
-                for (int i = 0; i < types.Count; i++) types.AddRange(types[i].GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic));
-            }
-            foreach (Type nt in types)
+            foreach (Type nt in scope.GetTypes())
                 foreach (MethodInfo m in nt.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     byte[] il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
