@@ -66,7 +66,7 @@ public static class NGUITools
 		return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
 	}
 
-	// Nearest T on go or its parents. When none has one, go is asked itself (a placeholder grows it).
+	// Nearest T on go or its parents, or null when none has one (nothing grows).
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
 		if (go == null) return null;
@@ -75,7 +75,7 @@ public static class NGUITools
 			T comp = GetExisting<T>(t.gameObject);
 			if (comp != null) return comp;
 		}
-		return go.GetComponent<T>();
+		return null;
 	}
 
 	public static T FindInParents<T>(Transform trans) where T : Component

@@ -314,27 +314,33 @@ namespace UnityEngine
         }
 
         // a field that the code stores into in a method (constructors aside) -- in any class of the assembly that declares
-        // it (a panel handing itself to its detail view, a battle giving its transcript the controller) -- is the code's
-        // to set (a runtime object), not a reference that the prefab holds
-        static readonly Dictionary<Assembly, HashSet<int>> storedFields = new Dictionary<Assembly, HashSet<int>>();
+        // it (a panel handing itself to its detail view, a battle giving its transcript the controller) -- or a field holding
+        // a View of a type that the code hands around so (a screen of its own, never a part of another's prefab) is the
+        // code's to set (a runtime object), not a reference that the prefab holds
+        static readonly Dictionary<Assembly, Dictionary<int, FieldInfo>> storedFields = new Dictionary<Assembly, Dictionary<int, FieldInfo>>();
         static bool SetByCode(FieldInfo f)
         {
-            return Stored(f.DeclaringType.Assembly).Contains(f.MetadataToken);
+            bool view = false;
+            for (Type t = f.FieldType.BaseType; t != null; t = t.BaseType) view |= t.Name == "View";
+            Dictionary<int, FieldInfo> stored = Stored(f.DeclaringType.Assembly);
+            return stored.ContainsKey(f.MetadataToken) || (view && stored.Values.Any(s => s.FieldType == f.FieldType));
         }
 
-        // the fields that the methods of an assembly store into
-        static HashSet<int> Stored(Assembly scope)
+        // the fields that the methods of an assembly store into, by token
+        static Dictionary<int, FieldInfo> Stored(Assembly scope)
         {
-            HashSet<int> stored;
+            Dictionary<int, FieldInfo> stored;
             if (storedFields.TryGetValue(scope, out stored)) return stored;
-            storedFields[scope] = stored = new HashSet<int>();
+            storedFields[scope] = stored = new Dictionary<int, FieldInfo>();
             foreach (Type nt in scope.GetTypes())
                 foreach (MethodInfo m in nt.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     byte[] il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
                     if (il == null) continue;
                     for (int i = 0; i + 4 < il.Length; i++)  // stfld <field token>
-                        if (il[i] == 0x7D && il[i + 4] == 0x04) stored.Add(BitConverter.ToInt32(il, i + 1));
+                        if (il[i] == 0x7D && il[i + 4] == 0x04)
+                            try { stored[BitConverter.ToInt32(il, i + 1)] = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); }
+                            catch (ArgumentException) { }  // bytes that only look like one
                 }
             return stored;
         }

@@ -120,6 +120,7 @@ namespace Game.Tests
                 ClickRow(s, "关羽", "btnAdmin");
                 s.Click("ClanMemberAdminMenu(Clone)/Container/btns/btnVice");
                 s.Until(() => (long)s.Server.State("gy")["ClanAdmin"] == 2, "the vice");
+                Assert.Equal(3, Object.FindObjectsOfType<ClanMemberItem>().Length);  // the menu holds the row, not a copy
                 Assert.Equal(new[] { Pid(s, "gy") }, ((JsonArray)Clan(s, 50)["vices"]).Select(x => (long)x).ToArray());
                 s.Until(() => s.Text("ClanMemberAdminMenu(Clone)/Container/btns/btnVice/Label") == "取消副团长", "the vice label");
                 s.Click("ClanMemberAdminMenu(Clone)/Container/btnClose");

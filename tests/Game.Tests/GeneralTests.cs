@@ -44,6 +44,7 @@ namespace Game.Tests
                 Assert.Equal("1 / 20", s.Text("teamView(Clone)/info/level"));
                 Assert.Equal("坚守", s.Text("info/skill/name"));
                 s.Until(() => s.Shows("team/m2/border"), "the second face");
+                Assert.Empty(Object.FindObjectsOfType<TeamPanel>());  // the equipment slots are no team popups
                 Assert.False(s.Shows("team/m3/border"));
                 s.Click("team/m2");
                 s.Until(() => s.Text("FrontPanel/info/name") == "[5be100]周仓[-]", "the second member");
