@@ -28,6 +28,7 @@ namespace UnityPlayer
 			{ "BuildingCompleteAnimController", new[] { (1f, "OnFinish", (object)null) } },
 			{ "BattleMainCamera", new[] { (1f, "onCameraResetDone", (object)null) } },
 			{ "GeneralAdvance/play", new[] { (1f, "OpenTankuang", (object)null) } },
+			{ "BattleTranscript", new[] { (1f, "playFinish", (object)null) } },
 		};
 		// prefab path -> child path ("" = root) -> the scripts that the missing prefab carries there and
 		// that the code relies on without asking for them (prefab-scripts.json)

@@ -95,6 +95,34 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void StrikingAnEnemyFromBehindDropsAChestThatOpensAfterTheWin()
+        {
+            using (GameSession s = Veteran("fbchest"))
+            {
+                ToFb(s);
+                s.Tap("Grid/fbMissionNode(Clone)");
+                s.Tap("FbDetail/btnFight");
+                s.Until(() => s.Shows("FightUIPanel/pause") && !s.Shows("BattleStart(Clone)/bottom_txt/Label1"), "the battle", 15);
+                Assert.False(s.Shows("BattlePauseUI/end"));
+                // while one army holds an enemy, the other goes round behind it and strikes its back
+                BattleController battle = BattleController.GetInstance();
+                BattleArmy enemy = null;
+                s.Until(() => (enemy = battle.enemyArmys.FirstOrDefault(e => battle.myArmys.Any(m => (m.pos - e.pos).magnitude < 1.5f))) != null, "a melee");
+                BattleArmy other = battle.myArmys.First(m => (m.pos - enemy.pos).magnitude >= 1.5f);
+                Vector2 behind = enemy.pos - enemy.armydirection * 2.5f;
+                Scene.Drag(Scene.OnScreen(other.gameObject), Camera.main.WorldToScreenPoint(new Vector3(behind.x, 0, behind.y)));
+                s.Until(() => (other.pos - behind).magnitude < 0.5f, "the army behind the enemy");
+                Scene.Drag(other.gameObject, enemy.gameObject);
+                FightToEnd(s, "Transcript_PVE/winBox/btn");
+                // the drop's chest opens on the result screen, and the server gave it with the kills' gold
+                s.Until(() => s.Shows("BoxPrefab(Clone)/DropItem/num"), "the open chest");
+                Assert.Equal("x100", s.Text("BoxPrefab(Clone)/DropItem/num"));
+                s.Until(() => s.State["gold"].Equals(5200L), "the gold");
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<BattleController>());
+            }
+        }
+
         static Action<JsonObject> ChapterOneDone = st => st["battle"] = new JsonObject { { "fb", new JsonObject { { "1", 3 }, { "2", 3 }, { "3", 3 }, { "4", 3 } } },
             { "story", new JsonObject { { "11", 1 }, { "12", 1 }, { "21", 1 } } } };
 

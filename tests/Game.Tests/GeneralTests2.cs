@@ -245,7 +245,6 @@ namespace Game.Tests
                 s.Until(() => s.Shows("FightUIPanel/pause") && !s.Shows("BattleStart(Clone)/bottom_txt/Label1"), "the battle", 15);
                 s.Click("FightUIPanel/pause");
                 s.Click("BattlePauseUI/end");
-                s.Click("popLayer/Btn1");
                 s.Click("BattleLose(Clone)/buttons/btnTeam");
                 s.Until(() => s.Shows("TeamCompare_Panel(Clone)/Container/title/Team/enemy1/name"), "the comparison");
                 Assert.Equal("刘备", s.Text("TeamCompare_Panel(Clone)/Container/title/Sprite/mine/name"));
