@@ -85,9 +85,9 @@ namespace GameServer
     ""vip_get"": [{ ""key"": ""gold"", ""cnt"": 20000 }, { ""key"": ""wuhunS"", ""cnt"": 5 }] }
  ],
  ""products"": [
-  { ""id"": ""gem60"", ""gem_cnt"": 60, ""price"": 6, ""pic"": ""1"" },
-  { ""id"": ""gem300"", ""gem_cnt"": 300, ""free_cnt"": 30, ""price"": 30, ""pic"": ""2"" },
-  { ""id"": ""gem980"", ""gem_cnt"": 980, ""free_cnt"": 120, ""can_multi"": 1, ""price"": 98, ""pic"": ""3"" }
+  { ""id"": ""gem60"", ""gem_cnt"": 60, ""price"": 6, ""pic"": ""png/9994_1.png"" },
+  { ""id"": ""gem300"", ""gem_cnt"": 300, ""free_cnt"": 30, ""price"": 30, ""pic"": ""png/9994_2.png"" },
+  { ""id"": ""gem980"", ""gem_cnt"": 980, ""free_cnt"": 120, ""can_multi"": 1, ""price"": 98, ""pic"": ""png/9994_3.png"" }
  ],
  ""vip"": [
   { ""gem"": 0, ""note"": ""VIP0：每日可领取签到奖励"", ""prize"": [] },

@@ -96,6 +96,8 @@ namespace Game.Tests
                 s.EnterCity();
                 s.Click("TopUserInfo/gem");
                 s.Until(() => s.Shows("vipContainer/vipLevel/Value"), "the recharge tab");
+                // each product's picture loads in place of its loading mark
+                s.Until(() => !Row("item_cost(Clone)", "back/cost/money", "98 元").transform.Find("back/loading").gameObject.activeSelf, "the picture");
                 UICamera.Click(Row("item_cost(Clone)", "back/cost/money", "6 元").transform.Find("back/btn").gameObject);
                 s.Until(() => s.Shows("MessageBox(Clone)/Text"), "the alert");
                 Assert.Equal("支付失败，请重试！", s.Text("MessageBox(Clone)/Text"));
