@@ -160,6 +160,9 @@ namespace Game.Tests
                 OpenSignIn(s);
                 s.Click("DayPrizeView(Clone)/Container/back_title/SpecialBtn");
                 s.Until(() => s.Shows("SpecialView/Grid/2/chongzhiBtn"), "the top-up tiers");
+                // one button a row, by its state: the tier not yet paid offers a top-up, not a claim
+                Assert.False(s.Shows("SpecialView/Grid/2/btnGet"));
+                Assert.False(s.Shows("SpecialView/Grid/1/chongzhiBtn"));
                 s.Click("SpecialView/Grid/1/btnGet");
                 s.Until(() => Player.instance().gem == 30, "the tier's gems");
                 Assert.Equal(15000, Convert.ToInt64(s.State["gold"]));
