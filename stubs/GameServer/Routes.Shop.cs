@@ -128,6 +128,11 @@ namespace GameServer
   ""eqStoneS"": { ""name"": ""高级强化石"", ""note"": ""装备强化所需的强化石"" },
   ""couponPk"": { ""name"": ""礼券"", ""note"": ""可在精彩活动中兑换奖励"" },
   ""rfShop"": { ""name"": ""刷新令"", ""note"": ""前往神秘商店，免费刷新一次"" },
+  ""genSpRPk"": { ""name"": ""蓝将碎片宝箱"", ""note"": ""使用后获得蓝色武将碎片"", ""prize"": [{ ""key"": ""genSp"", ""gid"": 1020, ""name"": ""马超"", ""cnt"": 5 }] },
+  ""genSpSPk"": { ""name"": ""紫将碎片宝箱"", ""note"": ""使用后获得紫色武将碎片"", ""prize"": [{ ""key"": ""genSp"", ""gid"": 1022, ""name"": ""吕布"", ""cnt"": 5 }] },
+  ""lanBoxPk"": { ""name"": ""蓝色宝箱"", ""note"": ""发红包获得的宝箱"", ""prize"": [{ ""key"": ""wuhunR"", ""cnt"": 10 }, { ""key"": ""gold"", ""cnt"": 10000 }] },
+  ""ziBoxPk"": { ""name"": ""紫色宝箱"", ""note"": ""发大量红包获得的宝箱"", ""prize"": [{ ""key"": ""wuhunS"", ""cnt"": 10 }, { ""key"": ""gem"", ""cnt"": 50 }] },
+  ""chgName"": { ""name"": ""改名卡"", ""note"": ""可以修改玩家昵称"" },
   ""vip1Pk"": { ""name"": ""VIP1礼包"", ""note"": ""打开获得VIP1礼包内容"", ""vip"": 1 }
  },
  ""coupon"": {
@@ -203,7 +208,7 @@ namespace GameServer
                     gens.Add(g);
                     general = GeneralJson(c, g);
                 }
-                else AddPrize(c, new JsonObject { { "key", S(p, "key") }, { "cnt", N(p, "cnt") * times } });
+                else AddPrize(c, new JsonObject { { "key", S(p, "key") + (S(p, "key") == "genSp" ? S(p, "gid") : "") }, { "cnt", N(p, "cnt") * times } });
             }
             return general;
         }
@@ -530,15 +535,15 @@ namespace GameServer
             return list;
         }
 
-        /// <summary>player.itemHandler.use {item_id, cnt}: opens cnt packs: a resource pack adds its amount each; a VIP pack
-        /// gives its level's gift (answered as the drop list). Other items are not used from the bag.</summary>
+        /// <summary>player.itemHandler.use {item_id, cnt}: opens cnt packs: a resource pack adds its amount each; a box gives its
+        /// prize, a VIP pack its level's gift (answered as the drop list). Other items are not used from the bag.</summary>
         static object ItemUse(Ctx c, JsonObject body)
         {
             string key = S(body, "item_id");
             long cnt = N(body, "cnt", 1);
             object d;
             JsonObject def = ((JsonObject)Catalog["items"]).TryGetValue(key, out d) ? (JsonObject)d : null;
-            if (def == null || (!def.ContainsKey("gives") && !def.ContainsKey("vip"))) throw new Refused("该物品不能使用");
+            if (def == null || (!def.ContainsKey("gives") && !def.ContainsKey("vip") && !def.ContainsKey("prize"))) throw new Refused("该物品不能使用");
             if (cnt < 1 || Items(c, key) < cnt) throw new Refused("物品数量不足");
             AddPrize(c, new JsonObject { { "key", key }, { "cnt", -cnt } });
             if (def.ContainsKey("gives"))
@@ -546,10 +551,10 @@ namespace GameServer
                 AddPrize(c, new JsonObject { { "key", S(def, "gives") }, { "cnt", N(def, "add") * cnt } });
                 return null;
             }
-            List<object> prize = (List<object>)((JsonObject)Cat("vip")[(int)N(def, "vip")])["prize"];
+            List<object> prize = (List<object>)(def.ContainsKey("prize") ? def["prize"] : ((JsonObject)Cat("vip")[(int)N(def, "vip")])["prize"]);
             GivePrizes(c, prize, cnt);
             JsonArray drops = new JsonArray();
-            foreach (JsonObject p in prize) drops.Add(new JsonObject { { "key", S(p, "key") }, { "cnt", N(p, "cnt") * cnt } });
+            foreach (JsonObject p in prize) { JsonObject drop = (JsonObject)Server.Copy(p); drop["cnt"] = N(p, "cnt") * cnt; drops.Add(drop); }
             return drops;
         }
     

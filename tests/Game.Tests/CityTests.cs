@@ -205,6 +205,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OpeningTwoOfThreePieceBoxesGivesTheirFragments()
+        {
+            using (GameSession s = City("boxes", st => st["items"] = new JsonObject { { "genSpRPk", 3 } }))
+            {
+                s.Click("Container/BtnPanel/MenuButton");
+                s.Until(() => s.Text("BagItem(Clone)/ItemName") == "蓝将碎片宝箱", "the box in the bag");
+                s.Click("BagItem(Clone)/btn");
+                Press(s, "QuantityChoose(Clone)/Container/quantity/btn4");
+                Assert.Equal("3", s.Text("QuantityChoose(Clone)/Container/quantity/Label"));  // no more than held
+                s.Click("QuantityChoose(Clone)/Container/quantity/btn2");
+                Assert.Equal("2", s.Text("QuantityChoose(Clone)/Container/quantity/Label"));
+                Press(s, "QuantityChoose(Clone)/Container/btnPut");
+                s.Until(() => s.Shows("SuccessPanel(Clone)"), "the drops shown");
+                Assert.Equal(10L, ((JsonObject)s.State["items"])["genSp1020"]);
+                Assert.Equal(1L, ((JsonObject)s.State["items"])["genSpRPk"]);
+            }
+        }
+
+        [Fact]
         public void UpgradingTheMainCityFromItsMenuStartsTheUpgrade()
         {
             using (GameSession s = City("upgrader"))
@@ -320,6 +339,7 @@ namespace Game.Tests
             {
                 s.Click("Container/BtnPanel/MenuButton");
                 s.Until(() => s.Text("BagItem(Clone)/NumLabel") == "2", "the card in the bag");
+                Assert.Equal("改名卡", s.Text("BagItem(Clone)/ItemName"));
                 s.Click("BagItem(Clone)/btn");
                 s.Until(() => s.Shows("ChangeName(Clone)/inputer") && Input("ChangeName(Clone)/inputer").value.Length > 0, "the random name");
                 UnityPlayer.Scene.Type("ChangeName(Clone)/inputer", "孙仲谋");
