@@ -38,7 +38,7 @@ public class GeneralItem<T> : ListItem<T> where T : BaseGeneralModel
     {
         // A change of model before Start is drawn by Start itself.
         if (!started || model == null) return;
-        if (head != null) head.baseGeneral = model;
+        if (head != null) head.general = model as GeneralModel;
         if (lbName != null) lbName.text = model.colorName;
         if (lbWuli != null) lbWuli.text = model.wuli.ToString();
         if (lbZhili != null) lbZhili.text = model.zhili.ToString();

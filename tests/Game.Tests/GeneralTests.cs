@@ -19,7 +19,7 @@ namespace Game.Tests
         }
 
         /// Adds general records (id, seed gid) to the roster.
-        static void Gens(JsonObject st, params long[] idGid)
+        internal static void Gens(JsonObject st, params long[] idGid)
         {
             List<object> gens = (List<object>)st["generals"];
             for (int i = 0; i < idGid.Length; i += 2)

@@ -86,6 +86,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheGeneralsSortByHpFilterByCountryAndAHeadOpensItsGeneral()
+        {
+            using (GameSession s = City("sorter", st => { st["items"] = new JsonObject { { "genExpPk", 1 } }; GeneralTests.Gens(st, 3, 1003, 4, 1019); }))
+            {
+                OpenGenerals(s);
+                string grid = "Generals/ListViewPanel/Grid";
+                s.Click("Generals/bottom/choose_Popup");
+                s.Click("choose_Popup/Drop-down List/生命力");
+                s.Until(() => Rows(s, grid, "name_label").Count == 4 && Rows(s, grid, "name_label")[0].Find("name_label").GetComponent<UILabel>().text.Contains("小乔"), "小乔 (450 hp) first");
+                Assert.Contains("周仓", Rows(s, grid, "name_label")[3].Find("name_label").GetComponent<UILabel>().text);
+                Assert.Equal("生命力", Player.instance()[Defines.PlayerPrefType.General_Sort_Key]);
+                s.Click("Generals/bottom/country_filter");
+                s.Click("country_filter/Drop-down List/群");
+                s.Until(() => Rows(s, grid, "name_label").Count == 1, "the one general of 群");
+                Assert.Equal("武将数: 1 / 50", s.Text("Generals/bottom/wujiang_label"));
+                // an owned general's head opens his details, at his level
+                ClickIn(Rows(s, grid, "name_label")[0], "GeneralHead");
+                s.Until(() => s.Shows("GeneralDetailPanel(Clone)/Container/List_Panel/soloBorder/name"), "the details");
+                Assert.Contains("裴元绍", s.Text("List_Panel/soloBorder/name"));
+                Assert.False(s.Shows("ItemIntroduction(Clone)"));
+            }
+        }
+
+        [Fact]
         public void TheFamousGeneralCatalogueListsEveryGeneralByPower()
         {
             using (GameSession s = City("story", st => st["items"] = new JsonObject { { "genExpPk", 1 } }))
