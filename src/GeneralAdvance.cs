@@ -349,21 +349,6 @@ public class GeneralAdvance : PopupView
 
     void RequestNextInfo()
     {
-        // Old material icons are destroyed before the request so a second call, such as from
-        // OnPlayerChange, doesn't add duplicate rows. Destroy runs at the end of the frame, so
-        // removing them while iterating is allowed.
-        if (needGrid.transform.childCount > 0)
-        {
-            foreach (Transform item in needGrid.transform)
-            {
-                Destroy(item.gameObject);
-            }
-        }
-
-        // cailiao is cleared together with the grid; Add below throws on a repeated key, so both
-        // must start empty on every refresh.
-        cailiao.Clear();
-
         NetworkManager.request("player.generalHandler.info", new SimpleJson.JsonObject
         {
             {"gid", model.id}
@@ -371,6 +356,20 @@ public class GeneralAdvance : PopupView
         {
             if (obj.isOk() && this != null)
             {
+                // Old material icons are destroyed when the answer comes, so a second call in flight,
+                // such as from OnPlayerChange, doesn't add duplicate rows. Destroy runs at the end of
+                // the frame, so removing them while iterating is allowed.
+                if (needGrid.transform.childCount > 0)
+                {
+                    foreach (Transform item in needGrid.transform)
+                    {
+                        Destroy(item.gameObject);
+                    }
+                }
+
+                // cailiao is cleared together with the grid; Add below throws on a repeated key, so both
+                // must start empty on every refresh.
+                cailiao.Clear();
 
                 var obj2 = obj.getData();
                 var obj3 = new GeneralModel(obj2);

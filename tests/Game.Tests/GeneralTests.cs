@@ -100,6 +100,10 @@ namespace Game.Tests
                 s.Until(() => Num(Gen(s, 1), "evo") == 1, "the new rank");
                 Assert.Equal(15L, Num(s.State, "greenSoulCount"));
                 Assert.Equal(4000L, Num(s.State, "gold"));
+                // the panel shows the next rank's needs once, however many refreshes the changes asked for
+                s.Until(() => s.Text("back/Container/levelTo/num") == "40", "the rank after");
+                Scene.RunFor(1);
+                Assert.Equal(2, Object.FindObjectOfType<GeneralAdvance>().transform.Find("Container/bottom/needObj/Panel/Grid").childCount);
             }
         }
 
