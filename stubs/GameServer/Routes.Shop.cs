@@ -9,7 +9,7 @@
 // weibo [types rewarded], mshop {at, list}, sign {days, last}, dayMoney {day, got:[idx]}, items,
 // growBought, prizeGot [level/fund prize ids taken], mails [{id, title, content, add_time, prize, state}],
 // gemUsed (gems spent, counted by the server on every action), usedGot [idx], tenlist {cnt, score}, lotteryNum {day, number},
-// giftCodes [codes redeemed].
+// giftCodes [codes redeemed], bindState and acc17G (the 17G partner account: the bind and its gift).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +59,9 @@ namespace GameServer
             { "player.msgHandler.lottery", Lottery },
             { "player.msgHandler.lotteryNum", LotteryNum },
             { "player.playerHandler.doGift", DoGift },
+            { "player.playerHandler.bind17GAccount", Bind17GAccount },
+            { "player.playerHandler.sync17g", Sync17G },
+            { "player.playerHandler.fetch17GPrize", Fetch17GPrize },
         };
 
         static JsonObject catalog;
@@ -729,6 +732,7 @@ namespace GameServer
    { ""money"": 2000, ""prize"": [{ ""key"": ""gem"", ""cnt"": 300 }] } ],
  ""timeEnlist"": { ""gid"": 1022, ""cost"": 288, ""sure"": 10, ""score"": 10, ""prize_pic"": ""png/9995_1.png"",
    ""note"": ""活动期间招募可获得积分，积分排名前三可获得吕布"", ""prize_note"": ""积分第一名：吕布 x1"" },
+ ""prize17G"": [{ ""key"": ""gem"", ""cnt"": 288 }],
  ""giftCodes"": [
    { ""code"": ""TAOYUAN"", ""name"": ""桃园结义礼包"", ""prize"": [{ ""key"": ""gem"", ""cnt"": 100 }, { ""key"": ""gold"", ""cnt"": 10000 }] },
    { ""code"": ""WUHUN8"", ""name"": ""武魂礼包"", ""prize"": [{ ""key"": ""wuhunS"", ""cnt"": 8 }] } ],
@@ -915,6 +919,41 @@ namespace GameServer
             if (!c.State.TryGetValue("lotteryNum", out v) || !(v is JsonObject) || N((JsonObject)v, "day") != Today(c))
                 c.State["lotteryNum"] = v = new JsonObject { { "day", Today(c) }, { "number", 100000 + c.Server.Next(900000) } };
             return new JsonObject { { "number", N((JsonObject)v, "number") } };
+        }
+
+        // ---- the 17G partner account: bindState 100/199/200 not bound (200 binds through the SDK), 111 bound with the gift
+        // taken (download), 101/201/211 bound with a gift to fetch, 0 done ----
+
+        /// <summary>player.playerHandler.bind17GAccount {acc, pwd}: registers the 17G account and binds it; 100 had its gift (111),
+        /// 199 and 200 have it to fetch (211).</summary>
+        static object Bind17GAccount(Ctx c, JsonObject body)
+        {
+            string acc = S(body, "acc").Trim();
+            if (c["bindState"] != 100 && c["bindState"] != 199 && c["bindState"] != 200) throw new Refused("已绑定17G账号");
+            if (acc == "" || S(body, "pwd") == "") throw new Refused("请输入账号和密码");
+            if (c.Server.Accounts.Any(a => a != c.Account && S(a.State, "acc17G") == acc)) throw new Refused("该账号已被注册");
+            c.State["acc17G"] = acc;
+            c["bindState"] = c["bindState"] == 100 ? 111 : 211;
+            return null;
+        }
+
+        /// <summary>player.playerHandler.sync17g: after the SDK bound the signed-in account (state 200), its gift waits (211).</summary>
+        static object Sync17G(Ctx c, JsonObject body)
+        {
+            if (c["bindState"] != 200) throw new Refused("没有待同步的17G账号");
+            c.State["acc17G"] = c.Account.Name;
+            c["bindState"] = 211;
+            return null;
+        }
+
+        /// <summary>player.playerHandler.fetch17GPrize: the bound account's gift (prize17G); 101 goes on to 111, 201 to 211, 211 to 0.</summary>
+        static object Fetch17GPrize(Ctx c, JsonObject body)
+        {
+            long state = c["bindState"];
+            if (state != 101 && state != 201 && state != 211) throw new Refused("没有可领取的17G礼包");
+            GivePrizes(c, (List<object>)Catalog2["prize17G"]);
+            c["bindState"] = state == 101 ? 111 : state == 201 ? 211 : 0;
+            return Server.Copy(Catalog2["prize17G"]);
         }
     }
 }

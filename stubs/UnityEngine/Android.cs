@@ -34,8 +34,9 @@ namespace UnityEngine
 	}
 
 	/// The SDK activity: InitSdk, SdkLogin (with the account the player was started with), SdkPay
-	/// (always unpaid unless a test's own call sets paid), SdkLogout, SkdExit (the SDK's exit box, taken as
-	/// confirmed: the app closes), GetAppConfig, getServiceId.
+	/// (always unpaid unless a test's own call sets paid), SdkLogout, BindAccount (binds that account to the
+	/// partner platform: code 1), SkdExit (the SDK's exit box, taken as confirmed: the app closes), GetAppConfig,
+	/// getServiceId.
 	public class SdkActivity : AndroidJavaObject
 	{
 		public static readonly SdkActivity current = new SdkActivity();
@@ -52,6 +53,7 @@ namespace UnityEngine
 			case "SdkLogin": Send("OnSdkLoginDone", account); break;
 			case "SdkLogout": Send("OnSdkLogoutDone", string.Empty); break;
 			case "SdkPay": Send("OnSdkPayDone", paid ? "true" : "false"); break;
+			case "BindAccount": Send("OnSdkBindAccountDone", "{\"code\":1}"); break;
 			case "SkdExit": EngineHost.NextFrame(Application.Quit); break;
 			}
 		}

@@ -224,6 +224,52 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RegisteringA17GAccountBindsItAndItsGiftIsFetchedOnce()
+        {
+            using (GameSession s = City("bind17", st => st["bindState"] = 199))
+            {
+                s.Click("cityUIPanel(Clone)/buttons/4Btn17G");
+                Assert.Equal("注册并绑定17G账号", s.Text("17LibaoPanel(Clone)/Container/btn/Label"));
+                s.Tap("17LibaoPanel(Clone)/Container/btn");
+                s.Until(() => s.Shows("17Zhuce(Clone)/Container/lbMain/Input"), "the form");
+                UnityPlayer.Scene.Type("17Zhuce(Clone)/Container/lbMain/Input", "liubei17");
+                UnityPlayer.Scene.Type("17Zhuce(Clone)/Container/lbPassword/Input", "abc123");
+                UnityPlayer.Scene.Type("17Zhuce(Clone)/Container/lbPassword2/Input", "abc124");
+                s.Tap("17Zhuce(Clone)/Container/btn");
+                Assert.Equal("两次输入密码不一致!", s.Text("17Zhuce(Clone)/Container/False4/Label"));
+                UnityPlayer.Scene.Type("17Zhuce(Clone)/Container/lbPassword2/Input", "abc123");
+                s.Server.Edit("other", st => st["acc17G"] = "liubei17");
+                s.Click("17Zhuce(Clone)/Container/btn");
+                s.Until(() => s.Shows("17Zhuce(Clone)/Container/False4/Label") && s.Text("17Zhuce(Clone)/Container/False4/Label") == "该账号已被注册", "the refusal");
+                UnityPlayer.Scene.Type("17Zhuce(Clone)/Container/lbMain/Input", "liubei18");
+                s.Click("17Zhuce(Clone)/Container/btn");
+                s.Until(() => s.Shows("17Bangding(Clone)/Container/btn/Label") && s.Text("17Bangding(Clone)/Container/btn/Label") == "确 定", "the bind done");
+                Assert.Equal(211L, s.State["bindState"]);
+                Assert.Equal("liubei18", s.State["acc17G"]);
+                Press(s, "17Bangding(Clone)/Container/btn");
+                s.Until(() => !s.Shows("17Bangding(Clone)/Container/btn"), "the panel closed");
+                s.Click("cityUIPanel(Clone)/buttons/4Btn17G");
+                s.Until(() => s.Shows("17Bangding(Clone)/Container/btn/Label") && s.Text("17Bangding(Clone)/Container/btn/Label") == "领取奖励", "the gift");
+                Press(s, "17Bangding(Clone)/Container/btn");
+                s.Until(() => s.State["gem"].Equals(488L) && s.State["bindState"].Equals(0L), "the gift fetched");
+                s.Until(() => !s.Shows("cityUIPanel(Clone)/buttons/4Btn17G"), "the 17G button gone");
+            }
+        }
+
+        [Fact]
+        public void TheSdkBindsTheSignedInAccountTo17G()
+        {
+            using (GameSession s = City("sdk17", st => st["bindState"] = 200))
+            {
+                s.Click("cityUIPanel(Clone)/buttons/4Btn17G");
+                s.Tap("17LibaoPanel(Clone)/Container/btn");
+                s.Until(() => s.Shows("17Bangding(Clone)/Container/Sprite/Label"), "the bind done");
+                s.Until(() => s.State["bindState"].Equals(211L), "the bind synced");
+                Assert.Equal("sdk17", s.State["acc17G"]);
+            }
+        }
+
+        [Fact]
         public void UpgradingTheMainCityFromItsMenuStartsTheUpgrade()
         {
             using (GameSession s = City("upgrader"))
