@@ -66,7 +66,8 @@ public static class NGUITools
 		return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
 	}
 
-	// Nearest T on go or its parents, or null when none has one (nothing grows).
+	// Nearest T on go or its parents. When none has one, go is asked itself for an engine or NGUI part (a placeholder
+	// grows it: a button's collider); a game script is found only where it is (no copy of a panel grows under its item).
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
 		if (go == null) return null;
@@ -75,7 +76,7 @@ public static class NGUITools
 			T comp = GetExisting<T>(t.gameObject);
 			if (comp != null) return comp;
 		}
-		return null;
+		return typeof(T).Assembly == typeof(NGUITools).Assembly || typeof(T).Assembly == typeof(GameObject).Assembly ? go.GetComponent<T>() : null;
 	}
 
 	public static T FindInParents<T>(Transform trans) where T : Component
