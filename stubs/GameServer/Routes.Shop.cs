@@ -9,7 +9,7 @@
 // weibo [types rewarded], mshop {at, list}, sign {days, last}, dayMoney {day, got:[idx]}, items,
 // growBought, prizeGot [level/fund prize ids taken], mails [{id, title, content, add_time, prize, state}],
 // gemUsed (gems spent, counted by the server on every action), usedGot [idx], tenlist {cnt, score}, lotteryNum {day, number},
-// giftCodes [codes redeemed].
+// giftCodes [codes redeemed], bindState and acc17G (the 17G partner account: the bind and its gift).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,6 +59,9 @@ namespace GameServer
             { "player.msgHandler.lottery", Lottery },
             { "player.msgHandler.lotteryNum", LotteryNum },
             { "player.playerHandler.doGift", DoGift },
+            { "player.playerHandler.bind17GAccount", Bind17GAccount },
+            { "player.playerHandler.sync17g", Sync17G },
+            { "player.playerHandler.fetch17GPrize", Fetch17GPrize },
         };
 
         static JsonObject catalog;
@@ -85,9 +88,9 @@ namespace GameServer
     ""vip_get"": [{ ""key"": ""gold"", ""cnt"": 20000 }, { ""key"": ""wuhunS"", ""cnt"": 5 }] }
  ],
  ""products"": [
-  { ""id"": ""gem60"", ""gem_cnt"": 60, ""price"": 6, ""pic"": ""1"" },
-  { ""id"": ""gem300"", ""gem_cnt"": 300, ""free_cnt"": 30, ""price"": 30, ""pic"": ""2"" },
-  { ""id"": ""gem980"", ""gem_cnt"": 980, ""free_cnt"": 120, ""can_multi"": 1, ""price"": 98, ""pic"": ""3"" }
+  { ""id"": ""gem60"", ""gem_cnt"": 60, ""price"": 6, ""pic"": ""png/9994_1.png"" },
+  { ""id"": ""gem300"", ""gem_cnt"": 300, ""free_cnt"": 30, ""price"": 30, ""pic"": ""png/9994_2.png"" },
+  { ""id"": ""gem980"", ""gem_cnt"": 980, ""free_cnt"": 120, ""can_multi"": 1, ""price"": 98, ""pic"": ""png/9994_3.png"" }
  ],
  ""vip"": [
   { ""gem"": 0, ""note"": ""VIP0：每日可领取签到奖励"", ""prize"": [] },
@@ -128,6 +131,11 @@ namespace GameServer
   ""eqStoneS"": { ""name"": ""高级强化石"", ""note"": ""装备强化所需的强化石"" },
   ""couponPk"": { ""name"": ""礼券"", ""note"": ""可在精彩活动中兑换奖励"" },
   ""rfShop"": { ""name"": ""刷新令"", ""note"": ""前往神秘商店，免费刷新一次"" },
+  ""genSpRPk"": { ""name"": ""蓝将碎片宝箱"", ""note"": ""使用后获得蓝色武将碎片"", ""prize"": [{ ""key"": ""genSp"", ""gid"": 1020, ""name"": ""马超"", ""cnt"": 5 }] },
+  ""genSpSPk"": { ""name"": ""紫将碎片宝箱"", ""note"": ""使用后获得紫色武将碎片"", ""prize"": [{ ""key"": ""genSp"", ""gid"": 1022, ""name"": ""吕布"", ""cnt"": 5 }] },
+  ""lanBoxPk"": { ""name"": ""蓝色宝箱"", ""note"": ""发红包获得的宝箱"", ""prize"": [{ ""key"": ""wuhunR"", ""cnt"": 10 }, { ""key"": ""gold"", ""cnt"": 10000 }] },
+  ""ziBoxPk"": { ""name"": ""紫色宝箱"", ""note"": ""发大量红包获得的宝箱"", ""prize"": [{ ""key"": ""wuhunS"", ""cnt"": 10 }, { ""key"": ""gem"", ""cnt"": 50 }] },
+  ""chgName"": { ""name"": ""改名卡"", ""note"": ""可以修改玩家昵称"" },
   ""vip1Pk"": { ""name"": ""VIP1礼包"", ""note"": ""打开获得VIP1礼包内容"", ""vip"": 1 }
  },
  ""coupon"": {
@@ -203,7 +211,7 @@ namespace GameServer
                     gens.Add(g);
                     general = GeneralJson(c, g);
                 }
-                else AddPrize(c, new JsonObject { { "key", S(p, "key") }, { "cnt", N(p, "cnt") * times } });
+                else AddPrize(c, new JsonObject { { "key", S(p, "key") + (S(p, "key") == "genSp" ? S(p, "gid") : "") }, { "cnt", N(p, "cnt") * times } });
             }
             return general;
         }
@@ -530,15 +538,15 @@ namespace GameServer
             return list;
         }
 
-        /// <summary>player.itemHandler.use {item_id, cnt}: opens cnt packs: a resource pack adds its amount each; a VIP pack
-        /// gives its level's gift (answered as the drop list). Other items are not used from the bag.</summary>
+        /// <summary>player.itemHandler.use {item_id, cnt}: opens cnt packs: a resource pack adds its amount each; a box gives its
+        /// prize, a VIP pack its level's gift (answered as the drop list). Other items are not used from the bag.</summary>
         static object ItemUse(Ctx c, JsonObject body)
         {
             string key = S(body, "item_id");
             long cnt = N(body, "cnt", 1);
             object d;
             JsonObject def = ((JsonObject)Catalog["items"]).TryGetValue(key, out d) ? (JsonObject)d : null;
-            if (def == null || (!def.ContainsKey("gives") && !def.ContainsKey("vip"))) throw new Refused("该物品不能使用");
+            if (def == null || (!def.ContainsKey("gives") && !def.ContainsKey("vip") && !def.ContainsKey("prize"))) throw new Refused("该物品不能使用");
             if (cnt < 1 || Items(c, key) < cnt) throw new Refused("物品数量不足");
             AddPrize(c, new JsonObject { { "key", key }, { "cnt", -cnt } });
             if (def.ContainsKey("gives"))
@@ -546,10 +554,10 @@ namespace GameServer
                 AddPrize(c, new JsonObject { { "key", S(def, "gives") }, { "cnt", N(def, "add") * cnt } });
                 return null;
             }
-            List<object> prize = (List<object>)((JsonObject)Cat("vip")[(int)N(def, "vip")])["prize"];
+            List<object> prize = (List<object>)(def.ContainsKey("prize") ? def["prize"] : ((JsonObject)Cat("vip")[(int)N(def, "vip")])["prize"]);
             GivePrizes(c, prize, cnt);
             JsonArray drops = new JsonArray();
-            foreach (JsonObject p in prize) drops.Add(new JsonObject { { "key", S(p, "key") }, { "cnt", N(p, "cnt") * cnt } });
+            foreach (JsonObject p in prize) { JsonObject drop = (JsonObject)Server.Copy(p); drop["cnt"] = N(p, "cnt") * cnt; drops.Add(drop); }
             return drops;
         }
     
@@ -724,6 +732,7 @@ namespace GameServer
    { ""money"": 2000, ""prize"": [{ ""key"": ""gem"", ""cnt"": 300 }] } ],
  ""timeEnlist"": { ""gid"": 1022, ""cost"": 288, ""sure"": 10, ""score"": 10, ""prize_pic"": ""png/9995_1.png"",
    ""note"": ""活动期间招募可获得积分，积分排名前三可获得吕布"", ""prize_note"": ""积分第一名：吕布 x1"" },
+ ""prize17G"": [{ ""key"": ""gem"", ""cnt"": 288 }],
  ""giftCodes"": [
    { ""code"": ""TAOYUAN"", ""name"": ""桃园结义礼包"", ""prize"": [{ ""key"": ""gem"", ""cnt"": 100 }, { ""key"": ""gold"", ""cnt"": 10000 }] },
    { ""code"": ""WUHUN8"", ""name"": ""武魂礼包"", ""prize"": [{ ""key"": ""wuhunS"", ""cnt"": 8 }] } ],
@@ -911,6 +920,41 @@ namespace GameServer
             if (!c.State.TryGetValue("lotteryNum", out v) || !(v is JsonObject) || N((JsonObject)v, "day") != Today(c))
                 c.State["lotteryNum"] = v = new JsonObject { { "day", Today(c) }, { "number", 100000 + c.Server.Next(900000) } };
             return new JsonObject { { "number", N((JsonObject)v, "number") } };
+        }
+
+        // ---- the 17G partner account: bindState 100/199/200 not bound (200 binds through the SDK), 111 bound with the gift
+        // taken (download), 101/201/211 bound with a gift to fetch, 0 done ----
+
+        /// <summary>player.playerHandler.bind17GAccount {acc, pwd}: registers the 17G account and binds it; 100 had its gift (111),
+        /// 199 and 200 have it to fetch (211).</summary>
+        static object Bind17GAccount(Ctx c, JsonObject body)
+        {
+            string acc = S(body, "acc").Trim();
+            if (c["bindState"] != 100 && c["bindState"] != 199 && c["bindState"] != 200) throw new Refused("已绑定17G账号");
+            if (acc == "" || S(body, "pwd") == "") throw new Refused("请输入账号和密码");
+            if (c.Server.Accounts.Any(a => a != c.Account && S(a.State, "acc17G") == acc)) throw new Refused("该账号已被注册");
+            c.State["acc17G"] = acc;
+            c["bindState"] = c["bindState"] == 100 ? 111 : 211;
+            return null;
+        }
+
+        /// <summary>player.playerHandler.sync17g: after the SDK bound the signed-in account (state 200), its gift waits (211).</summary>
+        static object Sync17G(Ctx c, JsonObject body)
+        {
+            if (c["bindState"] != 200) throw new Refused("没有待同步的17G账号");
+            c.State["acc17G"] = c.Account.Name;
+            c["bindState"] = 211;
+            return null;
+        }
+
+        /// <summary>player.playerHandler.fetch17GPrize: the bound account's gift (prize17G); 101 goes on to 111, 201 to 211, 211 to 0.</summary>
+        static object Fetch17GPrize(Ctx c, JsonObject body)
+        {
+            long state = c["bindState"];
+            if (state != 101 && state != 201 && state != 211) throw new Refused("没有可领取的17G礼包");
+            GivePrizes(c, (List<object>)Catalog2["prize17G"]);
+            c["bindState"] = state == 101 ? 111 : state == 201 ? 211 : 0;
+            return Server.Copy(Catalog2["prize17G"]);
         }
     }
 }

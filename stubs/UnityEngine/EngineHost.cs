@@ -304,7 +304,7 @@ namespace UnityEngine
                         bool isGo = ft == typeof(GameObject);
                         if (!isGo && !(ft == typeof(Transform) || CanGrow(ft))) continue;
                         if (!isGo && filling.Any(s => ft.IsAssignableFrom(s) || s.IsAssignableFrom(ft))) continue;
-                        if ((f.GetValue(c) as Object) != null || c.m_Destroyed || SetByCode(type, f)) continue;
+                        if ((f.GetValue(c) as Object) != null || c.m_Destroyed || SetByCode(f)) continue;
                         Transform child = c.m_GameObject.m_Transform.Find(f.Name);
                         if ((object)child == null) continue;
                         f.SetValue(c, isGo ? (object)child.m_GameObject : child.m_GameObject.GetComponent(ft));
@@ -313,37 +313,34 @@ namespace UnityEngine
             finally { filling.Remove(type); }
         }
 
-        // a field that the code stores into in a method (constructors aside) -- in the component's own class, or, for a
-        // field holding a View, in any class (a panel handing itself to its detail view) -- is the code's to set (a
-        // runtime object), not a reference that the prefab holds
-        static readonly Dictionary<object, HashSet<int>> storedFields = new Dictionary<object, HashSet<int>>();
-        static bool SetByCode(Type type, FieldInfo f)
+        // a field that the code stores into in a method (constructors aside) -- in any class of the assembly that declares
+        // it (a panel handing itself to its detail view, a battle giving its transcript the controller) -- or a field holding
+        // a View of a type that the code hands around so (a screen of its own, never a part of another's prefab) is the
+        // code's to set (a runtime object), not a reference that the prefab holds
+        static readonly Dictionary<Assembly, Dictionary<int, FieldInfo>> storedFields = new Dictionary<Assembly, Dictionary<int, FieldInfo>>();
+        static bool SetByCode(FieldInfo f)
         {
             bool view = false;
             for (Type t = f.FieldType.BaseType; t != null; t = t.BaseType) view |= t.Name == "View";
-            return (view && Stored(type.Assembly).Contains(f.MetadataToken)) || Stored(type).Contains(f.MetadataToken);
+            Dictionary<int, FieldInfo> stored = Stored(f.DeclaringType.Assembly);
+            return stored.ContainsKey(f.MetadataToken) || (view && stored.Values.Any(s => s.FieldType == f.FieldType));
         }
 
-        // the fields that the methods of a class (with its bases and nested classes), or of a whole assembly, store into
-        static HashSet<int> Stored(object scope)
+        // the fields that the methods of an assembly store into, by token
+        static Dictionary<int, FieldInfo> Stored(Assembly scope)
         {
-            HashSet<int> stored;
+            Dictionary<int, FieldInfo> stored;
             if (storedFields.TryGetValue(scope, out stored)) return stored;
-            storedFields[scope] = stored = new HashSet<int>();
-            List<Type> types = new List<Type>();
-            if (scope is Assembly) types.AddRange(((Assembly)scope).GetTypes());
-            else
-            {
-                for (Type t = (Type)scope; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) types.Add(t);
-                for (int i = 0; i < types.Count; i++) types.AddRange(types[i].GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic));
-            }
-            foreach (Type nt in types)
+            storedFields[scope] = stored = new Dictionary<int, FieldInfo>();
+            foreach (Type nt in scope.GetTypes())
                 foreach (MethodInfo m in nt.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     byte[] il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
                     if (il == null) continue;
                     for (int i = 0; i + 4 < il.Length; i++)  // stfld <field token>
-                        if (il[i] == 0x7D && il[i + 4] == 0x04) stored.Add(BitConverter.ToInt32(il, i + 1));
+                        if (il[i] == 0x7D && il[i + 4] == 0x04)
+                            try { stored[BitConverter.ToInt32(il, i + 1)] = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); }
+                            catch (ArgumentException) { }  // bytes that only look like one
                 }
             return stored;
         }

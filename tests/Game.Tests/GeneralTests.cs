@@ -19,7 +19,7 @@ namespace Game.Tests
         }
 
         /// Adds general records (id, seed gid) to the roster.
-        static void Gens(JsonObject st, params long[] idGid)
+        internal static void Gens(JsonObject st, params long[] idGid)
         {
             List<object> gens = (List<object>)st["generals"];
             for (int i = 0; i < idGid.Length; i += 2)
@@ -44,6 +44,7 @@ namespace Game.Tests
                 Assert.Equal("1 / 20", s.Text("teamView(Clone)/info/level"));
                 Assert.Equal("坚守", s.Text("info/skill/name"));
                 s.Until(() => s.Shows("team/m2/border"), "the second face");
+                Assert.Empty(Object.FindObjectsOfType<TeamPanel>());  // the equipment slots are no team popups
                 Assert.False(s.Shows("team/m3/border"));
                 s.Click("team/m2");
                 s.Until(() => s.Text("FrontPanel/info/name") == "[5be100]周仓[-]", "the second member");
@@ -99,6 +100,10 @@ namespace Game.Tests
                 s.Until(() => Num(Gen(s, 1), "evo") == 1, "the new rank");
                 Assert.Equal(15L, Num(s.State, "greenSoulCount"));
                 Assert.Equal(4000L, Num(s.State, "gold"));
+                // the panel shows the next rank's needs once, however many refreshes the changes asked for
+                s.Until(() => s.Text("back/Container/levelTo/num") == "40", "the rank after");
+                Scene.RunFor(1);
+                Assert.Equal(2, Object.FindObjectOfType<GeneralAdvance>().transform.Find("Container/bottom/needObj/Panel/Grid").childCount);
             }
         }
 

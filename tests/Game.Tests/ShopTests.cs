@@ -96,6 +96,8 @@ namespace Game.Tests
                 s.EnterCity();
                 s.Click("TopUserInfo/gem");
                 s.Until(() => s.Shows("vipContainer/vipLevel/Value"), "the recharge tab");
+                // each product's picture loads in place of its loading mark
+                s.Until(() => !Row("item_cost(Clone)", "back/cost/money", "98 元").transform.Find("back/loading").gameObject.activeSelf, "the picture");
                 UICamera.Click(Row("item_cost(Clone)", "back/cost/money", "6 元").transform.Find("back/btn").gameObject);
                 s.Until(() => s.Shows("MessageBox(Clone)/Text"), "the alert");
                 Assert.Equal("支付失败，请重试！", s.Text("MessageBox(Clone)/Text"));
@@ -158,6 +160,9 @@ namespace Game.Tests
                 OpenSignIn(s);
                 s.Click("DayPrizeView(Clone)/Container/back_title/SpecialBtn");
                 s.Until(() => s.Shows("SpecialView/Grid/2/chongzhiBtn"), "the top-up tiers");
+                // one button a row, by its state: the tier not yet paid offers a top-up, not a claim
+                Assert.False(s.Shows("SpecialView/Grid/2/btnGet"));
+                Assert.False(s.Shows("SpecialView/Grid/1/chongzhiBtn"));
                 s.Click("SpecialView/Grid/1/btnGet");
                 s.Until(() => Player.instance().gem == 30, "the tier's gems");
                 Assert.Equal(15000, Convert.ToInt64(s.State["gold"]));
