@@ -1,7 +1,7 @@
 // Stand-in of the Unity player: the start. It builds the scene root that the game's first scene
 // holds ("GameApplication" with its components and a child UI camera), runs the engine stand-in's
 // frames about 30 times a second, prints the screen and takes typed commands on standard input:
-//   screen | click PATH | type PATH TEXT | wait SECONDS | quit
+//   screen | click PATH | type PATH TEXT | drag PATH PATH | key Escape|Return | wait SECONDS | quit
 // Animation clips are missing art: the methods that their clips' events call are sent at the
 // events' times into a blank clip that plays when such a component starts on a placeholder object
 // (or when its Animator's bool turns true).
