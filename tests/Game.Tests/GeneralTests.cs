@@ -54,13 +54,17 @@ namespace Game.Tests
         [Fact]
         public void PuttingAGeneralInAnEmptySlotSavesTheTeam()
         {
-            using (GameSession s = City("team2", st => Gens(st, 3, 1019)))
+            using (GameSession s = City("team2", st => Gens(st, 3, 1003, 4, 1019)))
             {
                 s.Click("BottomBar/buttons/8");
                 s.Click("team/m3");
-                s.Click("item_changewujianglist(Clone)/up_button");
+                // the list opens sorted by 战斗力, as its popup says: 小乔 before 裴元绍, whose id comes first
+                s.Until(() => Rows(s, "changewujiang_Panel(Clone)/Container/ContentPanel/Grid").Select(r => r.Find("name_label").GetComponent<UILabel>().text)
+                    .SequenceEqual(new[] { "[186f09]小乔[-]", "[186f09]裴元绍[-]" }), "the list sorted");
+                Assert.Equal("战斗力", s.Text("liebiaoBottom/choose_Popup/Label"));
+                s.Click("item_changewujianglist(Clone)/up_button#1");
                 s.Until(() => ((List<object>)s.State["team"]).Count == 3, "the saved team");
-                Assert.Equal(3L, Num((JsonObject)((List<object>)s.State["team"])[2], "id"));
+                Assert.Equal(4L, Num((JsonObject)((List<object>)s.State["team"])[2], "id"));
                 s.Until(() => s.Shows("team/m3/border") && s.Text("FrontPanel/info/name") == "[5be100]小乔[-]", "the new member shown");
             }
         }
@@ -119,7 +123,7 @@ namespace Game.Tests
                 s.Click("zhaomu_tk(Clone)/Container/Container/zm1");
                 s.Until(() => ((List<object>)s.State["generals"]).Count == 3, "the free recruit");
                 Assert.Equal(500L, Num(s.State, "gem"));
-                s.Until(() => s.Shows("GetWuJiangOne(Clone)") || s.Shows("GeneralEnlist/Container/title/back/Sprite/btnAgain"), "the recruit shown");
+                s.Until(() => s.Shows("GetWuJiangOne(Clone)/GeneralEnlist/Container/labelPanel/soloBorder/name"), "the recruit's card");
                 s.Until(() => Shop_Jiuguan.instance.info_loaded && s.Text("team3/Sprite/Label") != "免费招募", "the free draw used");
                 s.Click("jiuguan/Grid/team3");
                 s.Click("zhaomu_tk(Clone)/Container/Container/zm1");

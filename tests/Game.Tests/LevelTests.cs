@@ -2,6 +2,7 @@
 // exp), and the game reacts: new plots and the unlock notices in the city, the map of a new level, the top bar and
 // the profile, the level-5 and level-15 tips of the action queue. And the seed's slips: the sawmill mission's wood,
 // the chapter mission, the historic events' unlock tour; and the helper girl's tips on the main screen.
+using System.Collections.Generic;
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
@@ -13,9 +14,9 @@ namespace Game.Tests
     public class LevelTests
     {
         /// In the city at that level and exp, with the home at level 2: the main mission "升级主城" done.
-        static GameSession City(string account, int level, int exp)
+        static GameSession City(string account, int level, int exp, System.Action<JsonObject> setUp = null)
         {
-            return CityTests.City(account, st => { st["level"] = level; st["exp"] = exp; st["mission"] = 2; CityTests.BuildAt(st, 1, 1, 2, 0, 0); });
+            return CityTests.City(account, st => { st["level"] = level; st["exp"] = exp; st["mission"] = 2; CityTests.BuildAt(st, 1, 1, 2, 0, 0); if (setUp != null) setUp(st); });
         }
 
         /// Claims the mission's prize and closes the mission box once the next mission shows.
@@ -74,20 +75,47 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void LevelFiveQueuesTheGuidedTipToRecruit()
+        /// Taps what the guide's cursor rests on: the button itself where the guide leaves its tap to it, and the cursor's border.
+        static void TapGuided(GameSession s, string path, bool press = true)
         {
-            using (GameSession s = City("climber", 4, 900))
+            s.Until(() => { GuideCursor c = Object.FindObjectOfType<GuideCursor>();
+                return c != null && !c.isMoving && s.Shows(path) && c.GetComponent<TweenTransform>().to == UnityPlayer.Scene.Find(path).transform; }, "the cursor on " + path);
+            if (press) s.Click(path);
+            s.Click("GuiderPanel(Clone)/cursor/border");
+        }
+
+        static string Dialog(GameSession s)
+        {
+            return s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") ? s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") : "";
+        }
+
+        [Fact]
+        public void LevelFiveTipRecruitsAGeneralFreeAndPutsHimInTheTeam()
+        {
+            // the team holds no general of the free draw's pool, so the recruit may join it
+            using (GameSession s = City("climber", 4, 900, st => { List<object> g = (List<object>)st["generals"]; ((JsonObject)g[0])["gid"] = 1020; ((JsonObject)g[1])["gid"] = 1021; }))
             {
                 ClaimTheMission(s);
                 s.Until(() => s.Shows("UnlockPanel(Clone)/Container/styleCommon/Label"), "the unlock box");
                 Assert.Equal(5L, s.State["level"]);
                 Assert.Equal("武将上阵数量增加", s.Text("UnlockPanel(Clone)/Container/styleCommon/Label"));
                 s.Click("UnlockPanel(Clone)/Container/btn");
-                s.Until(() => s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"), "the guide girl's tip");
-                Assert.StartsWith("恭喜主公，国力上升至5级", s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text"));
+                s.Until(() => Dialog(s).StartsWith("恭喜主公，国力上升至5级"), "the guide girl's tip");
                 s.Click("GuiderPanel(Clone)/fullScreenWidget");
-                s.Until(() => GameApplication.instance.CurrentCtrlId == ControllerId.Shop, "the tavern");
+                s.Until(() => Shop_Jiuguan.instance != null && Shop_Jiuguan.instance.info_loaded, "the tavern");
+                TapGuided(s, "jiuguan/Grid/team1");
+                TapGuided(s, "zhaomu_tk(Clone)/Container/Container/normalBtn");
+                s.Until(() => ((List<object>)s.State["generals"]).Count == 3, "the free recruit");
+                // the card flips, then the cursor points at its close
+                TapGuided(s, "GetWuJiangOne(Clone)/GeneralEnlist/Container/title/back/Sprite/btnClose");
+                s.Until(() => Dialog(s) == "恭喜主公喜得良将，快去让他上阵吧。", "the line on the new general");
+                s.Click("GuiderPanel(Clone)/fullScreenWidget");
+                // the queued step: the team button and the free slot, which the guide opens itself, then the recruit's button
+                TapGuided(s, "BottomBar/buttons/8", false);
+                TapGuided(s, "team/m3", false);
+                TapGuided(s, "item_changewujianglist(Clone)/up_button");
+                s.Until(() => Dialog(s) == "主公，您现在可以同时使用三个武将了。", "the closing line");
+                Assert.Equal(3, ((List<object>)s.State["team"]).Count);
             }
         }
 
