@@ -102,7 +102,7 @@ public class RankStart : PopupView {
 			DropItem item = DropItem.Create(prizeGrid.gameObject, m, Vector2.zero, Vector2.zero);
 		});
 		prizeGrid.repositionNow = true;
-		EventDelegate.Add(Find<UIButton>("Container/btnFight").onClick, ClickHandler);
+		EventDelegate.Add(Find<UIButton>("Container/btnPrize").onClick, ClickHandler);
 	}
 	
 	public void ClickHandler() {

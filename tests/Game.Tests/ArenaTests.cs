@@ -77,7 +77,7 @@ namespace Game.Tests
                 s.Click("ConfirmBox(Clone)/Button_close");
                 s.Tap("RankMap(Clone)/Container/map/Texture/7");
                 Assert.Equal("[0070cf]袁绍[-]", s.Text("RankStart(Clone)/Container/name"));
-                s.Tap("RankStart(Clone)/Container/btnFight");
+                s.Tap("RankStart(Clone)/Container/btnPrize");
                 s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
                 Assert.Equal(98L, s.State["food"]);
                 s.Tap("FightUIPanel/auto");
@@ -87,6 +87,49 @@ namespace Game.Tests
                 JsonObject row = (JsonObject)((JsonArray)s.Server.SharedState()["chats"])[0];
                 Assert.Equal(new object[] { 3L, 31L, "刘备攻下了袁绍的城池" }, new[] { row["type"], row["flag"], row["content"] });
             }
+        }
+
+        [Fact]
+        public void TheFirstVisitGuideLeadsToTheFirstCitysBattleAndItsClosingLines()
+        {
+            using (GameSession s = Veteran("pvpguide", Strong))
+            {
+                s.OpenSecondBar("0");
+                s.Tap("RankIndex(Clone)/Container/not_open/btnGo");
+                s.Click("ConfirmBox(Clone)/Button_close");
+                // a tap goes on past each line; while the guide's blocker is up, only its pointer (once moved) takes a tap
+                GuideLine(s, "主公，我们来到了");
+                s.Until(() => GuideText(s).StartsWith("征战天下"), "the first city's line");
+                Scene.RunFor(1f);
+                s.Click("GuiderPanel(Clone)/cursor/border");
+                // the guide opens the city it pointed at
+                Assert.Equal("[0070cf]董卓[-]", s.Text("RankStart(Clone)/Container/name"));
+                GuideLine(s, "这是斥候侦查回来的消息");
+                GuideLine(s, "主公，只要战胜此人");
+                Scene.RunFor(1f);
+                s.Click("GuiderPanel(Clone)/cursor/border");
+                // the pointer gone, the button it pointed at starts the battle
+                s.Tap("RankStart(Clone)/Container/btnPrize");
+                s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
+                s.Tap("FightUIPanel/auto");
+                s.Tap("Transcript_PVP/winBox/btn");
+                s.Tap("BattleLottery(Clone)/winBox/cards/Grid/card1");
+                GuideLine(s, "恭喜主公获得了胜利并占领了敌方的城市");
+                GuideLine(s, "主公，乘现在士气高涨");
+                Assert.True(((JsonObject)((JsonObject)s.State["battle"])["arena"]).ContainsKey("20001"));
+            }
+        }
+
+        static string GuideText(GameSession s)
+        {
+            return s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") ? s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") : "";
+        }
+
+        /// The guide's line shows; a tap goes on past it.
+        static void GuideLine(GameSession s, string start)
+        {
+            s.Until(() => GuideText(s).StartsWith(start), "the line " + start, 60);
+            s.Click("GuiderPanel(Clone)/fullScreenWidget");
         }
 
         /// Wins the attack on 袁绍's city (the lottery drawn); the arena's map opens after it.
