@@ -22,7 +22,7 @@ public class ActionGuidePvpFight : ActionGuide
 
 			yield return ShowDialog("征战天下必须要有一处根据地，我们先[ff0000]攻下此城[-]吧。",false);
 			
-			yield return guider.MoveCursorAndWaitClick(item.transform, default(Vector2), true);
+			yield return guider.MoveCursorAndWaitClick(item.transform);
 			yield return new WaitForSeconds(0.5f);
 			
 			RankStart rs = app.FindView<RankStart>();

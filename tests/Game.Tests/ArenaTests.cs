@@ -97,19 +97,18 @@ namespace Game.Tests
                 s.OpenSecondBar("0");
                 s.Tap("RankIndex(Clone)/Container/not_open/btnGo");
                 s.Click("ConfirmBox(Clone)/Button_close");
-                // a tap goes on past each line; while the guide's blocker is up, only its pointer (once moved) takes a tap
+                // a tap goes on past each line; the city and the button that the pointer marks are tapped, then the pointer
                 GuideLine(s, "主公，我们来到了");
                 s.Until(() => GuideText(s).StartsWith("征战天下"), "the first city's line");
                 Scene.RunFor(1f);
+                s.Click("RankMap(Clone)/Container/map/Texture/3");
                 s.Click("GuiderPanel(Clone)/cursor/border");
-                // the guide opens the city it pointed at
                 Assert.Equal("[0070cf]董卓[-]", s.Text("RankStart(Clone)/Container/name"));
                 GuideLine(s, "这是斥候侦查回来的消息");
                 GuideLine(s, "主公，只要战胜此人");
                 Scene.RunFor(1f);
-                s.Click("GuiderPanel(Clone)/cursor/border");
-                // the pointer gone, the button it pointed at starts the battle
                 s.Tap("RankStart(Clone)/Container/btnPrize");
+                s.Click("GuiderPanel(Clone)/cursor/border");
                 s.Until(() => !s.Shows("BattleStart(Clone)/bottom_txt/Label1") && s.Shows("FightUIPanel/auto"), "the battle", 10);
                 s.Tap("FightUIPanel/auto");
                 s.Tap("Transcript_PVP/winBox/btn");
