@@ -198,7 +198,7 @@ namespace GameServer
             c["gold"] += gold;
             c["exp"] += exp;
             RaiseLevel(c);
-            foreach (JsonObject t in c.List("team")) { JsonObject g = FindGeneral(c, N(t, "id")); g["exp"] = N(g, "exp") + exp; }
+            foreach (JsonObject t in c.List("team")) AddExp(c, FindGeneral(c, N(t, "id")), exp);
             return new[] { gold, exp };
         }
 

@@ -48,7 +48,7 @@ namespace GameServer
 
         // ---- rules ----
 
-        const long ExpPerPill = 100, MaxEvo = 4, SpNeeded = 10;
+        const long ExpPerPill = 80, MaxEvo = 4, SpNeeded = 10;  // a pill's exp as its description in Defines says
         const long FreeNCd = 600, FreeNPerDay = 5, FreeRCd = 86400, FreeSCd = 172800;
         const long CostR = 288, CostR10 = 2500, CostS = 288, CostS10 = 2500, SureS = 10;  // as Defines.EnlistCost shows them
 
@@ -165,13 +165,19 @@ namespace GameServer
             if (N(g, "level", 1) >= max) throw new Refused("武将已达到最高等级");
             if (Item(c, "genExpPk") < cnt) throw new Refused("经验丹不足");
             AddItem(c, "genExpPk", -cnt);
-            long exp = Math.Min(N(g, "exp") + cnt * ExpPerPill, LevelExp(c, max));
+            AddExp(c, g, cnt * ExpPerPill);
+            return new JsonObject { { "ginfo", GeneralJson(c, g) } };
+        }
+
+        /// <summary>A general's exp (pills, battles), up to its max level's: the level follows it.</summary>
+        static void AddExp(Ctx c, JsonObject g, long add)
+        {
+            long max = MaxLevelOf(c, g), exp = Math.Min(N(g, "exp") + add, LevelExp(c, max));
             long level = N(g, "level", 1);
             while (level < max && exp >= LevelExp(c, level + 1)) level++;
             g["exp"] = exp;
             g["level"] = level;
             UpdatePower(c);
-            return new JsonObject { { "ginfo", GeneralJson(c, g) } };
         }
 
         /// <summary>player.generalHandler.advance {gid}: raises the rank for its gold and souls. Answers {ginfo, upgrade:1}.</summary>
@@ -237,10 +243,13 @@ namespace GameServer
             return null;
         }
 
+        /// <summary>A piece's key: the prefix, then the general's or equipment's id (genSp1019, not the box genSpRPk).</summary>
+        static bool IsPiece(string key, string prefix) { long id; return key.StartsWith(prefix) && long.TryParse(key.Substring(prefix.Length), out id); }
+
         static IEnumerable<KeyValuePair<string, long>> Pieces(Ctx c, string prefix)
         {
             foreach (var kv in Bag(c).ToList())
-                if (kv.Key.StartsWith(prefix) && Convert.ToInt64(kv.Value) > 0)
+                if (IsPiece(kv.Key, prefix) && Convert.ToInt64(kv.Value) > 0)
                     yield return new KeyValuePair<string, long>(kv.Key, Convert.ToInt64(kv.Value));
         }
 

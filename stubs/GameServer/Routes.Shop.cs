@@ -516,7 +516,7 @@ namespace GameServer
     
         // ---- the bag's items ----
 
-        /// <summary>player.itemHandler.list: the items held (state items {key: count}), with their names, notes and pack amounts.</summary>
+        /// <summary>player.itemHandler.list: the items held (state items {key: count}) but pieces (the generals' and equipment's listSp list them), with their names, notes and pack amounts.</summary>
         static object ItemList(Ctx c, JsonObject body)
         {
             JsonArray list = new JsonArray();
@@ -525,7 +525,7 @@ namespace GameServer
             JsonObject defs = (JsonObject)Catalog["items"];
             foreach (var kv in (JsonObject)items)
             {
-                if (Convert.ToInt64(kv.Value) <= 0) continue;
+                if (Convert.ToInt64(kv.Value) <= 0 || IsPiece(kv.Key, "genSp") || IsPiece(kv.Key, "eqSp")) continue;
                 object d;
                 JsonObject def = defs.TryGetValue(kv.Key, out d) ? (JsonObject)d : new JsonObject { { "name", kv.Key } };
                 JsonObject row = new JsonObject { { "item_id", kv.Key }, { "cnt", Convert.ToInt64(kv.Value) }, { "name", S(def, "name") }, { "type", 0 } };

@@ -74,14 +74,14 @@ namespace Game.Tests
                 s.Click("info/btnQh");
                 s.Until(() => s.Text("back/ExpPk/num") == "12", "the pills");
                 s.Click("oneBtn");
-                s.Until(() => s.Text("back/level/num") == "2", "level 2");
+                s.Until(() => s.Text("back/level/num") == "5", "level 5");
                 Assert.Equal("11", s.Text("back/ExpPk/num"));
                 s.Until(() => s.Shows("TenBtn") && Scene.Find("TenBtn").GetComponent<UIButton>().isEnabled, "the buttons back");
                 s.Click("TenBtn");
                 s.Until(() => s.Text("back/ExpPk/num") == "1", "ten pills fed");
                 JsonObject g = Gen(s, 1);
-                Assert.Equal(1100L, Num(g, "exp"));
-                Assert.Equal(7L, Num(g, "level"));
+                Assert.Equal(880L, Num(g, "exp"));
+                Assert.Equal(15L, Num(g, "level"));
                 Assert.Equal(1L, Num((JsonObject)s.State["items"], "genExpPk"));
             }
         }

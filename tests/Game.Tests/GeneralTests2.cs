@@ -44,9 +44,10 @@ namespace Game.Tests
         [Fact]
         public void MergingGeneralPiecesMakesTheGeneral()
         {
-            using (GameSession s = City("gensp", st => st["items"] = new JsonObject { { "genExpPk", 1 }, { "genSp1019", 25 }, { "genSp1003", 4 } }))
+            using (GameSession s = City("gensp", st => st["items"] = new JsonObject { { "genExpPk", 1 }, { "genSp1019", 25 }, { "genSp1003", 4 }, { "genSpRPk", 1 } }))
             {
                 OpenGenerals(s);
+                Assert.Equal(new[] { "经验丹", "蓝将碎片宝箱" }, Rows(s, "propPanel/Grid", "ItemName").Select(r => r.Find("ItemName").GetComponent<UILabel>().text).OrderBy(n => n));  // the pieces are not in the bag
                 s.Click("title/btnPieceTab");
                 string grid = "Pieces/ListViewPanel/Grid";
                 s.Until(() => Rows(s, grid, "name_label").Count == 2, "the two pieces");

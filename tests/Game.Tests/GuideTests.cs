@@ -120,15 +120,18 @@ namespace Game.Tests
                 s.Click("NicknameInputer(Clone)/btnOk");
                 // four more guided battles, the equipment, two buildings built in the city, the first general chosen and put in the team
                 int built = ((System.Collections.Generic.List<object>)s.State["builds"]).Count(b => Convert.ToInt64(((JsonObject)b)["kind"]) != 0);
+                TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) >= 700, "the guide's last battle", 600);
+                Assert.Equal(5L, Convert.ToInt64(((JsonObject)((System.Collections.Generic.List<object>)s.State["generals"])[0])["level"]));  // the battles' 110 exp
                 TapUntil(s, () => Convert.ToInt32(s.State["guideStep"]) >= 1000, "the guide's end", 600);
                 Assert.Equal(built + 2, ((System.Collections.Generic.List<object>)s.State["builds"]).Count(b => Convert.ToInt64(((JsonObject)b)["kind"]) != 0));
                 JsonObject chosen = (JsonObject)(s.State["generals"] as System.Collections.Generic.List<object>).First(g => Convert.ToInt64(((JsonObject)g)["gid"]) == 1019);
                 Assert.Contains(s.State["team"] as System.Collections.Generic.List<object>, t => Convert.ToInt64(((JsonObject)t)["id"]) == Convert.ToInt64(chosen["id"]));
-                // chapter one's prize held ten exp pills; the guide's one-click upgrade fed one (100 exp) to the first general,
-                // on top of the battles' exp that the second has too
+                // chapter one's prize held ten exp pills; the guide's one-click upgrade fed one (80 exp) to the first general,
+                // on top of the battles' exp that the second has too, and raised him to level 7 as the guide's line says
                 Assert.Equal(9L, ((JsonObject)s.State["items"])["genExpPk"]);
                 System.Collections.Generic.List<object> gens = (System.Collections.Generic.List<object>)s.State["generals"];
-                Assert.Equal(Convert.ToInt64(((JsonObject)gens[1])["exp"]) + 100, Convert.ToInt64(((JsonObject)gens[0])["exp"]));
+                Assert.Equal(Convert.ToInt64(((JsonObject)gens[1])["exp"]) + 80, Convert.ToInt64(((JsonObject)gens[0])["exp"]));
+                Assert.Equal(7L, Convert.ToInt64(((JsonObject)gens[0])["level"]));
             }
         }
 
