@@ -423,11 +423,15 @@ namespace GameServer
         {
             JsonArray list = new JsonArray(), exch = new JsonArray();
             JsonObject taken = Progress(c, "arena");
-            foreach (JsonObject r in Rivals(c))
+            List<JsonObject> rivals = Rivals(c);
+            // the first city, once taken, is the player's own: the base that the arena's first-visit guide has him take
+            if (rivals.Count > 0 && taken.ContainsKey(N(rivals[0], "pid").ToString()))
+                rivals[0] = new JsonObject { { "pid", c.Account.Pid }, { "name", S(c.State, "name") }, { "level", c["level"] }, { "gold", c["gold"] / 10 }, { "stock", c["wood"] / 10 }, { "idx", N(rivals[0], "idx") } };
+            foreach (JsonObject r in rivals)
             {
                 JsonArray team = RivalTeam(c, r);
                 JsonObject lead = (JsonObject)team[0];
-                bool mine = taken.ContainsKey(N(r, "pid").ToString());
+                bool mine = N(r, "pid") == c.Account.Pid || taken.ContainsKey(N(r, "pid").ToString());
                 list.Add(new JsonObject {
                     { "pid", N(r, "pid") }, { "name", S(r, "name") }, { "level", N(r, "level") }, { "power", team.Cast<JsonObject>().Sum(g => N(g, "attack") + N(g, "hp") + N(g, "known")) },
                     { "gpic", S(lead, "pic") }, { "kind", S(lead, "kind") }, { "evo", 0 }, { "grow", N(lead, "grow") }, { "serId", "1" },

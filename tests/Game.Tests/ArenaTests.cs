@@ -115,7 +115,10 @@ namespace Game.Tests
                 s.Tap("BattleLottery(Clone)/winBox/cards/Grid/card1");
                 GuideLine(s, "恭喜主公获得了胜利并占领了敌方的城市");
                 GuideLine(s, "主公，乘现在士气高涨");
-                Assert.True(((JsonObject)((JsonObject)s.State["battle"])["arena"]).ContainsKey("20001"));
+                // the city taken is the player's base: the map shows it as his own, and the guide is not queued again
+                Assert.Equal("刘备", s.Text("RankMap(Clone)/Container/map/Texture/3/Container/tip3/name"));
+                Scene.RunFor(2f);
+                Assert.Equal("", GuideText(s));
             }
         }
 
