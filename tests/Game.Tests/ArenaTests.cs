@@ -99,7 +99,7 @@ namespace Game.Tests
                 s.Click("ConfirmBox(Clone)/Button_close");
                 // a tap goes on past each line; the city and the button that the pointer marks are tapped, then the pointer
                 GuideLine(s, "主公，我们来到了");
-                s.Until(() => GuideText(s).StartsWith("征战天下"), "the first city's line");
+                s.Until(() => LevelTests.Dialog(s).StartsWith("征战天下"), "the first city's line");
                 Scene.RunFor(1f);
                 s.Click("RankMap(Clone)/Container/map/Texture/3");
                 s.Click("GuiderPanel(Clone)/cursor/border");
@@ -118,19 +118,14 @@ namespace Game.Tests
                 // the city taken is the player's base: the map shows it as his own, and the guide is not queued again
                 Assert.Equal("刘备", s.Text("RankMap(Clone)/Container/map/Texture/3/Container/tip3/name"));
                 Scene.RunFor(2f);
-                Assert.Equal("", GuideText(s));
+                Assert.Equal("", LevelTests.Dialog(s));
             }
-        }
-
-        static string GuideText(GameSession s)
-        {
-            return s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") ? s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") : "";
         }
 
         /// The guide's line shows; a tap goes on past it.
         static void GuideLine(GameSession s, string start)
         {
-            s.Until(() => GuideText(s).StartsWith(start), "the line " + start, 60);
+            s.Until(() => LevelTests.Dialog(s).StartsWith(start), "the line " + start, 60);
             s.Click("GuiderPanel(Clone)/fullScreenWidget");
         }
 

@@ -84,7 +84,8 @@ namespace Game.Tests
             s.Click("GuiderPanel(Clone)/cursor/border");
         }
 
-        static string Dialog(GameSession s)
+        /// The guide girl's line on screen (empty while none shows).
+        internal static string Dialog(GameSession s)
         {
             return s.Shows("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") ? s.Text("GuiderPanel(Clone)/StoryDialog(Clone)/dialogBg/text") : "";
         }
