@@ -25,6 +25,16 @@ namespace Game.Tests
             s.Server.Edit(account, st => { st["guideStep"] = 1000; st["name"] = name; st["level"] = level; });
         }
 
+        /// 关羽's clan 桃园 (50) and 张飞's 燕山 (51); answers lb's pid.
+        static long TwoClans(GameSession s)
+        {
+            Other(s, "gy", "关羽");
+            Other(s, "zf", "张飞");
+            AddClan(s, 50, "桃园", "gy");
+            AddClan(s, 51, "燕山", "zf");
+            return Pid(s, "lb");
+        }
+
         /// A clan in the server's shared state, led by leader, with the other members; ids from 50 up.
         static void AddClan(GameSession s, long id, string name, string leader, params string[] members)
         {
@@ -54,10 +64,7 @@ namespace Game.Tests
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                Other(s, "gy", "关羽");
-                Other(s, "zf", "张飞");
-                AddClan(s, 50, "桃园", "gy");
-                AddClan(s, 51, "燕山", "zf");
+                TwoClans(s);
                 s.OpenSecondBar("2");
                 s.Until(() => Object.FindObjectsOfType<ClanListItem>().Length == 2 && Scene.Find("ClanList(Clone)/searchBtn").GetComponents<UIButton>()[0].onClick.Count > 0, "the clan list");
                 Type(s, "ClanList(Clone)/Input", "桃");
@@ -200,11 +207,7 @@ namespace Game.Tests
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                Other(s, "gy", "关羽");
-                Other(s, "zf", "张飞");
-                AddClan(s, 50, "桃园", "gy");
-                AddClan(s, 51, "燕山", "zf");
-                long lb = Pid(s, "lb");
+                long lb = TwoClans(s);
                 s.Server.EditShared(sh =>
                 {
                     ((JsonObject)((JsonArray)sh["clans"])[0])["invites"] = new JsonArray { new JsonObject { { "id", 8 }, { "pid", lb } } };
@@ -337,11 +340,7 @@ namespace Game.Tests
         {
             using (GameSession s = new GameSession("lb", PastGuide))
             {
-                Other(s, "gy", "关羽");
-                Other(s, "zf", "张飞");
-                AddClan(s, 50, "桃园", "gy");
-                AddClan(s, 51, "燕山", "zf");
-                long lb = Pid(s, "lb");
+                long lb = TwoClans(s);
                 s.Server.EditShared(sh => ((JsonObject)((JsonArray)sh["clans"])[1])["invites"] = new JsonArray { new JsonObject { { "id", 9 }, { "pid", lb } } });
                 s.Server.Edit("lb", st => st["unread"] = new JsonObject { { "clan_invite", 1 } });
                 s.EnterCity();
