@@ -172,6 +172,8 @@ public class ActionQueueManager : MonoBehaviour
     {
         // Waiting one frame lets the destroyed guide go away and lets callers finish queueing.
         yield return null;
+        if (!enabled || mCurrentAction != null)
+            yield break;
         if(actions.Count==0)
         {
             this.enabled = false;
