@@ -435,7 +435,7 @@ public class ActivityPanel : View
             }
             children.ForEach(child => NGUITools.Destroy(child));
 
-            foreach (JsonObject fb in tmpNode.story)
+            foreach (JsonObject fb in tmpNode.story ?? new JsonArray())
             {
                 var go = NGUITools.AddChild(grid.gameObject, itemPrefab);
                 go.GetComponent<wzMissionItem>().info = fb;
