@@ -96,6 +96,7 @@ public class ArmyTitle : MonoBehaviour
             Transform container = transform.FindChild("Container");
             container.FindChild("bg").GetComponent<UISprite>().spriteName = bgSprite;
             container.FindChild("blood").GetComponent<UISprite>().color = bloodColor;
+            setName(name);
         }
     }
 
