@@ -225,7 +225,7 @@ public class BattleAI : MonoBehaviour
                         {
                             // The guard duty holds while the target stays within 2 units of the
                             // camp (squared distance 4).
-                            if (((Vector2)(army.targetObject.pos - info2.guardBuilding.pos)).sqrMagnitude > 4f)
+                            if (((Vector2)(army.targetObject.pos - info2.guardBuilding.pos)).sqrMagnitude <= 4f)
                             {
                                 continue;
                             }
