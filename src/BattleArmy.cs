@@ -335,7 +335,7 @@ public class BattleArmy : BattleObject
         m_side = side;
         m_armyName = generalModel.name;
         m_armyEffect = ArmyEffect.Army_Effect_Normal;
-        var skill = generalModel.skill.cfg;
+        var skill = generalModel.skill != null ? generalModel.skill.cfg : null;
         if (skill != null)
         {
             m_battleSkill = new BattleSkill(skill);
@@ -831,7 +831,7 @@ public class BattleArmy : BattleObject
 
         if (existBuff != null)
         {
-            if (Mathf.Abs(existBuff.value) < Mathf.Abs(buff.value))
+            if (Mathf.Abs(existBuff.value) > Mathf.Abs(buff.value))
             {
                 return;
             }
