@@ -60,9 +60,8 @@ public class BattleFightEnemy
         }
         if (data.ContainsKey("exp"))
         {
-            // exp is parsed as a 16-bit value, so server values beyond the short range throw
-            // during conversion.
-            exp = Convert.ToInt16(data["exp"]);
+            // exp is parsed as a 32-bit value to match the int field.
+            exp = Convert.ToInt32(data["exp"]);
         }
         if (data.ContainsKey("money"))
         {
