@@ -650,6 +650,7 @@ public class BattleMain : MonoBehaviour
 		
 		GeneralTextureManager.getTexture(gen, type, tex => 
 		{
+			isDone = true;
 			if (this == null || tex == null)
 			{
 				return ;
@@ -1990,7 +1991,7 @@ public class BattleMain : MonoBehaviour
 		
 		GameObject enemyGeneralsDebut = NGUITools.AddChild (panelTop5.gameObject, enemyGeneralsDebutPrefab);
 
-		var mainTexture = getTexture (army.generalModel, "up");
+		var mainTexture = army.generalModel != null ? getTexture (army.generalModel, "up") : getTexture (army.imageId, "up");
 
 		enemyGeneralsDebut.transform.FindChild ("faceContainer/face").GetComponent<UITexture> ().mainTexture = mainTexture;
 
