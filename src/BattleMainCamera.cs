@@ -116,9 +116,8 @@ public class BattleMainCamera : MonoBehaviour
         // view.
         if (Input.touchCount <= 1)
         {
-            // These are quaternion components, not Euler angles, even though they are later
-            // converted from degrees.
-            Vector3 q = new Vector3(transform.rotation.x, transform.rotation.y, transform.rotation.z);
+            // These are Euler angles in degrees, later converted to radians.
+            Vector3 q = transform.eulerAngles;
             float diffXTmp = screenX * Mathf.Cos(q.y * Mathf.PI / 180) + screenY * Mathf.Sin(q.y * Mathf.PI / 180);
             float diffZTmp = (-screenX) * Mathf.Sin(q.y * Mathf.PI / 180) + screenY * Mathf.Cos(q.y * Mathf.PI / 180);
 
@@ -342,6 +341,7 @@ public class BattleMainCamera : MonoBehaviour
     {
         // A time of zero or less jumps straight to the position and skips the UpdateCenterFieldPos
         // callback.
+        m_pos = moveToPos;
         if (time <= 0)
         {
             gameObject.transform.position = moveToPos;
