@@ -628,11 +628,9 @@ public class BattleSkillController : MonoBehaviour
             }
         }
 
-        // Colliders were only needed so the range trigger could see the targets; they are turned
-        // off again before Execute runs. This call also runs on the All path, where the list is
-        // empty.
-        disableEnemyCollider();
-
+        // Colliders were only needed so the range trigger could see the targets; Execute turns
+        // them off again after one physics step. This also runs on the All path, where the list
+        // is empty.
         mMainCameraLastPostion = Camera.main.transform.position;
         mMainCameraLastRotation = Camera.main.transform.rotation;
 
@@ -696,6 +694,11 @@ public class BattleSkillController : MonoBehaviour
         if (needToWait)
         {
             yield return new WaitForFixedUpdate();//wait for formula ok. so fast..
+        }
+
+        if (isAI)
+        {
+            disableEnemyCollider();
         }
 
         if (mTargets.Count > 0) 
