@@ -45,13 +45,13 @@ public class BloodBar : MonoBehaviour {
 			float duration = newBlood[1];
 			twp.to = val;
 			twp.ResetToBeginning();
-			// Direction is picked by comparing the tween's from value with the target.
+			// The tween always plays forward so it ends on the target; the comparison only picks the log line.
 			if(twp.from < val ){
 				Debug.LogError("playForward");
 				twp.PlayForward();
 			} else {
-				twp.PlayReverse();
-				Debug.LogError("PlayReverse");
+				twp.PlayForward();
+				Debug.LogError("PlayForward lower");
 			}
 
 		}
