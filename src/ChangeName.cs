@@ -120,7 +120,7 @@ public class ChangeName : View
         }, (PomeloResponse resp) =>
         {
             // Guards against the callback arriving after the view has been closed.
-            if (this.gameObject == null) 
+            if (this == null)
                 return;
             if (resp.isOk())
             {
@@ -190,7 +190,7 @@ public class ChangeName : View
         NetworkManager.instance.Request("player.playerHandler.randName", (PomeloResponse resp) =>
         {
             isGettingName = false;
-            if (this.gameObject == null) return;
+            if (this == null) return;
             btnDice.isEnabled = true;
             if (resp.isOk())
             {
