@@ -38,8 +38,7 @@ public class ClanFightPlayerItem : ClanFightPlayerItem<ClanFightPlayerModel>
         }
         var req = NetworkManager.instance.Request("player.cwarHandler.cwStart", new JsonObject() { { "clan_id", Player.instance().clan_id }, { "tpid", model.tpid } }, delegate(PomeloResponse resp)
         {
-            // Only the two handled errors return early; any other failure still falls through to
-            // StartBattle with that response's data.
+            // Any failed response returns early; the two known errors show a message first.
             if(!resp.IsOk)
             {
                 if (resp.getErr() == "Reach the max")
@@ -52,6 +51,7 @@ public class ClanFightPlayerItem : ClanFightPlayerItem<ClanFightPlayerModel>
                     MessageBox.alert(resp.getErr());
                     return;
                 }
+                return;
             }
 
             GameApplication.instance.StartBattle(Defines.BattleType.Battle_Type_Clan, resp.getData());
