@@ -98,9 +98,9 @@ public class ClanModel : Model {
     {
         get
         {
-            // True whenever there are free slots, so it is false when the clan is full. For
-            // example, limit 30 with 30 members gives false; 29 members gives true.
-            return member_limit > member_count;
+            // True when there are no free slots. For
+            // example, limit 30 with 30 members gives true; 29 members gives false.
+            return member_count >= member_limit;
         }
     }
    
