@@ -62,6 +62,7 @@ public class ClanNoteChange : View
 
                 // Disabled while the request runs to stop duplicate submits, and enabled again on
                 // either reply.
+                InputNote = input.value;
                 OkBtn.GetComponent<UIButton>().isEnabled = false;
                 NetworkManager.request("player.clanHandler.edit", new SimpleJson.JsonObject { 
             
