@@ -20,7 +20,7 @@ public class ClanXDShare : PopupView {
     private void Start()
     {
         base.Start();
-        shareList = Util.Find<BrotherGeneralShareList>(cacheTran, "Container/S\u0008croll View");
+        shareList = Util.Find<BrotherGeneralShareList>(cacheTran, "Container/Scroll View");
         StartCoroutine(LoadContent());
     }
 
@@ -141,7 +141,10 @@ public class ClanXDShare : PopupView {
             MessageBox.alert(resp.getErr(), 1);
             yield break;
         }
-        // Unlike doRecycle, the row model is not changed here after a successful share.
+        // As in doRecycle, the row model is updated locally and the row redrawn after a successful share.
+        model.shared = true;
+        model.sharedGeneral = this.general;
+        item.UpdateContent();
         MessageBox.alert("share success", 0.5f);
     }
     
