@@ -37,11 +37,12 @@ public class CouponExchangeItem : ListItem<CouponExchange>
         else
         {
             GameItemIntroduction introduction = null;
-            Defines.item_desc.TryGetValue(model.prize.type, out introduction);
+            if (model.prize != null)
+                Defines.item_desc.TryGetValue(model.prize.type, out introduction);
             // When the item type has no description, the label falls back to the currency name.
             lbPrize.text = string.Format("获得{0}:", introduction != null ? introduction.name : "元宝");
             lbPrize.SetDimensions(130, 86);
-            lbNum.text = string.Format("{0}", model.prize.num);
+            lbNum.text = model.prize != null ? string.Format("{0}", model.prize.num) : string.Empty;
         }
 
         StartCoroutine(updatePic());
@@ -62,7 +63,11 @@ public class CouponExchangeItem : ListItem<CouponExchange>
         else
         {
             DropItemModel prize = model.prize;
-            if (prize.type == GameItemType.Gem)
+            if (prize == null)
+            {
+                icon = string.Empty;
+            }
+            else if (prize.type == GameItemType.Gem)
             {
                 icon = "icon_shop_yu_05";
             }
