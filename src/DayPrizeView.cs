@@ -180,7 +180,7 @@ public class DayPrizeView : PopupView
 		
 		this.resourceItemPrefab = Resources.Load("prefab2/common/dayPrizeResourceItem") as GameObject;
 		this.SpeItem = Resources.Load("prefab2/common/daySpecialItem") as GameObject;
-		scrollViewTran = transform.FindChild("Container/back_title/S\u0008croll View");
+		scrollViewTran = transform.FindChild("Container/back_title/Scroll View");
 		grid = scrollViewTran.FindChild("Grid").GetComponent<UIGrid>();
 		grid.onReposition += OnGridReposition;
 		SpecialView = transform.FindChild("Container/back_title/SpecialView");
