@@ -390,7 +390,7 @@ public class FbPanel : View {
 		FbMissionItem missionItem2 = s2.GetComponent<FbMissionItem>();
 		// s1 and s2 are swapped in the signature, so the result is the first argument's id minus
 		// the second's. For ids 3 and 5 it gives -2, an ascending order.
-		return missionItem1.info.id - missionItem2.info.id;
+		return missionItem2.info.id - missionItem1.info.id;
 	}
 
 	public static bool OpenFbreward = false;
@@ -621,7 +621,10 @@ public class FbPanel : View {
 		}
 		PomeloResponse resp = req.response ; 
 		
-		// The reply is parsed without checking isOk.
+		// The reply is parsed only when isOk; otherwise nothing is cached.
+		if( !resp.isOk() ) {
+			yield break ; 
+		}
 		SimpleJson.JsonObject data = resp.getData<SimpleJson.JsonObject>() ; 
 		FbNodeDetail detail = new FbNodeDetail(data) ; 
 		if( fbInfo.ContainsKey(fbId) ) {
