@@ -70,8 +70,8 @@ public class FightEnd : View{
 				numIndex.text = result["idx"].ToString();
 				clanTab.SetActive(true);
 				Find("back/title").gameObject.SetActive(true);
-				// claninfo is set only when "info" is present. Without it, ShowInfo reads a
-				// claninfo that was never assigned.
+				// claninfo is set only when "info" is present. Without it, ShowInfo treats the
+				// result as empty.
 				if(result.ContainsKey("info")){
 					List<object> info = (List<object>)result["info"];
 					claninfo = new ClanFightInfoModel.ClanInfo(info);
@@ -83,7 +83,7 @@ public class FightEnd : View{
 	
 	void ShowInfo(){
 		// An empty result hides all three rank rows and binds no search buttons.
-		if (claninfo.empty) {		
+		if (claninfo == null || claninfo.empty) {		
 			Find("back/clan/1").gameObject.SetActive(false);
 			Find("back/clan/2").gameObject.SetActive(false);
 			Find("back/clan/3").gameObject.SetActive(false);
