@@ -711,7 +711,7 @@ public class GeneralAdvance : PopupView
 
         // A new request is only made when the materials are now enough and the change did not come
         // from this popup's own advance.
-        if (bState && bSoulAdvance)
+        if (bState && bSoulAdvance && model.rate != GeneralRate.SR2)
         {
             RequestNextInfo();
             btn.GetComponent<UIButton>().normalSprite = "btn_05";
