@@ -124,7 +124,8 @@ public class GeneralDetailCardScript : MonoBehaviour {
         }
 
         // One-shot callback on the first tween, so it fires once per toggle instead of piling up.
-        EventDelegate.Add(tps[0].onFinished, OnTweenFinished, true);
+        if (tps.Length > 0)
+            EventDelegate.Add(tps[0].onFinished, OnTweenFinished, true);
 
         isToggled = !isToggled;
     }
