@@ -1158,7 +1158,7 @@ public class GeneralModel :  BaseGeneralModel{
     private int computeLevelProperty(int pLevel, int baseVal, int maxVal, int evoVal=0) {
         //满级属性 - 第一级武将属性 + 每提升一级的成长值
         float stepVal = (maxVal - baseVal) * 1f / (_maxLevel - 1);
-        float lvVal = baseVal + (pLevel - 1) * stepVal;
+        float lvVal = baseVal + (pLevel - 1) * stepVal + evo * evoVal;
         return Mathf.FloorToInt(lvVal);
     }
 
