@@ -228,6 +228,7 @@ public class GeneralQianghua : PopupView {
 			yield break;
 		}
 		btn.GetComponent<UIButton>().isEnabled=false;
+		tenBtn.GetComponent<UIButton>().isEnabled=false;
 		string route = "player.generalHandler.stronger";
 		SimpleJson.JsonObject message = new SimpleJson.JsonObject();
         message.Add("gid", model.id);
@@ -297,6 +298,7 @@ public class GeneralQianghua : PopupView {
 				progress.PlayForward();
 			}
 			btn.GetComponent<UIButton>().isEnabled = true;
+			tenBtn.GetComponent<UIButton>().isEnabled = true;
 			this.Find<UISprite>("back/rate", this.bottom.transform).spriteName = thisModel.starSpriteName;
 			this.Find<UILabel>("back/power/num", this.bottom.transform).text = thisModel.power.ToString();
 			this.Find<UILabel>("back/level/num", this.bottom.transform).text = thisModel.level.ToString();
@@ -307,6 +309,7 @@ public class GeneralQianghua : PopupView {
 		{
 			MessageBox.alert(cb.getErr(),1f);
 			btn.GetComponent<UIButton>().isEnabled=true;
+			tenBtn.GetComponent<UIButton>().isEnabled=true;
 		}
 	}
     IEnumerator TenAnimator()
@@ -331,6 +334,7 @@ public class GeneralQianghua : PopupView {
 			yield break;
 		}
         this.tenBtn.GetComponent<UIButton>().isEnabled = false;
+        this.btn.GetComponent<UIButton>().isEnabled = false;
         string route = "player.generalHandler.stronger";
         SimpleJson.JsonObject message = new SimpleJson.JsonObject();
         message.Add("gid", model.id);
@@ -407,10 +411,12 @@ public class GeneralQianghua : PopupView {
             // In this path the button turns on only after all bar waits; in the one-pill path it
             // turns on before the stat labels update.
             this.tenBtn.GetComponent<UIButton>().isEnabled = true;
+            this.btn.GetComponent<UIButton>().isEnabled = true;
         } else
         {
             MessageBox.alert(cb.getErr(), 1f);
 			this.tenBtn.GetComponent<UIButton>().isEnabled = true;
+			this.btn.GetComponent<UIButton>().isEnabled = true;
         }
     }
 	
