@@ -113,8 +113,8 @@ public class GuideGirl : MonoBehaviour
     void LoadData()
     {
         var ls = GetListFromLocal();
-        // This appends without clearing, so a reload can show messages that are already in the
-        // list twice.
+        // The saved list holds every pending message, so the live list is replaced by it.
+        msgs.Clear();
         msgs.AddRange(ls);
         UpdateNum();
     }
