@@ -126,12 +126,27 @@ public class HomeManager : HomeMapEventHandler
 		Player player = Player.instance ();
 		// These handlers skip the null check that BuildingCreate and BuildingUpgrade do, so an
 		// event raised while nothing is selected throws.
-		player.onBuildCreate += (Building building) => {
-			mSelectedBuildingController.BuildingCreate();
-		};
-		player.onBuildUpgrade += (Building building) => {
-			mSelectedBuildingController.BuildingUpgrade();
-		};
+		player.onBuildCreate += OnPlayerBuildCreate;
+		player.onBuildUpgrade += OnPlayerBuildUpgrade;
+	}
+
+	private void OnPlayerBuildCreate(Building building)
+	{
+		mSelectedBuildingController.BuildingCreate();
+	}
+
+	private void OnPlayerBuildUpgrade(Building building)
+	{
+		mSelectedBuildingController.BuildingUpgrade();
+	}
+
+	void OnDestroy()
+	{
+		Player player = Player.instance ();
+		if (player != null) {
+			player.onBuildCreate -= OnPlayerBuildCreate;
+			player.onBuildUpgrade -= OnPlayerBuildUpgrade;
+		}
 	}
 
 
