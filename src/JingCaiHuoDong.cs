@@ -322,6 +322,8 @@ public class JingCaiHuoDong:PopupView {
 	void MoveBtnGrid(GameObject s)
 	{
 		// If s is not among the visible tabs, index stays 0 and the strip scrolls to the top.
+		if (!s.activeSelf && trans.Count > 0)
+			s = trans [0];
 		int index = 0;
 		for (int i = 0; i < trans.Count; i++) 
 		{
@@ -748,6 +750,9 @@ public class JingCaiHuoDong:PopupView {
 							// the claim path. Assigning onClick with = keeps a single handler.
 							UIEventListener.Get (Find ("yueBtn", sp3).gameObject).parameter = 1;
 							UIEventListener.Get (Find ("yueBtn", sp3).gameObject).onClick = SendBtnMessage;
+						} else {
+							MessageBox.alert (obj.getErr (), 1.0f);
+							s.GetComponent<UIButton> ().isEnabled = true;
 						}
 					});
 				}
@@ -784,6 +789,9 @@ public class JingCaiHuoDong:PopupView {
 						} else {
 							s.GetComponent<UIButton> ().isEnabled = true;
 						}
+					} else {
+						MessageBox.alert (obj.getErr (), 1.0f);
+						s.GetComponent<UIButton> ().isEnabled = true;
 					}
 				});
 				break;
@@ -1349,6 +1357,9 @@ public class JingCaiHuoDong:PopupView {
 				StartCoroutine ("Brefrush");
 			} else if(Convert.ToInt32(obj.getCode())==2150) {
 				MessageBox.confirm ("[78523a][ab3e3e]您的武将数已达上限[-]\n建议分解品质较差的武将!", ChangeGeneralPanel, "分  解");
+				s.GetComponent<UIButton> ().isEnabled = true;
+			} else {
+				MessageBox.alert (obj.getErr (), 1.0f);
 				s.GetComponent<UIButton> ().isEnabled = true;
 			}
 		});
