@@ -496,6 +496,11 @@ public class ListView<T_MODEL, T_SCRIPT> : View where T_MODEL : Model, new() whe
 
                 yield return StartCoroutine(LoadData());
             }
+            else
+            {
+                HideLoading();
+                ShowEmptyTips();
+            }
             yield break;
         }
 
