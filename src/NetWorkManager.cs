@@ -41,7 +41,7 @@ public class NetworkManager : MonoBehaviour {
 
 	/// <summary>
 	/// sendQueue is shared with the connection thread and is locked on every access from either
-	/// side. doneQueue and notifyQueue are filled from the network thread without a lock.
+	/// side. doneQueue and notifyQueue are filled from the network thread and locked on every Enqueue and Dequeue.
 	/// </summary>
 	Queue<PomeloRequest> sendQueue = new Queue<PomeloRequest>();
     Queue<PomeloRequest> doneQueue = new Queue<PomeloRequest>();
@@ -74,7 +74,10 @@ public class NetworkManager : MonoBehaviour {
         {
             while (doneQueue.Count > 0)
             {
-                mCurrentReqCallbackPending = doneQueue.Dequeue();
+                lock (doneQueue)
+                {
+                    mCurrentReqCallbackPending = doneQueue.Dequeue();
+                }
                 mCurrentCallback = mCurrentReqCallbackPending.callback;
                 if(mCurrentCallback != null)
                     mCurrentCallback.Invoke(mCurrentReqCallbackPending.Response);
@@ -87,7 +90,10 @@ public class NetworkManager : MonoBehaviour {
         JsonObject jsonObj = null;
         while (notifyQueue.Count > 0)
         {
-            jsonObj = notifyQueue.Dequeue();
+            lock (notifyQueue)
+            {
+                jsonObj = notifyQueue.Dequeue();
+            }
             if(onNotify != null)
                 onNotify(jsonObj);
         }
@@ -187,7 +193,7 @@ public class NetworkManager : MonoBehaviour {
         mThread =  new Thread(conn.Connect);
         mThread.IsBackground = true;
         mThread.Start();
-        while (!mThread.IsAlive) ;
+        while (!mThread.IsAlive && (mThread.ThreadState & ThreadState.Stopped) == 0) ;
     }
 
     public PomeloRequest StoryDetail(int storyID, Action<PomeloResponse> cb = null)
@@ -278,7 +284,10 @@ public class NetworkManager : MonoBehaviour {
 
     public void OnNotify(SimpleJson.JsonObject msg)
     {
-        notifyQueue.Enqueue(msg);
+        lock (notifyQueue)
+        {
+            notifyQueue.Enqueue(msg);
+        }
     }
 
     /// <summary>
@@ -293,7 +302,10 @@ public class NetworkManager : MonoBehaviour {
             req.IsDone = true;
         }
 
-        doneQueue.Enqueue(req);
+        lock (doneQueue)
+        {
+            doneQueue.Enqueue(req);
+        }
     }
 
     #endregion
@@ -388,16 +400,18 @@ public class NetworkManager : MonoBehaviour {
                     //如果请求队列是空，等待，直到SendSignal
                     sendEvent.Reset();
                     //发送请求队列中所有的请求，如果分发失败，不移除请求
-                    while (sendQueue.Count > 0)
+                    while (sendQueue.Count > 0 && !shouldStop)
                     {
                         lock (sendQueue)
                         {
                             req = sendQueue.Peek();
                             // A request that fails with a SocketException stays at the head of the
-                            // queue and is retried. Because Count is checked outside the lock, a
-                            // send that keeps failing spins here without sleeping.
+                            // queue and is retried. A failed send ends this pass, so the retry
+                            // waits for the next signal or the one-second timeout.
                             if (req != null && Send(req))
                                 sendQueue.Dequeue();
+                            else
+                                break;
                         }
                     }
                     req = null;
