@@ -163,9 +163,9 @@ public class NetworkResourceLoader : MonoBehaviour
         string url = string.Format(uriFormat, picId);
         GetResource(url, (tex) =>
         {
-            if(EnableLog)
+            if(EnableLog && tex != null)
             Debug.Log("texture size:" + tex.width + "," + tex.height);
-            cb(Util.TextureToSprite(tex));
+            cb(tex != null ? Util.TextureToSprite(tex) : null);
         });
     }
 
