@@ -85,14 +85,14 @@ public class PathFinder
             mOpenTabel.Remove(node);
             mCloseTabel.Add(node);
 
-            // Neighbours are new MapNode objects each time, so FoundNode updates a throwaway copy,
-            // not the node already in the open list.
+            // Neighbours are new MapNode objects each time, so FoundNode is given the node already
+            // in the open list.
             List<MapNode> nodes = SurroundNodes(node);
             for (int i = 0; i < nodes.Count; i++)
             {
                 if (Exists(mOpenTabel, nodes[i]))
                 {
-                    FoundNode(node, nodes[i]);
+                    FoundNode(node, GetNode(mOpenTabel, nodes[i]));
                 }
                 else
                 {
@@ -202,9 +202,8 @@ public class PathFinder
     private int CalcG(MapNode start, MapNode node)
     {
         int v1 = STEP;
-        // G comes from node.Parent, not from start; for a fresh neighbour Parent is null so the
-        // result is always STEP.
-        int v2 = node.Parent != null ? node.Parent.G : 0;
+        // G comes from start, the node being expanded.
+        int v2 = start != null ? start.G : 0;
         return v1 + v2;
     }
 
