@@ -107,8 +107,8 @@ public class ProgressController : MonoBehaviour {
         // The extra second makes the countdown show the full remaining time before the first tick.
         endTime = DateTime.UtcNow.AddSeconds(remainSeconds + 1);
         m_bIsPlus = isPlus;
-        // Each call starts a new coroutine without stopping an earlier one, so repeated calls run
-        // in parallel.
+        // Each call stops an earlier coroutine before starting a new one, so only one loop runs.
+        StopAllCoroutines();
         StartCoroutine(Scheduler());
     }
 }

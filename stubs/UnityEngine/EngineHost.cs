@@ -521,7 +521,7 @@ namespace UnityEngine
             return co;
         }
 
-        static void StopCoroutines(MonoBehaviour mb)
+        internal static void StopCoroutines(MonoBehaviour mb)
         {
             foreach (Coroutine co in coroutines) if (ReferenceEquals(co.m_Owner, mb)) co.m_Done = true;
         }
