@@ -336,12 +336,13 @@ public class SceretShop : PopupView
         TimeSpan span = DateTime.UtcNow - starTime;
         int value = lefttime - (int)span.TotalSeconds;
 
-        Find<UILabel> ("Container/mainPanel/bg/time/num").text = Util.ClearTimeSpanToStr (value);
+        Find<UILabel> ("Container/mainPanel/bg/time/num").text = Util.ClearTimeSpanToStr (Math.Max (value, 0));
 
-        // The reload fires only on the exact tick where value hits 0; if that second is skipped,
-        // value goes negative and no reload happens.
-        if (value == 0)
+        // The reload fires once value reaches 0 or below, even if that second is skipped; only
+        // one reload request is in flight at a time.
+        if (value <= 0 && !bShuaXin)
         {
+            bShuaXin = true;
             NetworkManager.request ("player.shopHandler.mshop", (cb) =>
             {
                 if(this==null)
@@ -349,6 +350,7 @@ public class SceretShop : PopupView
                     return;
                 }
 
+                bShuaXin = false;
                 if(cb.isOk())
                 {
                     CreatList();
