@@ -738,7 +738,7 @@ public class TeamView : View {
 	}
 
 	void OnChangeClick () {
-		ShowUpGenerals (this.mCurrentMemberIndex);
+		ShowUpGenerals (-1);
 	}
 
 	/// <summary>
@@ -845,10 +845,12 @@ public class TeamView : View {
 				break;
 			case FingerGestures.SwipeDirection.Down:
 				// soloTw is created only by the short-clip branch of updateLayout.
-				soloTw.PlayForward();
+				if (soloTw != null)
+					soloTw.PlayForward();
 				break;
 			case FingerGestures.SwipeDirection.Up:
-				soloTw.PlayReverse();
+				if (soloTw != null)
+					soloTw.PlayReverse();
 				break;
 		}
 	}
