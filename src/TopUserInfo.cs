@@ -86,6 +86,13 @@ public class TopUserInfo : View
         mInited = true;
     }
 
+    void OnDestroy()
+    {
+        base.OnDestroy();
+        if (mInited && player != null)
+            player.onChange -= OnPlayerChange;
+    }
+
     private void refreshContent()
     {
         Init();
