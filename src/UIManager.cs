@@ -12,7 +12,9 @@ public class UIManager : MonoBehaviour {
 	Stack<View> stack = new Stack<View> ();
 	
 	private new void Start() {
-		list.Add(this);
+		if(!list.Contains(this)) {
+			list.Add(this);
+		}
 	}
 	
 	new void OnEnable() {
