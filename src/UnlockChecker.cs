@@ -333,7 +333,9 @@ public class UnlockChecker : MonoBehaviour
 
 				// Simulates the player's tap on the highlighted activity so it opens after the
 				// guide closes.
-				tranItem.gameObject.SendMessage ("OnClick");
+				if (tranItem != null) {
+						tranItem.gameObject.SendMessage ("OnClick");
+				}
 		}
 
 		private IEnumerator pvpGuide (UnlockData data)
