@@ -358,8 +358,8 @@ public static class Util{
 					sprite.MakePixelPerfect();
 				}
 
-				// Unlike the UI2DSprite overload, this point is reached even when sprite is null.
-				if (w > 0 || h > 0) {
+				// An explicit size given by the caller overrides the pixel-perfect size set above.
+				if (sprite != null && (w > 0 || h > 0)) {
 					sprite.SetDimensions(w, h);
 				}
 
