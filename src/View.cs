@@ -54,6 +54,7 @@ public class View : MonoBehaviour
     protected AnimatorType animatorType;
     UITweener tweener;
     bool destroyOnClosed;
+    AnimatorType closeType;
 
 	/// <summary>
 	/// True while showing or fully shown; false before the first Show and after Close begins.
@@ -225,12 +226,10 @@ public class View : MonoBehaviour
                     PlayTween(type, pFrom == null ? 0 : Convert.ToSingle(pFrom), pTo == null ? 1 : Convert.ToSingle(pTo), duration, delay);
                 }
                 break;
-            // Without animation onPostShow fires here, but animated shows never call onPostShow
-            // because OnTweenFinished does not.
+            // onPostShow fires from OnTweenFinished once the view reaches Showed.
             default:
                 {
                     gameObject.SetActive(true);
-                    InvokeShowDelegate(onPostShow);
                     OnTweenFinished();
                     break;
                 }
@@ -308,7 +307,7 @@ public class View : MonoBehaviour
         if (viewState == State.Showing)
         {
             viewState = State.Showed;
-            OnShow();
+            OnShowTweenFinished();
         }
         else if (viewState == State.Closing)
         {
@@ -321,6 +320,8 @@ public class View : MonoBehaviour
             }
             else
             {
+                if (closeType == AnimatorType.Scale || closeType == AnimatorType.Fade)
+                    getTweener(closeType).ResetToBeginning();
                 this.gameObject.SetActive(false);
             }
 
@@ -329,7 +330,7 @@ public class View : MonoBehaviour
     }
 
     /// <summary>
-    /// Never called by the code shown here.
+    /// Completes a show: notifies onPostShow, then runs OnShow.
     /// </summary>
     void OnShowTweenFinished()
     {
@@ -349,8 +350,10 @@ public class View : MonoBehaviour
         {
             return;
         }
+        InvokeShowDelegate(onPreClose);
         BeforeClose();
         destroyOnClosed = bDestroyIt;
+        closeType = type;
         Vector3 loc = gameObject.transform.localPosition;
         Vector4 clip = GameApplication.instance.GetComponent<UIPanel>().finalClipRegion;
 
