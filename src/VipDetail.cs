@@ -48,7 +48,7 @@ public class VipDetail : View {
                 this.Find<UILabel>("desc", obj.transform).text = model.desc;
             }
             else {
-                this.Find<UILabel>("desc", obj.transform).text = introd.desc;
+                this.Find<UILabel>("desc", obj.transform).text = introd != null ? introd.desc : model.desc;
             }
             // A name sent with the entry wins over the table name.
             if (data.ContainsKey("name"))
@@ -56,7 +56,7 @@ public class VipDetail : View {
                 this.Find<UILabel>("name", obj.transform).text = data["name"].ToString();
             }
             else {
-                this.Find<UILabel>("name", obj.transform).text = introd.name;
+                this.Find<UILabel>("name", obj.transform).text = introd != null ? introd.name : string.Empty;
             }
         });
         // Reposition after all rows are added, then reset the scroll view so it starts at the top
