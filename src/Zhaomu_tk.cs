@@ -178,10 +178,10 @@ public class Zhaomu_tk : PopupView
 
 	void LateUpdate(){
 		if (move_enable) {
-			// The grid moves left 100 units per second; Ceil rounds each step toward zero, keeping
-			// positions whole.
-			grid_pos.x = Mathf.Ceil (grid_pos.x + Time.deltaTime * speed);
-			tran_grid.localPosition = grid_pos;
+			// The grid moves left 100 units per second; grid_pos keeps the fractional position and
+			// Ceil rounds the applied position toward zero, keeping positions whole.
+			grid_pos.x += Time.deltaTime * speed;
+			tran_grid.localPosition = new Vector3 (Mathf.Ceil (grid_pos.x), grid_pos.y, grid_pos.z);
 			// Wrapping is checked only once every 60 frames; a picture is recycled only when it is
 			// outside the panel and left of the slider centre.
 			if (Time.frameCount % 60 == 0) {
