@@ -102,9 +102,9 @@ public class chongji : PopupView {
                 sp.Show();
                 // Shows the stage still selected if its index is within the list; otherwise
                 // reloads the whole list.
-                if (m_idx < m_list.Count)
+                if (m_idx <= m_list.Count)
                 {
-                    setPrize((JsonObject)m_list[m_idx]);
+                    setPrize((JsonObject)m_list[m_idx - 1]);
                 }
                 else
                 {
