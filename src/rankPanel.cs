@@ -311,7 +311,7 @@ public class rankPanel : View
 		UIEventListener.Get(paihang_button).onClick += ButtonClick;
 		loading = Find ("loading").gameObject;
 		shuomingPanel = Find ("Container/rankShuoming").gameObject;
-		scrollShuoming = Find ("Container/rankShuoming/Container/back_title/S\u0008croll View").gameObject;
+		scrollShuoming = Find ("Container/rankShuoming/Container/back_title/Scroll View").gameObject;
 		texture = Find<UITexture> ("Texture", scrollShuoming.transform);
 		EventDelegate.Add (Find<UIButton> ("Container/back_title/CloseBtn", shuomingPanel.transform).onClick, ShuomingPanelBool);
 		sp1 = Find ("back/Sprite1", scrollShuoming.transform).gameObject;
