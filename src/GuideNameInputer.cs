@@ -135,7 +135,7 @@ public class GuideNameInputer : View {
         NetworkManager.instance.Request("player.playerHandler.randName", resp => {
             isGettingName = false;
 
-            if (this.gameObject == null) {
+            if (this == null) {
                 return;
             }
 
