@@ -330,12 +330,13 @@ public class UIMain : View
 
 	void OnDestroy()
 	{
-		// Only purchase and unread handlers are removed here; the others stay on the player after
-		// destruction.
 		base.OnDestroy ();
 		Player player = Player.instance();
 		if (player != null)
 		{
+			player.onChange -= OnPlayerChange;
+			player.onLevelUp -= OnPlayerLevelUp;
+			player.onUnlock -= OnPlayerUnlock;
 			player.onPurchaseNotify -= OnPurchaseNotify;
 			player.onUnreadChange -= OnUnreadChange;
 		}
