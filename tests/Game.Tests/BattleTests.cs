@@ -68,6 +68,8 @@ namespace Game.Tests
                 s.Until(() => s.Text("Panel/title/text") == "第一章 黄巾之乱", "chapter one");
                 Assert.Equal("11 / 12", s.Text("title/box/Label"));
                 Assert.Equal(4, Scene.Find("Container/Scroll View/Grid").transform.childCount);
+                Assert.Equal(new[] { "1.涿郡初战", "2.护城之战", "3.激斗人公将军", "4.太平妖术师" }, Scene.Find("Container/Scroll View/Grid").transform.Cast<Transform>()
+                    .OrderBy(t => t.localPosition.x).ThenBy(t => -t.localPosition.y).Select(t => t.Find("name").GetComponent<UILabel>().text));
             }
         }
 

@@ -137,6 +137,7 @@ namespace Game.Tests
                 Assert.Equal(0L, (long)Bro(s, "gy")["gen"]);
                 UICamera.Click(zf.transform.Find("btn").gameObject);
                 s.Until(() => Scene.Screen().Contains("share success"), "the shared message");
+                s.Until(() => zf.transform.Find("btn/Label").GetComponent<UILabel>().text == "收回", "zf's take-back button");
                 Assert.Equal(liao, (long)Bro(s, "zf")["gen"]);
                 Assert.Equal(0L, (long)Bro(s, "zf")["ask"]);
             }

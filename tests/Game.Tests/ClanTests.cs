@@ -164,6 +164,13 @@ namespace Game.Tests
                 s.Click("ClanNoteChange(Clone)/Container/back_title/OkBtn");
                 s.Until(() => s.Text("MyClan(Clone)/Container/ClanName/clanMessage") == "明日攻城", "the new notice");
                 Assert.Equal("明日攻城", (string)Clan(s, 50)["desc"]);
+                // OK without typing keeps the notice
+                s.Click("MyClan(Clone)/Container/ClanName/ChangeMessBtn");
+                s.Until(() => s.Shows("ClanNoteChange(Clone)/Container/back_title/OkBtn"), "the notice editor again");
+                s.Click("ClanNoteChange(Clone)/Container/back_title/OkBtn");
+                s.Until(() => !s.Shows("ClanNoteChange(Clone)/Container/back_title/OkBtn"), "the editor closed");
+                Assert.Equal("明日攻城", (string)Clan(s, 50)["desc"]);
+                Assert.Equal("明日攻城", s.Text("MyClan(Clone)/Container/ClanName/clanMessage"));
             }
         }
 

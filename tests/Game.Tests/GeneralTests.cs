@@ -78,6 +78,8 @@ namespace Game.Tests
                 s.Click("info/btnQh");
                 s.Until(() => s.Text("back/ExpPk/num") == "12", "the pills");
                 s.Click("oneBtn");
+                // the ten-pill button is off while the one pill is fed
+                s.Click("TenBtn");
                 s.Until(() => s.Text("back/level/num") == "5", "level 5");
                 Assert.Equal("11", s.Text("back/ExpPk/num"));
                 s.Until(() => s.Shows("TenBtn") && Scene.Find("TenBtn").GetComponent<UIButton>().isEnabled, "the buttons back");
