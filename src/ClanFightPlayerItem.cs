@@ -1,4 +1,5 @@
 using UnityEngine;
+using SimpleJson;
 
 /// <summary>
 /// One row per opponent, with hp shown as a bar and as thirds.
@@ -45,5 +46,65 @@ public class ClanFightPlayerItem<T> : ListItem<T> where T : ClanFightPlayerModel
         string value = string.Empty;
         value = Mathf.Ceil(val * 3) + "/3";
         return value;
+    }
+}
+
+/// <summary>
+/// Row for one opposing clan player; the fight button is hidden once the opponent list reports no
+/// attempts left.
+/// </summary>
+public class ClanFightPlayerItem : ClanFightPlayerItem<ClanFightPlayerModel>
+{
+    UIButton btnFight;
+
+    ClanFightOpponentList listView;
+    void Start()
+    {
+        btnFight = Util.Find<UIButton>(transform, "btnFight");
+        base.Start();
+        UpdateContent();
+
+        // The parent list must be found before the CountLeft check below, or that check
+        // dereferences null.
+        listView = NGUITools.FindInParents<ClanFightOpponentList>(transform);
+        // Activated first so a reused row whose button was hidden comes back visible when attempts
+        // remain.
+        btnFight.gameObject.SetActive(true);
+        if(listView.CountLeft==0)
+        {
+            btnFight.gameObject.SetActive(false);
+        }
+        EventDelegate.Add(btnFight.onClick, OnFightClick);
+    }
+
+    void OnFightClick()
+    {
+        // State 3 blocks the fight and shows a "just joined the clan" message, so no request is
+        // sent.
+        if(listView.clanFightState ==3)
+        {
+            MessageBox.alert("您刚加入军团，不能参与此轮战斗，请等候下一期！");
+            return;
+        }
+        var req = NetworkManager.instance.Request("player.cwarHandler.cwStart", new JsonObject() { { "clan_id", Player.instance().clan_id }, { "tpid", model.tpid } }, delegate(PomeloResponse resp)
+        {
+            // Any failed response returns early; the two known errors show a message first.
+            if(!resp.IsOk)
+            {
+                if (resp.getErr() == "Reach the max")
+                {
+                    MessageBox.alert("今日攻打次数已达上限");
+                    return;
+                }
+                else if (resp.getCode() == 500)
+                {
+                    MessageBox.alert(resp.getErr());
+                    return;
+                }
+                return;
+            }
+
+            GameApplication.instance.StartBattle(Defines.BattleType.Battle_Type_Clan, resp.getData());
+        });
     }
 }
