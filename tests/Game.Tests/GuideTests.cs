@@ -1,4 +1,4 @@
-// Jobs of issue 9 beyond sign-in and enter (LoginTests): the gate's failure box with retry, choosing a
+// Jobs beyond sign-in and enter (LoginTests): the gate's failure box with retry, choosing a
 // server, reconnect and kick, log out, and the new-player guide's steps (naming, first general).
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs of issue 19: the level rises as the server adds exp (here the main mission "升级主城", whose prize holds 200
+// Jobs of the level: it rises as the server adds exp (here the main mission "升级主城", whose prize holds 200
 // exp), and the game reacts: new plots and the unlock notices in the city, the map of a new level, the top bar and
 // the profile, the level-5 and level-15 tips of the action queue. And the seed's slips: the sawmill mission's wood,
 // the chapter mission, the historic events' unlock tour; and the helper girl's tips on the main screen.

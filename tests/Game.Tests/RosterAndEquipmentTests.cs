@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// Generals, team and equipment jobs of round 2: pieces, roster limit, catalogue, bag, shop, formation.
-    public class GeneralTests2
+    /// Generals, team and equipment jobs: pieces, roster limit, catalogue, bag, shop, formation.
+    public class RosterAndEquipmentTests
     {
         static GameSession City(string account, System.Action<JsonObject> setUp = null) { return GeneralTests.City(account, setUp); }
 
