@@ -761,7 +761,7 @@ public partial class TeamPanel : PopupView {
 		void Choose(GameObject s) {
 			Util.LogWarning("[TeamPanel] {0} {1}", "Choose 1", s.name);
 			switch(s.name) {
-				case "btn\bEvo":
+				case "btnEvo":
 					if(!player.checkMergeUnlock()) {
 						return;
 					}

@@ -782,7 +782,7 @@ public class TeamView : View {
 	void Choose(GameObject s) {
 		Util.LogWarning("[TeamPanel] {0} {1}", "Choose 1", s.name);
 		switch (s.name) {
-		case "btn\u0008Evo":
+		case "btnEvo":
 			if(!player.checkMergeUnlock())
 				return;
 			GeneralModel gen = UIEventListener.Get(s).parameter as GeneralModel;
