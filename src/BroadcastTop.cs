@@ -106,6 +106,11 @@ public class BroadcastTop : View
             {
                 return;
             }
+            if (!resp.IsOk)
+            {
+                MessageBox.alert(resp.getErr());
+                return;
+            }
             MessageBox.alert("已邀请！");
         });
     }
@@ -126,6 +131,11 @@ public class BroadcastTop : View
             if (this == null)
             {
                 MessageBox.alert("申请失败，请重试！");
+                return;
+            }
+            if (!resp.IsOk)
+            {
+                MessageBox.alert(resp.getErr());
                 return;
             }
             MessageBox.alert("已申请！");
@@ -315,9 +325,9 @@ public class BroadcastTop : View
 		// Nothing is shown during review, and the queue is left as it is.
 		if (!Defines.InReview)
         {
-            topModel = model;
             if (IsAccessRun())
             {
+                topModel = model;
                 setFristBroadcast();
             }
         }

@@ -87,9 +87,8 @@ public class BrotherGeneralListItem : ListItem<BrotherGeneralModel>
 		if (head != null)
 		{
 			head.general = model;
+			head.transform.FindChild("star").gameObject.SetActive(false);
 		}
-		// This runs even when head is null, so a prefab without a GeneralHead child throws here.
-		head.transform.FindChild("star").gameObject.SetActive(false);
 
 		if (lbName != null)
 		{

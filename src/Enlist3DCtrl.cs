@@ -80,8 +80,8 @@ public class Enlist3DCtrl : MonoBehaviour
 
     private void ChangeTamaMaterial(Type type) {
         Dictionary<Material, Texture> tama = null;
-        // Special and Ten use slot 0. Normal, Blue and Blue10 use slot 1.
-        if (type != Type.Blue && type != Type.Normal && type != Type.Blue10) {
+        // Normal and Ten use slot 0. Special, Blue and Blue10 use slot 1.
+        if (type != Type.Blue && type != Type.Special && type != Type.Blue10) {
             tama = material_tama[0];
         }
         else {

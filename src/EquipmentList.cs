@@ -153,8 +153,11 @@ public class EquipmentList : ListView<EquipmentModel,EquipmentListItem> {
             yield return null;
         }
 
-        // Items are removed and the result shown whether or not the server reported success.
         PomeloResponse resp = req.Response;
+        if (!resp.IsOk) {
+            MessageBox.alert(resp.getErr(), 1);
+            yield break;
+        }
         RemoveItems(recycle_items);
         UpdateChooseCount();
 

@@ -518,8 +518,7 @@ namespace Game.Tests
                 long lb = (long)s.State["pid"];
                 s.Server.EditShared(sh =>
                 {
-                    sh["clans"] = new JsonArray { new JsonObject { { "id", 50 }, { "name", "桃园" }, { "desc", "" }, { "leader", lb }, { "vices", new JsonArray() },
-                        { "members", new JsonArray { lb } }, { "asks", new JsonArray() }, { "invites", new JsonArray() }, { "add_time", 0 } } };
+                    sh["clans"] = Clan(lb, new JsonArray(), new JsonArray());
                     sh["red"] = new JsonObject { { lb.ToString(), new JsonObject { { "bag", new JsonArray { new JsonObject { { "type", 1 }, { "pur_id", 3 }, { "cnt", 30 },
                         { "total", 30 }, { "dayMax", 30 }, { "dayLeft", 30 }, { "pur_note", "648元宝" }, { "content", "刘备的红包" }, { "red_val", 20 }, { "per_add", 5 } } } } } } };
                 });
@@ -536,6 +535,65 @@ namespace Game.Tests
                 Assert.Equal("[ffd74c]桃园[-]军团的[ffd74c]刘备[-]发放红包啦，价值[ffd74c]20[-]礼金，已被万人敬仰。", s.Text("Broadcast/bar/text"));
                 s.Click("Broadcast/bar/qiang");
                 s.Until(() => Object.FindObjectsOfType<ClanHongBaoPanel>().Length == 1, "the clan's packets");
+            }
+        }
+
+        /// Clan 50, 桃园, of the leader alone, with the applications and invitations given.
+        static JsonArray Clan(long leader, JsonArray asks, JsonArray invites)
+        {
+            return new JsonArray { new JsonObject { { "id", 50 }, { "name", "桃园" }, { "desc", "" }, { "leader", leader }, { "vices", new JsonArray() },
+                { "members", new JsonArray { leader } }, { "asks", asks }, { "invites", invites }, { "add_time", 0 } } };
+        }
+
+        /// A second account on the server, 张飞, with no clan; his pid.
+        static long WithZhangFei(GameSession s)
+        {
+            s.Server.Edit("zf", st => st["name"] = "张飞");
+            return (long)s.Server.State("zf")["pid"];
+        }
+
+        /// The city with its entry popups closed, as the banner waits for them.
+        static void EnterWithTheBanner(GameSession s)
+        {
+            s.EnterCity();
+            s.Click("BroadPanel(Clone)/Container/btnClose");
+            s.Click("AdPopupPanel(Clone)/Container/btnClose");
+            s.Until(() => BroadcastTop.instance != null && BroadcastTop.instance.enabled, "the banner");
+        }
+
+        static void Broadcast(GameSession s, long sender, int clan, string pname, int flag)
+        {
+            s.Server.Push(s.Account, "onBroadcast", new JsonObject { { "flag", flag }, { "sender", sender }, { "clan_id", clan }, { "pname", pname }, { "cname", "桃园" }, { "red_val", 10 } });
+        }
+
+        [Fact]
+        public void TheBannersButtonActsOnTheBroadcastShownAndTellsARefusedInviteOrApplication()
+        {
+            using (GameSession s = new GameSession("lb2", st => { st["guideStep"] = 1000; st["name"] = "刘备"; st["clan_id"] = 50; st["ClanAdmin"] = 1; }))
+            {
+                long lb = (long)s.State["pid"], zf = WithZhangFei(s);
+                s.Server.EditShared(sh => sh["clans"] = Clan(lb, new JsonArray(), new JsonArray { new JsonObject { { "id", 1 }, { "pid", zf } } }));
+                EnterWithTheBanner(s);
+                // 张飞's top-up (an invite for a clan's leader), then, while it runs, a packet of 刘备's own
+                Broadcast(s, zf, 0, "张飞", 22);
+                s.Until(() => s.Shows("Broadcast/bar/qiang"), "the banner's button");
+                Broadcast(s, lb, 50, "刘备", 21);
+                s.Until(() => BroadcastTop.instance.Broadcast.Count == 1, "the second broadcast queued");
+                Assert.Equal("[ffd74c]张飞[-]充值获得大量红包，价值[ffd74c]10[-]礼金，赶快拉他入会。", s.Text("Broadcast/bar/text"));
+                s.Click("Broadcast/bar/qiang");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text"), "the answer");
+                Assert.Equal("已经邀请过该玩家", s.Text("MessageBox(Clone)/Text"));
+            }
+            // one without a clan applies from a packet's banner to a clan that has his application already
+            using (GameSession s = new GameSession("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; }))
+            {
+                long gy = (long)s.State["pid"], zf = WithZhangFei(s);
+                s.Server.EditShared(sh => sh["clans"] = Clan(zf, new JsonArray { new JsonObject { { "id", 1 }, { "pid", gy }, { "desc", "" } } }, new JsonArray()));
+                EnterWithTheBanner(s);
+                Broadcast(s, zf, 50, "张飞", 21);
+                s.Click("Broadcast/bar/qiang");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text"), "the answer");
+                Assert.Equal("已经申请过该军团", s.Text("MessageBox(Clone)/Text"));
             }
         }
 

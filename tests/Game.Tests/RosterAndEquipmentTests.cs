@@ -152,6 +152,14 @@ namespace Game.Tests
                 s.Click("EquipmentPanel/btnToggle");
                 s.Click("barFenjie/btnGreen");
                 s.Until(() => s.Text("barFenjie/Choose_number/sell_label/choose_number") == "2", "two green items chosen");
+                // one of them gone meanwhile: the server refuses, and the list keeps both with the reason shown
+                JsonObject gone = null;
+                s.Server.Edit("eqbag", st => { gone = (JsonObject)((JsonArray)st["equips"])[2]; ((JsonArray)st["equips"]).RemoveAt(2); });
+                s.Click("barFenjie/btnRecycle");
+                s.Until(() => s.Shows("MessageBox(Clone)/Text"), "the refusal");
+                Assert.Equal("装备不存在", s.Text("MessageBox(Clone)/Text"));
+                Assert.Equal(3, Rows(s, grid, "name").Count(r => r.name == "EquipmentListItem(Clone)"));
+                s.Server.Edit("eqbag", st => ((JsonArray)st["equips"]).Add(gone));
                 s.Click("barFenjie/btnRecycle");
                 s.Until(() => s.Shows("RecycleResult(Clone)/number"), "the result");
                 Assert.Equal("2", s.Text("RecycleResult(Clone)/number"));
