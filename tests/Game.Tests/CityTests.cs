@@ -552,15 +552,6 @@ namespace Game.Tests
             return (long)s.Server.State("zf")["pid"];
         }
 
-        /// The city with its entry popups closed, as the banner waits for them.
-        static void EnterWithTheBanner(GameSession s)
-        {
-            s.EnterCity();
-            s.Click("BroadPanel(Clone)/Container/btnClose");
-            s.Click("AdPopupPanel(Clone)/Container/btnClose");
-            s.Until(() => BroadcastTop.instance != null && BroadcastTop.instance.enabled, "the banner");
-        }
-
         static void Broadcast(GameSession s, long sender, int clan, string pname, int flag)
         {
             s.Server.Push(s.Account, "onBroadcast", new JsonObject { { "flag", flag }, { "sender", sender }, { "clan_id", clan }, { "pname", pname }, { "cname", "桃园" }, { "red_val", 10 } });
@@ -569,11 +560,10 @@ namespace Game.Tests
         [Fact]
         public void TheBannersButtonActsOnTheBroadcastShownAndTellsARefusedInviteOrApplication()
         {
-            using (GameSession s = new GameSession("lb2", st => { st["guideStep"] = 1000; st["name"] = "刘备"; st["clan_id"] = 50; st["ClanAdmin"] = 1; }))
+            using (GameSession s = City("lb2", st => { st["name"] = "刘备"; st["clan_id"] = 50; st["ClanAdmin"] = 1; }))
             {
                 long lb = (long)s.State["pid"], zf = WithZhangFei(s);
                 s.Server.EditShared(sh => sh["clans"] = Clan(lb, new JsonArray(), new JsonArray { new JsonObject { { "id", 1 }, { "pid", zf } } }));
-                EnterWithTheBanner(s);
                 // 张飞's top-up (an invite for a clan's leader), then, while it runs, a packet of 刘备's own
                 Broadcast(s, zf, 0, "张飞", 22);
                 s.Until(() => s.Shows("Broadcast/bar/qiang"), "the banner's button");
@@ -585,11 +575,10 @@ namespace Game.Tests
                 Assert.Equal("已经邀请过该玩家", s.Text("MessageBox(Clone)/Text"));
             }
             // one without a clan applies from a packet's banner to a clan that has his application already
-            using (GameSession s = new GameSession("gy", st => { st["guideStep"] = 1000; st["name"] = "关羽"; }))
+            using (GameSession s = City("gy"))
             {
                 long gy = (long)s.State["pid"], zf = WithZhangFei(s);
                 s.Server.EditShared(sh => sh["clans"] = Clan(zf, new JsonArray { new JsonObject { { "id", 1 }, { "pid", gy }, { "desc", "" } } }, new JsonArray()));
-                EnterWithTheBanner(s);
                 Broadcast(s, zf, 50, "张飞", 21);
                 s.Click("Broadcast/bar/qiang");
                 s.Until(() => s.Shows("MessageBox(Clone)/Text"), "the answer");
